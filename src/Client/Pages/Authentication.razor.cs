@@ -1,0 +1,35 @@
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
+using Microsoft.AspNetCore.Components.Web;
+using Microsoft.AspNetCore.Components.Rendering;
+using System;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace MELLETIX.Client.Pages;
+[Route("/authentication/{action}")]
+public class Authentication : ComponentBase
+{
+    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    {
+        __builder.OpenComponent<RemoteAuthenticatorView>(0);
+        __builder.AddComponentParameter(1, "Action", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
+             Action
+        ));
+        __builder.CloseComponent();
+    }
+
+    [Parameter]
+    public string Action { get; set; }
+
+    protected override void OnAfterRender(bool firstRender)
+    {
+        if (!firstRender && Action == "login-failed")
+        {
+            Navigation.NavigateTo("/", false, false);
+        }
+    }
+
+    [Inject]
+    private NavigationManager Navigation { get; set; }
+}

@@ -1,0 +1,308 @@
+using MELLETIX.Server.Models.melletix;
+using RestSharp;
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Radzen.Blazor;
+using System.Security.Cryptography;
+using Radzen;
+using MELLETIX.Shared;
+using System.Text.Json;
+using Microsoft.AspNetCore.Authorization;
+using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.Rendering;
+using Microsoft.AspNetCore.Components.Web;
+
+namespace MELLETIX.Client.Pages
+{
+    [Authorize]
+    [Route("/addedit-course")]
+    public partial class AddEditCourse : ComponentBase
+    {
+        #region Files
+
+        private async Task UploadChange(UploadChangeEventArgs args, CourseModule module)
+        {
+            uploadingFile = true;
+            moduleUploadingIndex = module.index;
+            if (args.Files.First() == null) {
+                return;
+            } else {
+                // call upload endpoint
+                MultipartFormDataContent content = new MultipartFormDataContent();
+                content.Add(new StreamContent(args.Files.First().OpenReadStream()), name: "content", fileName: args.Files.First().Name + $"( {DateTime.Now} )");
+                HttpResponseMessage response = await http.PostAsync($"api/com.lanvitor.fileupload/multiple?course_id={module.course_id}&media_type={module.type}&content_type={args.Files.First().ContentType}&save=1", content);
+
+                if (response.IsSuccessStatusCode)
+                {
+                    // grab response and get fileLink
+                    var resp = await response.Content.ReadFromJsonAsync<FileUploadResponse>();
+                    fileLinksForFileLinkId.Add(resp.file);
+                    module.FileLink = resp.file;
+                    module.file_link_id = resp.file.id;
+                } else {
+                    Console.WriteLine("File upload error");
+                }
+
+                _uploadComp.Reset();
+                moduleUploadingIndex = -1;
+                uploadingFile = false;
+            }
+        }
+
+        private async Task moduleFileSelected(object args, CourseModule module)
+        {
+            if (args != null) {
+                try
+                {
+                    var fileLink = (FileLink)args;
+                    module.file_link_id = fileLink?.id;
+                    module.FileLink = fileLink;
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("Error passing along FileLink to parent object: " + e.Message);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Module Content
+
+        // media selection and upload columns of a module
+        private void BuildModuleMediaRow(RenderTreeBuilder builder, CourseModule module, RenderFragment<object> fileTypeTemplate)
+        {
+            builder.OpenComponent<RadzenColumn>(0);
+            builder.AddAttribute(1, "SizeMD", (int?)6);
+            builder.AddAttribute(2, "Style", "align-content:center;");
+            builder.AddAttribute(3, "ChildContent", (RenderFragment)(rowBuilder => {
+                rowBuilder.OpenComponent<RadzenRow>(0);
+                rowBuilder.AddAttribute(1, "ChildContent", (RenderFragment)(colBuilder => {
+                    colBuilder.OpenComponent<RadzenColumn>(0);
+                    colBuilder.AddAttribute(1, "SizeMD", (int?)2);
+                    colBuilder.AddAttribute(2, "Style", "align-content:center;");
+                    colBuilder.AddAttribute(3, "ChildContent", (RenderFragment)(labelBuilder => {
+                        labelBuilder.OpenComponent<RadzenLabel>(0);
+                        labelBuilder.AddAttribute(1, "Text", "Select Media:");
+                        labelBuilder.CloseComponent();
+                    }));
+                    colBuilder.CloseComponent();
+                    colBuilder.OpenComponent<RadzenColumn>(4);
+                    colBuilder.AddAttribute(5, "SizeMD", (int?)10);
+                    colBuilder.AddAttribute(6, "Style", "align-content:center");
+                    colBuilder.AddAttribute(7, "ChildContent", (RenderFragment)(gridBuilder => {
+                        gridBuilder.OpenComponent<RadzenDropDownDataGrid<FileLink>>(0);
+                        gridBuilder.AddAttribute(1, "Disabled", uploadingFile);
+                        gridBuilder.AddAttribute(2, "TextProperty", "filename_display");
+                        gridBuilder.AddAttribute(3, "Data", (System.Collections.IEnumerable)fileLinksForFileLinkId);
+                        gridBuilder.AddAttribute(4, "Value", (object)module.FileLink);
+                        gridBuilder.AddAttribute(5, "Change", EventCallback.Factory.Create<object>(this, (object args) => moduleFileSelected((FileLink)args, module)));
+                        gridBuilder.AddAttribute(6, "AllowVirtualization", true);
+                        gridBuilder.AddAttribute(7, "AllowFiltering", true);
+                        gridBuilder.AddAttribute(8, "Style", "width:100%;");
+                        gridBuilder.AddAttribute(9, "Columns", (RenderFragment)(columnsBuilder => {
+                            columnsBuilder.OpenComponent<RadzenDropDownDataGridColumn>(0);
+                            columnsBuilder.AddAttribute(1, "Property", "filename_display");
+                            columnsBuilder.AddAttribute(2, "Title", "File Name");
+                            columnsBuilder.AddAttribute(3, "Sortable", false);
+                            columnsBuilder.AddAttribute(4, "Filterable", false);
+                            columnsBuilder.CloseComponent();
+                            columnsBuilder.OpenComponent<RadzenDropDownDataGridColumn>(5);
+                            columnsBuilder.AddAttribute(6, "Title", "File Type");
+                            columnsBuilder.AddAttribute(7, "Sortable", false);
+                            columnsBuilder.AddAttribute(8, "Filterable", false);
+                            columnsBuilder.AddAttribute(9, "Template", fileTypeTemplate);
+                            columnsBuilder.CloseComponent();
+                        }));
+                        gridBuilder.CloseComponent();
+                    }));
+                    colBuilder.CloseComponent();
+                }));
+                rowBuilder.CloseComponent();
+            }));
+            builder.CloseComponent();
+
+            builder.OpenComponent<RadzenColumn>(4);
+            builder.AddAttribute(5, "SizeMD", (int?)6);
+            builder.AddAttribute(6, "Style", "align-content:center;");
+            builder.AddAttribute(7, "ChildContent", (RenderFragment)(uploadBuilder => {
+                uploadBuilder.OpenComponent<RadzenUpload>(0);
+                uploadBuilder.AddAttribute(1, "Multiple", false);
+                uploadBuilder.AddAttribute(2, "ChooseText", "Upload Content");
+                uploadBuilder.AddAttribute(3, "Icon", "upload");
+                uploadBuilder.AddAttribute(4, "Accept", "*");
+                uploadBuilder.AddAttribute(5, "Auto", false);
+                uploadBuilder.AddAttribute(6, "Change", EventCallback.Factory.Create<UploadChangeEventArgs>(this, (UploadChangeEventArgs args) => UploadChange(args, module)));
+                uploadBuilder.AddComponentReferenceCapture(7, value => _uploadComp = (RadzenUpload)value);
+                uploadBuilder.CloseComponent();
+                if (uploadingFile && moduleUploadingIndex == module.index) {
+                    uploadBuilder.OpenComponent<RadzenProgressBarCircular>(8);
+                    uploadBuilder.AddAttribute(9, "Style", "display:inline-block; overflow:visible; vertical-align: bottom;");
+                    uploadBuilder.AddAttribute(10, "ProgressBarStyle", ProgressBarStyle.Primary);
+                    uploadBuilder.AddAttribute(11, "Value", 100d);
+                    uploadBuilder.AddAttribute(12, "ShowValue", false);
+                    uploadBuilder.AddAttribute(13, "Mode", ProgressBarMode.Indeterminate);
+                    uploadBuilder.CloseComponent();
+                }
+            }));
+            builder.CloseComponent();
+        }
+
+        // quiz selection and quiz buttons columns of a module
+        private void BuildModuleQuizRow(RenderTreeBuilder builder, CourseModule module, RenderFragment quizLabel, Func<MouseEventArgs, Task> newQuizClick, Func<MouseEventArgs, Task> editQuizClick)
+        {
+            builder.OpenComponent<RadzenColumn>(0);
+            builder.AddAttribute(1, "SizeMD", (int?)6);
+            builder.AddAttribute(2, "Style", "align-content:center;");
+            builder.AddAttribute(3, "ChildContent", (RenderFragment)(rowBuilder => {
+                rowBuilder.OpenComponent<RadzenRow>(0);
+                rowBuilder.AddAttribute(1, "ChildContent", (RenderFragment)(colBuilder => {
+                    colBuilder.OpenComponent<RadzenColumn>(0);
+                    colBuilder.AddAttribute(1, "SizeMD", (int?)2);
+                    colBuilder.AddAttribute(2, "Style", "align-content:center;");
+                    colBuilder.AddAttribute(3, "ChildContent", quizLabel);
+                    colBuilder.CloseComponent();
+                    colBuilder.OpenComponent<RadzenColumn>(4);
+                    colBuilder.AddAttribute(5, "SizeMD", (int?)10);
+                    colBuilder.AddAttribute(6, "Style", "align-content:center; width:100%;");
+                    colBuilder.AddAttribute(7, "ChildContent", (RenderFragment)(gridBuilder => {
+                        gridBuilder.OpenComponent<RadzenDropDownDataGrid<Quiz>>(0);
+                        gridBuilder.AddAttribute(1, "TextProperty", "name");
+                        gridBuilder.AddAttribute(2, "Data", (System.Collections.IEnumerable)quizzesForQuizId);
+                        gridBuilder.AddAttribute(3, "Change", EventCallback.Factory.Create<object>(this, (object args) => { module.quiz_id = ((Quiz)args).id; }));
+                        gridBuilder.AddAttribute(4, "AllowVirtualization", true);
+                        gridBuilder.AddAttribute(5, "AllowFiltering", true);
+                        gridBuilder.AddAttribute(6, "Style", "width:100%;");
+                        gridBuilder.AddAttribute(7, "Value", (object)module.Quiz);
+                        gridBuilder.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<Quiz>(this, (Quiz value) => { module.Quiz = value; }));
+                        gridBuilder.AddAttribute(9, "ValueExpression", (System.Linq.Expressions.Expression<Func<Quiz>>)(() => module.Quiz));
+                        gridBuilder.CloseComponent();
+                    }));
+                    colBuilder.CloseComponent();
+                }));
+                rowBuilder.CloseComponent();
+            }));
+            builder.CloseComponent();
+
+            builder.OpenComponent<RadzenColumn>(4);
+            builder.AddAttribute(5, "SizeMD", (int?)6);
+            builder.AddAttribute(6, "Style", "align-content:center;");
+            builder.AddAttribute(7, "ChildContent", (RenderFragment)(buttonBuilder => {
+                buttonBuilder.OpenComponent<RadzenButton>(0);
+                buttonBuilder.AddAttribute(1, "Text", "New Quiz");
+                buttonBuilder.AddAttribute(2, "Icon", "add");
+                buttonBuilder.AddAttribute(3, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, newQuizClick));
+                buttonBuilder.CloseComponent();
+                buttonBuilder.OpenComponent<RadzenButton>(4);
+                buttonBuilder.AddAttribute(5, "Text", "Edit Quiz");
+                buttonBuilder.AddAttribute(6, "Icon", "edit");
+                buttonBuilder.AddAttribute(7, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, editQuizClick));
+                buttonBuilder.AddAttribute(8, "Visible", module.quiz_id > 0);
+                buttonBuilder.CloseComponent();
+            }));
+            builder.CloseComponent();
+        }
+
+        #endregion
+
+        private async Task RemoveModule(MouseEventArgs args, CourseModule module)
+        {
+            var module_list = new List<CourseModule>();
+            for (int i = 1; i <= modules.Count; i++)
+            {
+                if (module.index == i) {
+                    continue;
+                }
+                else {
+                    var listMod = modules[i-1];
+                    module_list.Add(listMod);
+                }
+            }
+
+            for (int i = 1; i <= module_list.Count; i++) {
+                module_list[i-1].index = i;
+            }
+
+            modules = module_list;
+            StateHasChanged();
+        }
+
+        private async Task MoveModuleUp(MouseEventArgs args, CourseModule module)
+        {
+            var module_list = new List<CourseModule>();
+
+            if (module.index == 1) {
+                return;
+            }
+
+            if (module.index == 2) {
+                module_list.Add(module);
+                module_list.Add(modules[module.index-2]);
+                for (int i = module.index + 1; i <= modules.Count; i++) {
+                    module_list.Add(modules[i-1]);
+                }
+            } else {
+                for (int i = 1; i <= modules.Count; i++)
+                {
+                    if (module.index == i) {
+                        var newIndexAdd = 1;
+                        var prevMod = modules[module.index-2];
+                        prevMod.index = module.index;
+                        module_list.Add(prevMod);
+                        module.index = module.index-1;
+                        module_list.Add(module);
+                        module.index = module.index + newIndexAdd;
+                    }
+                    else if(module.index-1 == i) {
+                        continue;
+                    }
+                    else {
+                        var listMod = modules[i-1];
+                        module_list.Add(listMod);
+                    }
+                }
+            }    
+            modules = module_list;
+            StateHasChanged();
+        }
+
+        private async Task MoveModuleDown(MouseEventArgs args, CourseModule module)
+        {
+            var module_list = new List<CourseModule>();
+
+            if (module.index == modules.Count) {
+                return;
+            }
+
+            if (module.index == 1) {
+                module_list.Add(modules[module.index+1-1]);
+                module_list.Add(module);
+                for (int i = module.index + 2; i <= modules.Count; i++) {
+                    module_list.Add(modules[i-1]);
+                }
+            } else {
+                for (int i = 1; i <= modules.Count; i++)
+                {
+                    if (module.index == i) {
+                        var newIndexAdd = 1;
+                        var nextMod = modules[module.index+1-1];
+                        nextMod.index = module.index;
+                        module_list.Add(nextMod);
+                        module.index = module.index+1;
+                        module_list.Add(module);
+                        module.index = module.index - newIndexAdd;
+                    }
+                    else if(module.index+1 == i) {
+                        continue;
+                    }
+                    else {
+                        var listMod = modules[i-1];
+                        module_list.Add(listMod);
+                    }
+                }
+            }
+            modules = module_list;
+            StateHasChanged();
+        }
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+
+namespace MELLETIX.Server.Models.melletix
+{
+    [Table("instruction_types", Schema = "dbo")]
+    public partial class InstructionType
+    {
+        [Key]
+        [DatabaseGenerated(DatabaseGeneratedOption.Identity)]
+        public int id { get; set; }
+        [Column(TypeName = "datetime2")]
+        [Required]
+        public DateTime created { get; set; }
+        [Column(TypeName = "datetime2")]
+        [Required]
+        public DateTime modified { get; set; }
+        [Required]
+        public string created_by { get; set; }
+        [Required]
+        public string modified_by { get; set; }
+        public string? name { get; set; }
+        public string? notes { get; set; }
+        public int? tenant_id { get; set; }
+        public Tenant? Tenant { get; set; }
+
+        public ICollection<Course> Courses { get; set; }
+    }
+}

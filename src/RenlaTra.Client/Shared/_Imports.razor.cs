@@ -1,0 +1,6 @@
+namespace MELLETIX.Client
+{
+    public partial class _Imports
+    {
+    }
+}

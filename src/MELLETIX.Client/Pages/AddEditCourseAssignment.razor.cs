@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using MELLETIX.Client.Shared;
-using MELLETIX.DataTransfer.Course;
 using MELLETIX.Server.Models;
 using MELLETIX.Server.Models.melletix;
 using Microsoft.AspNetCore.Authorization;

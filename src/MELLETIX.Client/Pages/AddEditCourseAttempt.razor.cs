@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
-using Microsoft.Kiota.Abstractions;
 using Radzen;
 using Radzen.Blazor;
 using System;

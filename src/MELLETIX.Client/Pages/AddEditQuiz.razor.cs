@@ -1,5 +1,4 @@
 using Azure.Storage.Blobs;
-using MELLETIX.Server.Services;
 using MELLETIX.Server.Models;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

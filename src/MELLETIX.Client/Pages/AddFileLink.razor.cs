@@ -1,5 +1,3 @@
-using MELLETIX.Client.Shared.Modals;
-using MELLETIX.Server.Authorization;
 using MELLETIX.Server.Models.melletix;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;

@@ -1,9 +1,9 @@
-using MELLETIX.Server.Contexts;
 using MELLETIX.Server.Models.melletix;
 using MELLETIX.Server.Models.CustomModels;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Forms;
 using Radzen;
+using Group = MELLETIX.Server.Models.melletix.Group;
 
 namespace MELLETIX.Client.Pages;
 

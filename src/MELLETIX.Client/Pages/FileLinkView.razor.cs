@@ -1,5 +1,4 @@
 using MELLETIX.Server.Models.melletix;
-using MELLETIX.Server.Services.QueryModels;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
@@ -63,7 +62,7 @@ namespace MELLETIX.Client.Pages
 
         protected override async Task OnInitializedAsync()
         {
-            var result = await melletixService.GetFileLinkById(filelinkid: filelinkid);
+            var result = await melletixService.GetFileLinkById(id: filelinkid);
 
             if (result != null)
             {

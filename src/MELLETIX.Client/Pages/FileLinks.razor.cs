@@ -1,5 +1,4 @@
 using MELLETIX.Server.Models.melletix;
-using MELLETIX.Server.Services.QueryModels;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;

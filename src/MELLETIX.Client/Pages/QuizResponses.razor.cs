@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Components;
 using Microsoft.JSInterop;
 using Radzen.Blazor;
 using Radzen;
-using MELLETIX.Shared;
 
 namespace MELLETIX.Client.Pages
 {
@@ -90,7 +89,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var result = await melletixService.GetVQuizAttemptScores(filter: $@"tenant_id eq {currentUser.selectedTenantId} and {(quizid > 0 ? $"quiz_id eq {quizid}" : "true")}", orderby: $"{args.OrderBy}", expand: null, top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null, select: null, search: null);
+                    var result = await melletixService.GetVQuizAttemptScores(filter: $@"tenant_id eq {currentUser.selectedTenantId} and {(quizid > 0 ? $"quiz_id eq {quizid}" : "true")}", orderby: $"{args.OrderBy}", expand: null, top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null, select: null);
                     quizAttemptsView = result.Value.AsODataEnumerable();
                     attemptcount = result.Count;
                 }

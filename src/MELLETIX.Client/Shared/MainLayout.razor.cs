@@ -215,7 +215,7 @@ namespace MELLETIX.Client.Shared
                             tenants.AddComponentParameter(119, "ValueProperty", "tenant_id");
                             tenants.AddComponentParameter(120, "TextProperty", "Tenant.name");
                             tenants.AddComponentParameter(121, "Visible", currentUser != null && currentUser.selectedTenantId > 0);
-                            tenants.AddComponentParameter(122, "Value", currentUser?.selectedTenantId);
+                            tenants.AddComponentParameter(122, "Value", currentUser?.selectedTenantId ?? 0);
                             tenants.AddComponentParameter(123, "Change", EventCallback.Factory.Create<object>(this, args => switchTenant((int)args)));
                             tenants.CloseComponent();
                         }));

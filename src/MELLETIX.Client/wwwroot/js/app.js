@@ -1,0 +1,22 @@
+// JS helpers the pages call through IJSRuntime
+window.triggerFileDownload = (fileName, url) => {
+    const anchor = document.createElement('a');
+    anchor.href = url;
+    anchor.download = fileName ?? '';
+    anchor.target = '_blank';
+    anchor.click();
+    anchor.remove();
+};
+
+window.downloadFileFromStream = async (fileName, contentStreamReference) => {
+    const arrayBuffer = await contentStreamReference.arrayBuffer();
+    const url = URL.createObjectURL(new Blob([arrayBuffer]));
+    window.triggerFileDownload(fileName, url);
+    URL.revokeObjectURL(url);
+};
+
+window.DownloadFileBase64 = (contentType, base64, fileName) => {
+    window.triggerFileDownload(fileName, `data:${contentType};base64,${base64}`);
+};
+
+window.ToTop = () => window.scrollTo(0, 0);

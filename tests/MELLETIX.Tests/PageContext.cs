@@ -1,0 +1,49 @@
+extern alias client;
+using Bunit;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Logging.Abstractions;
+using Radzen;
+using client::MELLETIX.Client;
+using client::MELLETIX.Server.Models.melletix;
+
+namespace MELLETIX.Tests;
+
+// A bUnit context that renders the client's pages with the services Program.cs registers,
+// the data service talking to the test server as the given user.
+public class PageContext : BunitContext
+{
+    static PageContext()
+    {
+        DefaultWaitTimeout = TimeSpan.FromSeconds(15);
+    }
+
+    public PageContext(MelletixFactory factory, string email)
+    {
+        JSInterop.Mode = JSRuntimeMode.Loose;
+        Services.AddRadzenComponents();
+        Services.AddSingleton(factory.ServiceFor(email));
+        Services.AddSingleton<GlobalsService>();
+        Services.AddSingleton<FlowService>();
+        Services.AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
+        Services.AddSingleton(typeof(ILogger<>), typeof(NullLogger<>));
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "client.appsettings.json")).Build());
+    }
+
+    // clicks the element the page shows now, again after a re-render of the page's own loads
+    public static void Click<T>(IRenderedComponent<T> page, string selector, Func<AngleSharp.Dom.IElement, bool> which) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        page.WaitForAssertion(() => page.FindAll(selector).Single(which).Click());
+    }
+
+    // renders a page as the layout does: with the signed-in user cascaded
+    public IRenderedComponent<T> RenderFor<T>(User currentUser, Action<ComponentParameterCollectionBuilder<T>> parameters = null) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        return Render<T>(builder =>
+        {
+            builder.AddCascadingValue(currentUser);
+            parameters?.Invoke(builder);
+        });
+    }
+}

@@ -16,6 +16,7 @@ builder.Services.AddScoped<melletixService>();
 builder.Services.AddScoped<MSGraphService>();
 builder.Services.AddScoped<GlobalsService>();
 builder.Services.AddScoped<FlowService>();
+builder.Services.AddScoped<AutomationService>();
 builder.Services.AddOidcAuthentication(options => builder.Configuration.Bind("AzureAdB2C", options.ProviderOptions));
 
 await builder.Build().RunAsync();

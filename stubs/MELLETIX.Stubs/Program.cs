@@ -8,5 +8,6 @@ var app = builder.Build();
 app.UseCors();
 
 SignIn.Map(app.MapGroup("/b2c"), app.Configuration);
+Flows.Map(app.MapGroup("/flows"));
 
 app.Run();

@@ -41,6 +41,9 @@ namespace MELLETIX.Client.Pages
         public FlowService FlowService { get; set; }
 
         [Inject]
+        protected IConfiguration Configuration { get; set; }
+
+        [Inject]
         protected Microsoft.Extensions.Logging.ILogger<MELLETIX.Client.Pages.AddCourseAssignment> Logger { get; set; }
 
         [CascadingParameter]
@@ -203,7 +206,7 @@ namespace MELLETIX.Client.Pages
 
                         await _uploadComp.Upload();
 
-                        await FlowService.RunFlow("https://prod-125.westus.logic.azure.com:443/workflows/<workflow-id>/triggers/manual/paths/invoke?api-version=2016-06-01&sp=%2Ftriggers%2Fmanual%2Frun&sv=1.0&sig=<signature>", assignment.id, user.email, user.full_name);
+                        await FlowService.RunFlow(Configuration["Flows:CourseAssignment"], assignment.id, user.email, user.full_name);
                     }
                 }
 

@@ -1,5 +1,4 @@
 using MELLETIX.Server.Models.melletix;
-using MELLETIX.Server.Services;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Forms;
@@ -7,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using Radzen;
 using Radzen.Blazor;
-using RestSharp;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.IO;
@@ -17,7 +15,6 @@ using System.Linq.Expressions;
 namespace MELLETIX.Client.Pages
 {
     [Microsoft.AspNetCore.Authorization.Authorize]
-    [Route("/addedit-course")]
     public partial class AddEditCourse : ComponentBase
     {
         protected int moduleUploadingIndex = -1;
@@ -67,12 +64,12 @@ namespace MELLETIX.Client.Pages
                     }));
                     __builder.CloseComponent();
                     __builder.OpenComponent<RadzenRow>(578);
-                    __builder.AddAttribute(579, "ChildContent", (RenderFragment)(uploadBuilder => BuildModuleUploadRow(uploadBuilder, module)));
+                    __builder.AddAttribute(579, "ChildContent", (RenderFragment)(uploadBuilder => BuildModuleMediaRow(uploadBuilder, module, f => b => b.AddContent(0, ((FileLink)f).type))));
                     __builder.CloseComponent();
                     break;
                 case CourseModule.ModuleType.Quiz:
                     __builder.OpenComponent<RadzenRow>(639);
-                    __builder.AddAttribute(640, "ChildContent", (RenderFragment)(quizBuilder => BuildModuleQuizRow(quizBuilder, module)));
+                    __builder.AddAttribute(640, "ChildContent", (RenderFragment)(quizBuilder => BuildModuleQuizRow(quizBuilder, module, b => b.AddContent(0, "Quiz:"), a => UploadNewQuiz(a, module), a => EditQuiz(a, module))));
                     __builder.CloseComponent();
                     break;
             }
@@ -119,15 +116,15 @@ namespace MELLETIX.Client.Pages
             {
                 buttonBuilder.OpenComponent<RadzenButton>(545);
                 buttonBuilder.AddAttribute(546, "Icon", "arrow_drop_up");
-                buttonBuilder.AddAttribute(547, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => MoveModuleUp(module)));
+                buttonBuilder.AddAttribute(547, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => MoveModuleUp(args, module)));
                 buttonBuilder.CloseComponent();
                 buttonBuilder.OpenComponent<RadzenButton>(549);
                 buttonBuilder.AddAttribute(550, "Icon", "delete");
-                buttonBuilder.AddAttribute(551, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => DeleteModule(module)));
+                buttonBuilder.AddAttribute(551, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => RemoveModule(args, module)));
                 buttonBuilder.CloseComponent();
                 buttonBuilder.OpenComponent<RadzenButton>(553);
                 buttonBuilder.AddAttribute(554, "Icon", "arrow_drop_down");
-                buttonBuilder.AddAttribute(555, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => MoveModuleDown(module)));
+                buttonBuilder.AddAttribute(555, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => MoveModuleDown(args, module)));
                 buttonBuilder.CloseComponent();
             }));
             __builder.CloseComponent();

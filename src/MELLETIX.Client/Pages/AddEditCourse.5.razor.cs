@@ -5,7 +5,6 @@ using System.Net.Http.Json;
 using Radzen.Blazor;
 using System.Security.Cryptography;
 using Radzen;
-using MELLETIX.Shared;
 using System.Text.Json;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
@@ -15,55 +14,10 @@ using Microsoft.AspNetCore.Components.Web;
 namespace MELLETIX.Client.Pages
 {
     [Authorize]
-    [Route("/addedit-course")]
     public partial class AddEditCourse : ComponentBase
     {
         #region Files
 
-        private async Task UploadChange(UploadChangeEventArgs args, CourseModule module)
-        {
-            uploadingFile = true;
-            moduleUploadingIndex = module.index;
-            if (args.Files.First() == null) {
-                return;
-            } else {
-                // call upload endpoint
-                MultipartFormDataContent content = new MultipartFormDataContent();
-                content.Add(new StreamContent(args.Files.First().OpenReadStream()), name: "content", fileName: args.Files.First().Name + $"( {DateTime.Now} )");
-                HttpResponseMessage response = await http.PostAsync($"api/com.lanvitor.fileupload/multiple?course_id={module.course_id}&media_type={module.type}&content_type={args.Files.First().ContentType}&save=1", content);
-
-                if (response.IsSuccessStatusCode)
-                {
-                    // grab response and get fileLink
-                    var resp = await response.Content.ReadFromJsonAsync<FileUploadResponse>();
-                    fileLinksForFileLinkId.Add(resp.file);
-                    module.FileLink = resp.file;
-                    module.file_link_id = resp.file.id;
-                } else {
-                    Console.WriteLine("File upload error");
-                }
-
-                _uploadComp.Reset();
-                moduleUploadingIndex = -1;
-                uploadingFile = false;
-            }
-        }
-
-        private async Task moduleFileSelected(object args, CourseModule module)
-        {
-            if (args != null) {
-                try
-                {
-                    var fileLink = (FileLink)args;
-                    module.file_link_id = fileLink?.id;
-                    module.FileLink = fileLink;
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("Error passing along FileLink to parent object: " + e.Message);
-                }
-            }
-        }
 
         #endregion
 
@@ -204,105 +158,5 @@ namespace MELLETIX.Client.Pages
         }
 
         #endregion
-
-        private async Task RemoveModule(MouseEventArgs args, CourseModule module)
-        {
-            var module_list = new List<CourseModule>();
-            for (int i = 1; i <= modules.Count; i++)
-            {
-                if (module.index == i) {
-                    continue;
-                }
-                else {
-                    var listMod = modules[i-1];
-                    module_list.Add(listMod);
-                }
-            }
-
-            for (int i = 1; i <= module_list.Count; i++) {
-                module_list[i-1].index = i;
-            }
-
-            modules = module_list;
-            StateHasChanged();
-        }
-
-        private async Task MoveModuleUp(MouseEventArgs args, CourseModule module)
-        {
-            var module_list = new List<CourseModule>();
-
-            if (module.index == 1) {
-                return;
-            }
-
-            if (module.index == 2) {
-                module_list.Add(module);
-                module_list.Add(modules[module.index-2]);
-                for (int i = module.index + 1; i <= modules.Count; i++) {
-                    module_list.Add(modules[i-1]);
-                }
-            } else {
-                for (int i = 1; i <= modules.Count; i++)
-                {
-                    if (module.index == i) {
-                        var newIndexAdd = 1;
-                        var prevMod = modules[module.index-2];
-                        prevMod.index = module.index;
-                        module_list.Add(prevMod);
-                        module.index = module.index-1;
-                        module_list.Add(module);
-                        module.index = module.index + newIndexAdd;
-                    }
-                    else if(module.index-1 == i) {
-                        continue;
-                    }
-                    else {
-                        var listMod = modules[i-1];
-                        module_list.Add(listMod);
-                    }
-                }
-            }    
-            modules = module_list;
-            StateHasChanged();
-        }
-
-        private async Task MoveModuleDown(MouseEventArgs args, CourseModule module)
-        {
-            var module_list = new List<CourseModule>();
-
-            if (module.index == modules.Count) {
-                return;
-            }
-
-            if (module.index == 1) {
-                module_list.Add(modules[module.index+1-1]);
-                module_list.Add(module);
-                for (int i = module.index + 2; i <= modules.Count; i++) {
-                    module_list.Add(modules[i-1]);
-                }
-            } else {
-                for (int i = 1; i <= modules.Count; i++)
-                {
-                    if (module.index == i) {
-                        var newIndexAdd = 1;
-                        var nextMod = modules[module.index+1-1];
-                        nextMod.index = module.index;
-                        module_list.Add(nextMod);
-                        module.index = module.index+1;
-                        module_list.Add(module);
-                        module.index = module.index - newIndexAdd;
-                    }
-                    else if(module.index+1 == i) {
-                        continue;
-                    }
-                    else {
-                        var listMod = modules[i-1];
-                        module_list.Add(listMod);
-                    }
-                }
-            }
-            modules = module_list;
-            StateHasChanged();
-        }
     }
 }

@@ -18,7 +18,6 @@ using MELLETIX.Server.Models.melletix;
 namespace MELLETIX.Client.Pages
 {
     [Authorize]
-    [Route("/addedit-course")]
     public partial class AddEditCourse
     {
         protected bool errorVisible;
@@ -67,6 +66,7 @@ namespace MELLETIX.Client.Pages
 
         protected override async Task OnInitializedAsync()
         {
+            courseid ??= EditCourseId;
             dataLoaded = false;
             course = new Server.Models.melletix.Course();
 
@@ -381,7 +381,7 @@ namespace MELLETIX.Client.Pages
             foreach (var file in args.Files)
             {
                 //Azure implementation
-                var fileUrl = await melletixService.RequestFileUpload(sasable_id: course.id, filename_display: $"{file.Name}", tenant_id: currentUser.selectedTenantId);
+                var fileUrl = await melletixService.RequestFileUpload(courseId: course.id, filename: $"{file.Name}", tenantId: currentUser.selectedTenantId);
 
                 //create blob and upload to azure.
                 BlobClient blobClient = new BlobClient(new Uri(fileUrl.SasUri));

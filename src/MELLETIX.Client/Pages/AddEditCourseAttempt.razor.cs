@@ -89,7 +89,7 @@ namespace MELLETIX.Client.Pages
 
                     if (module.quiz_id != null)
                     {
-                        QuizAttempt quizAttempt = new()
+                        MELLETIX.Server.Models.melletix.QuizAttempt quizAttempt = new()
                         {
                             quiz_id = module.quiz_id.Value,
                             Quiz = module.Quiz,
@@ -177,7 +177,7 @@ namespace MELLETIX.Client.Pages
                         {
                             bool isQuizPassed = false;
                             // submit quiz attempt if quiz attached
-                            QuizAttempt quizAttempt = new QuizAttempt()
+                            MELLETIX.Server.Models.melletix.QuizAttempt quizAttempt = new MELLETIX.Server.Models.melletix.QuizAttempt()
                             {
                                 quiz_id = courseModuleCompletion.CourseModule.quiz_id.Value,
                                 user_id = currentUser.id,
@@ -266,7 +266,7 @@ namespace MELLETIX.Client.Pages
 
         protected bool submittingData = false;
         
-        protected async Task<bool> IsAnswerCorrect(QuizAttemptResponse response, QuizAttempt quizAttempt)
+        protected async Task<bool> IsAnswerCorrect(QuizAttemptResponse response, MELLETIX.Server.Models.melletix.QuizAttempt quizAttempt)
         {
             var question = quizAttempt.Quiz.QuizQuestions.Where(x =>  x.id == response.quiz_question_id).First();
 
@@ -287,7 +287,7 @@ namespace MELLETIX.Client.Pages
             return answers.SequenceEqual(attempts);
         }
 
-        protected void ChoiceChangeMulti(IEnumerable<QuizQuestionOption> args, QuizQuestion question, QuizAttempt quizAttempt)
+        protected void ChoiceChangeMulti(IEnumerable<QuizQuestionOption> args, QuizQuestion question, MELLETIX.Server.Models.melletix.QuizAttempt quizAttempt)
         {
             foreach (QuizAttemptResponse remove in quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).ToList())
             {
@@ -300,7 +300,7 @@ namespace MELLETIX.Client.Pages
             }
         }
 
-        protected void ChoiceChangeSingle(QuizQuestionOption args, QuizQuestion question, QuizAttempt quizAttempt)
+        protected void ChoiceChangeSingle(QuizQuestionOption args, QuizQuestion question, MELLETIX.Server.Models.melletix.QuizAttempt quizAttempt)
         {
             foreach (QuizAttemptResponse remove in quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).ToList())
             {

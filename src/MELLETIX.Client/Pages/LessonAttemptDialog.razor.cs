@@ -218,7 +218,7 @@ namespace MELLETIX.Client.Pages
             {
                 return;
             }
-            QuizAttempt attempt = new()
+            MELLETIX.Server.Models.melletix.QuizAttempt attempt = new()
             {
                 tenant_id = currentModule.tenant_id,
                 quiz_id = currentModule.quiz_id,

@@ -19,7 +19,6 @@ namespace MELLETIX.Client.Pages
     #nullable disable
     #nullable restore
     #line 2 "Pages/QuizAttempt.razor"
-    using MELLETIX.Client.Models;
 
     #line default
     #line hidden

@@ -719,6 +719,90 @@ namespace MELLETIX.Client
 
             return await httpClient.SendAsync(httpRequestMessage2);
         }
+        public async System.Threading.Tasks.Task<HttpResponseMessage> ExportInstructionTypesToExcel(Radzen.Query query = null, string fileName = null)
+        {
+            var uri = query != null ? query.ToUrl($"export/melletix/instructiontypes/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/instructiontypes/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+            var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+
+        public async System.Threading.Tasks.Task<HttpResponseMessage> ExportInstructionTypesToCSV(Radzen.Query query = null, string fileName = null)
+        {
+            var uri = query != null ? query.ToUrl($"export/melletix/instructiontypes/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/instructiontypes/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+            var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+
+        public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteInstructionType(int id = 0)
+        {
+            var uri = new Uri(baseUri, $"InstructionTypes({id})");
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+        public async System.Threading.Tasks.Task<HttpResponseMessage> ExportProvidersToExcel(Radzen.Query query = null, string fileName = null)
+        {
+            var uri = query != null ? query.ToUrl($"export/melletix/providers/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/providers/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+            var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+
+        public async System.Threading.Tasks.Task<HttpResponseMessage> ExportProvidersToCSV(Radzen.Query query = null, string fileName = null)
+        {
+            var uri = query != null ? query.ToUrl($"export/melletix/providers/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/providers/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+            var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+
+        public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteProvider(int id = 0)
+        {
+            var uri = new Uri(baseUri, $"Providers({id})");
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+        public async System.Threading.Tasks.Task<HttpResponseMessage> ExportStatusesToExcel(Radzen.Query query = null, string fileName = null)
+        {
+            var uri = query != null ? query.ToUrl($"export/melletix/statuses/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/statuses/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+            var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+
+        public async System.Threading.Tasks.Task<HttpResponseMessage> ExportStatusesToCSV(Radzen.Query query = null, string fileName = null)
+        {
+            var uri = query != null ? query.ToUrl($"export/melletix/statuses/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/statuses/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+            var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
+
+        public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteStatus(int id = 0)
+        {
+            var uri = new Uri(baseUri, $"Statuses({id})");
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
         // the upserts post the whole object graph; a back reference (such as a group assignment's User) is left out
         private static readonly JsonSerializerOptions graphOptions = new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.IgnoreCycles };
 

@@ -21,7 +21,11 @@ builder.Services.AddControllers()
         .AddRouteComponents("odata/melletix", oDataBuilder.GetEdmModel(), services => services.AddSingleton<ODataUriResolver>(new StringAsEnumResolver { EnableCaseInsensitive = true })));
 
 builder.Services.AddAuthentication(JwtBearerDefaults.AuthenticationScheme)
-    .AddJwtBearer(options => builder.Configuration.Bind("AzureAdB2C", options));
+    .AddJwtBearer(options =>
+    {
+        builder.Configuration.Bind("AzureAdB2C", options);
+        options.MapInboundClaims = false;
+    });
 builder.Services.AddAuthorization();
 
 var app = builder.Build();

@@ -42,6 +42,7 @@ namespace MELLETIX.Client.Pages
         public melletixService melletixService { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int id { get; set; }
 
         [CascadingParameter]

@@ -37,6 +37,7 @@ namespace MELLETIX.Client.Pages
         [CascadingParameter]
         public MELLETIX.Server.Models.melletix.User currentUser { get; set; }
         [Parameter]
+        [SupplyParameterFromQuery]
         public int id { get; set; }
         protected bool submittingData = false;
         protected bool errorVisible;

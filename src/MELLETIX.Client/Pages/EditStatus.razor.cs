@@ -40,6 +40,7 @@ namespace MELLETIX.Client.Pages
     [Inject]
     public melletixService melletixService { get; set; }
     [Parameter]
+    [SupplyParameterFromQuery]
     public int id { get; set; }
     protected Status status;
     protected bool errorVisible;

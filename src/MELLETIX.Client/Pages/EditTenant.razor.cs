@@ -37,6 +37,7 @@ namespace MELLETIX.Client.Pages
         public melletixService melletixService { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int id { get; set; }
 
         protected override async System.Threading.Tasks.Task OnInitializedAsync()

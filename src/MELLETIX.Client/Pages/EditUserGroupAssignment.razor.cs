@@ -39,6 +39,7 @@ namespace MELLETIX.Client.Pages
         public melletixService melletixService { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int id { get; set; }
 
         protected bool submittingData = false;

@@ -124,7 +124,7 @@ namespace MELLETIX.Client.Pages
         protected async Task EditRow(DataGridRowMouseEventArgs<UserTenantAssignment> args)
         {
             await DialogService.OpenAsync<AddEditUser>("Edit User",
-                new Dictionary<string, object> { { "userid", args.Data.id } },
+                new Dictionary<string, object> { { "tenantassignmentid", args.Data.id } },
                 new DialogOptions() { Width = $"{globals.dialogueWidth}" });
 
             await grid0.Reload();

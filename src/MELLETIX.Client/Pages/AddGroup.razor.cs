@@ -91,6 +91,7 @@ namespace MELLETIX.Client.Pages
 
                 if (createdGroup != null)
                 {
+                    group.id = createdGroup.id;
                     foreach(GroupDefaultAssignment defaultItem in group.GroupDefaultAssignments)
                     {
                         defaultItem.group_id = createdGroup.id;

@@ -292,11 +292,11 @@ namespace MELLETIX.Client.Pages
                             columns.AddComponentParameter(110, "Title", "Target Value");
                             columns.CloseComponent();
                             columns.OpenComponent<RadzenDataGridColumn<MELLETIX.Server.Models.melletix.AutomationRule>>(112);
-                            columns.AddComponentParameter(113, "Property", "Group.notes");
+                            columns.AddComponentParameter(113, "Property", "Group.name");
                             columns.AddComponentParameter(114, "Title", "Group");
                             columns.CloseComponent();
                             columns.OpenComponent<RadzenDataGridColumn<MELLETIX.Server.Models.melletix.AutomationRule>>(116);
-                            columns.AddComponentParameter(117, "Property", "Tenant.notes");
+                            columns.AddComponentParameter(117, "Property", "Tenant.name");
                             columns.AddComponentParameter(118, "Title", "Tenant");
                             columns.CloseComponent();
                             columns.OpenComponent<RadzenDataGridColumn<MELLETIX.Server.Models.melletix.AutomationRule>>(120);

@@ -114,6 +114,7 @@ namespace MELLETIX.Client.Pages
             if (args == null || args.Value == "0")
             {
                 await DialogService.OpenAsync<AddUser>($"Add New User", null, new DialogOptions() { Width = $"{globals.dialogueWidth}" });
+                await grid0.Reload();
             }
 
             if (args != null && args.Value == "1")

@@ -18,6 +18,9 @@ namespace MELLETIX.Client.Shared
 
         protected bool hasBeenCalled = false;
 
+        // pages read the signed-in user as they start: they are shown once it is known
+        protected bool userKnown = false;
+
         [Inject]
         protected IJSRuntime JSRuntime { get; set; }
 
@@ -107,6 +110,7 @@ namespace MELLETIX.Client.Shared
                 this.currentUserCache = this.currentUser;
 
             }
+            userKnown = true;
         }
 
         protected async Task switchTenant(int tenantId)
@@ -274,7 +278,10 @@ namespace MELLETIX.Client.Shared
                         column.AddComponentParameter(211, "Value", currentUser);
                         column.AddComponentParameter(212, "ChildContent", (RenderFragment)(page =>
                         {
-                            page.AddContent(213, Body);
+                            if (userKnown)
+                            {
+                                page.AddContent(213, Body);
+                            }
                         }));
                         column.CloseComponent();
                     }));

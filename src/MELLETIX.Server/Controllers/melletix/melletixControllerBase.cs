@@ -67,6 +67,11 @@ namespace MELLETIX.Server.Controllers.melletix
             {
                 return NotFound();
             }
+            // the rows that point at it are loaded, so that EF Core clears or removes them as each relationship says
+            foreach (var collection in context.Entry(item).Collections)
+            {
+                await collection.LoadAsync();
+            }
             context.Set<T>().Remove(item);
             await context.SaveChangesAsync();
             return NoContent();

@@ -9,5 +9,6 @@ app.UseCors();
 
 SignIn.Map(app.MapGroup("/b2c"), app.Configuration);
 Flows.Map(app.MapGroup("/flows"));
+MSGraph.Map(app.MapGroup("/msidentity"), app.MapGroup("/graph"), Path.Combine(app.Environment.ContentRootPath, "directory.json"));
 
 app.Run();

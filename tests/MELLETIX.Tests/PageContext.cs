@@ -24,6 +24,9 @@ public class PageContext : BunitContext
         JSInterop.Mode = JSRuntimeMode.Loose;
         Services.AddRadzenComponents();
         Services.AddSingleton(factory.ServiceFor(email));
+        Services.AddSingleton(factory.ClientFor(email));
+        Services.AddSingleton<MSGraphService>();
+        Services.AddSingleton<AutomationService>();
         Services.AddSingleton<GlobalsService>();
         Services.AddSingleton<FlowService>();
         Services.AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance);

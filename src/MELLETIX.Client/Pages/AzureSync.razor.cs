@@ -64,6 +64,9 @@ namespace MELLETIX.Client.Pages
         [Inject]
         public IConfiguration configuration { get; set; }
 
+        [Inject]
+        protected HttpClient http { get; set; }
+
         protected override async Task OnInitializedAsync()
         {
             try
@@ -73,9 +76,7 @@ namespace MELLETIX.Client.Pages
                 groups = result.Value.AsODataEnumerable();
                 if(code != null)
                 {
-                    var client = new HttpClient();
-                    var url = "https://localhost:5001/MSGraph/GetGroups";
-                    var pkResponse2 = await client.PostAsJsonAsync(url, code);
+                    var pkResponse2 = await http.PostAsJsonAsync($"MSGraph/GetGroups?redirect_uri={NavigationManager.BaseUri}azure-sync", code);
                     azgroupsresult = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(pkResponse2.Content.ReadAsStream());
                 }
             }
@@ -91,7 +92,7 @@ namespace MELLETIX.Client.Pages
         }
         protected async System.Threading.Tasks.Task SyncButtonClick(MouseEventArgs args)
         {
-            NavigationManager.NavigateTo(@"https://login.microsoftonline.com/organizations/oauth2/v2.0/authorize?client_id=00000000-0000-0000-0000-000000000000&scope=user.readbasic.all%20groupmember.read.all&response_type=code&redirect_uri=https://localhost:5001/Users&response_mode=query");
+            NavigationManager.NavigateTo($"{configuration["MSGraph:Authority"]}/oauth2/v2.0/authorize?client_id={configuration["MSGraph:ClientId"]}&scope=user.readbasic.all%20groupmember.read.all&response_type=code&redirect_uri={NavigationManager.BaseUri}azure-sync&response_mode=query");
 
             await OnInitializedAsync();
 

@@ -66,6 +66,9 @@ namespace MELLETIX.Client.Pages
     [Inject]
     public IConfiguration configuration { get; set; }
 
+    [Inject]
+    protected HttpClient http { get; set; }
+
     protected async System.Threading.Tasks.Task Search(ChangeEventArgs args)
     {
       search = $"{args.Value}";
@@ -104,18 +107,14 @@ namespace MELLETIX.Client.Pages
         try
         {
           var searchText = search.Replace("\\", "").Replace("\"", "");
+          if (code != null){
+            var response = await http.PostAsJsonAsync<String>($"MSGraph/GetGroups?redirect_uri={NavigationManager.BaseUri}groups", code);
+            var newGroups = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(response.Content.ReadAsStream());
+            NavigationManager.NavigateTo("groups", false, true);
+          }
           var result = await melletixService.GetGroups(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchText}"") or contains(modified_by,""{searchText}"") or contains(name,""{searchText}"") or contains(notes,""{searchText}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId}", orderby: $"{args.OrderBy}",top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
           groups = result.Value.AsODataEnumerable();
           count = result.Count;
-
-          if (code != null){
-            HttpClient client = new HttpClient();
-
-            var uri = "https://learning-portal.example/MSGraph/GetGroups";
-            
-            var response = await client.PostAsJsonAsync<String>(uri, code);
-            var newGroups = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(response.Content.ReadAsStream());
-          }
         }
         catch (System.Exception ex)
         {
@@ -139,7 +138,7 @@ namespace MELLETIX.Client.Pages
       }
       else if (args.Value == "1")
       {
-        NavigationManager.NavigateTo($"https://login.microsoftonline.com/organizations/oauth2/v2.0/authorize?client_id=YOUR_CLIENT_ID&scope=user.readbasic.all%20groupmember.read.all&response_type=code&redirect_uri=https://learning-portal.example/Users&response_mode=query");
+        NavigationManager.NavigateTo($"{configuration["MSGraph:Authority"]}/oauth2/v2.0/authorize?client_id={configuration["MSGraph:ClientId"]}&scope=user.readbasic.all%20groupmember.read.all&response_type=code&redirect_uri={NavigationManager.BaseUri}groups&response_mode=query");
       }
 
       await grid0.Reload();

@@ -118,7 +118,7 @@ namespace MELLETIX.Client.Pages
 
             if (args != null && args.Value == "1")
             {
-                NavigationManager.NavigateTo("https://login.microsoftonline.com/organizations/oauth2/v2.0/authorize?client_id=YOUR_CLIENT_ID&scope=user.readbasic.all%20groupmember.read.all&response_type=code&redirect_uri=https://portal.example/Users&response_mode=query", false, false);
+                NavigationManager.NavigateTo($"{configuration["MSGraph:Authority"]}/oauth2/v2.0/authorize?client_id={configuration["MSGraph:ClientId"]}&scope=user.readbasic.all%20groupmember.read.all&response_type=code&redirect_uri={NavigationManager.BaseUri}Users&response_mode=query", false, false);
             }
         }
         protected async Task EditRow(DataGridRowMouseEventArgs<UserTenantAssignment> args)

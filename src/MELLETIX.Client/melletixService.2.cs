@@ -180,14 +180,18 @@ namespace MELLETIX.Client
             }
         }
 
-        public async Task ExportVQuizAttemptScoresToExcel(Query query = null, string fileName = null)
+        public async Task<HttpResponseMessage> ExportVQuizAttemptScoresToExcel(Query query = null, string fileName = null)
         {
-          navigationManager.NavigateTo(query != null ? query.ToUrl($"export/melletix/vquizattemptscores/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')") : $"export/melletix/vquizattemptscores/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')", true);
+          var uri = query != null ? query.ToUrl($"export/melletix/vquizattemptscores/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')") : $"export/melletix/vquizattemptscores/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')";
+
+          return await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(navigationManager.BaseUri), uri)));
         }
 
-        public async Task ExportVQuizAttemptScoresToCSV(Query query = null, string fileName = null)
+        public async Task<HttpResponseMessage> ExportVQuizAttemptScoresToCSV(Query query = null, string fileName = null)
         {
-          navigationManager.NavigateTo(query != null ? query.ToUrl($"export/melletix/vquizattemptscores/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')") : $"export/melletix/vquizattemptscores/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')", true);
+          var uri = query != null ? query.ToUrl($"export/melletix/vquizattemptscores/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')") : $"export/melletix/vquizattemptscores/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : $"Export")}')";
+
+          return await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(navigationManager.BaseUri), uri)));
         }
 
         public async Task<ODataServiceResult<VQuizAttemptScore>> GetVQuizAttemptScores(Query query)

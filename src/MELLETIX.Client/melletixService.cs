@@ -69,14 +69,18 @@ namespace MELLETIX.Client
                 PropertyNameCaseInsensitive = true
             });
         }
-          public async Task ExportAutomationRulesToExcel(Radzen.Query query = null, string fileName = null)
+          public async Task<HttpResponseMessage> ExportAutomationRulesToExcel(Radzen.Query query = null, string fileName = null)
           {
-            navigationManager.NavigateTo(query != null ? query.ToUrl($"export/melletix/automationrules/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/automationrules/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')", true);
+            var uri = query != null ? query.ToUrl($"export/melletix/automationrules/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/automationrules/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+
+            return await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(navigationManager.BaseUri), uri)));
           }
 
-          public async Task ExportAutomationRulesToCSV(Radzen.Query query = null, string fileName = null)
+          public async Task<HttpResponseMessage> ExportAutomationRulesToCSV(Radzen.Query query = null, string fileName = null)
           {
-            navigationManager.NavigateTo(query != null ? query.ToUrl($"export/melletix/automationrules/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/automationrules/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')", true);
+            var uri = query != null ? query.ToUrl($"export/melletix/automationrules/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/automationrules/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
+
+            return await httpClient.SendAsync(new HttpRequestMessage(HttpMethod.Get, new Uri(new Uri(navigationManager.BaseUri), uri)));
           }
 
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.AutomationRule>> GetAutomationRules(Radzen.Query query)

@@ -125,11 +125,12 @@ namespace MELLETIX.Client.Pages
 
         protected async Task ExportClick(RadzenSplitButtonItem args)
         {
+            var response = new HttpResponseMessage();
             if (args?.Value == "csv")
             {
-                await melletixService.ExportAutomationRulesToCSV(new Query
+                response = await melletixService.ExportAutomationRulesToCSV(new Query
 { 
-    Filter = $@"{(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}", 
+    Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}", 
     OrderBy = $"{grid0.Query.OrderBy}", 
     Expand = "Group,Tenant",
     Select = string.Join(",", grid0.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? $"{c.Property} as {c.Property.Replace(".", "")}" : c.Property))
@@ -138,13 +139,18 @@ namespace MELLETIX.Client.Pages
 
             if (args == null || args.Value == "xlsx")
             {
-                await melletixService.ExportAutomationRulesToExcel(new Query
+                response = await melletixService.ExportAutomationRulesToExcel(new Query
 { 
-    Filter = $@"{(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}", 
+    Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}", 
     OrderBy = $"{grid0.Query.OrderBy}", 
     Expand = "Group,Tenant",
     Select = string.Join(",", grid0.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? $"{c.Property} as {c.Property.Replace(".", "")}" : c.Property))
 }, "AutomationRules");
+            }
+
+            if (response.IsSuccessStatusCode)
+            {
+                await JSRuntime.InvokeVoidAsync("downloadFileFromStream", $"AutomationRules.{args?.Value ?? "xlsx"}", new DotNetStreamReference(await response.Content.ReadAsStreamAsync()));
             }
         }
 

@@ -139,7 +139,7 @@ public partial class Courses
             {
                 response = await melletixService.ExportCoursesToCSV(new Query
                 {
-                    Filter = $@"{(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
+                    Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and active eq true and {(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
                     OrderBy = $"{grid0.Query.OrderBy}",
                     Expand = "Category,InstructionType,Provider,Status,Tenant",
                     Select = string.Join(",", grid0.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? c.Property + " as " + c.Property.Replace(".", "") : c.Property))
@@ -151,7 +151,7 @@ public partial class Courses
             {
                 response = await melletixService.ExportCoursesToExcel(new Query
                 {
-                    Filter = $@"{(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
+                    Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and active eq true and {(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
                     OrderBy = $"{grid0.Query.OrderBy}",
                     Expand = "Category,InstructionType,Provider,Status,Tenant",
                     Select = string.Join(",", grid0.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? c.Property + " as " + c.Property.Replace(".", "") : c.Property))

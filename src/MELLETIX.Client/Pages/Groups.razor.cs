@@ -186,7 +186,7 @@ namespace MELLETIX.Client.Pages
       {
         response = await melletixService.ExportGroupsToCSV(new Query
 {
-          Filter = $@"{(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
+          Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
           OrderBy = $"{grid0.Query.OrderBy}",
           Expand = "Tenant",
           Select = string.Join(",", grid0.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? c.Property + " as " + c.Property.Replace(".", "") : c.Property))
@@ -199,7 +199,7 @@ namespace MELLETIX.Client.Pages
       {
         response = await melletixService.ExportGroupsToExcel(new Query
 {
-          Filter = $@"{(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
+          Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(string.IsNullOrEmpty(grid0.Query.Filter) ? "true" : grid0.Query.Filter)}",
           OrderBy = $"{grid0.Query.OrderBy}",
           Expand = "Tenant",
           Select = string.Join(",", grid0.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? c.Property + " as " + c.Property.Replace(".", "") : c.Property))

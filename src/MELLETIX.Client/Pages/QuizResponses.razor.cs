@@ -114,11 +114,10 @@ namespace MELLETIX.Client.Pages
 
             if (args?.Value == "csv")
             {
-                response = await melletixService.ExportQuizzesToCSV(new Query
+                response = await melletixService.ExportVQuizAttemptScoresToCSV(new Query
 {
-    Filter = $@"{(string.IsNullOrEmpty(attemptgrid.Query.Filter) ? "true" : attemptgrid.Query.Filter)}",
+    Filter = $@"tenant_id eq {currentUser.selectedTenantId} and {(quizid > 0 ? $"quiz_id eq {quizid}" : "true")} and {(string.IsNullOrEmpty(attemptgrid.Query.Filter) ? "true" : attemptgrid.Query.Filter)}",
     OrderBy = $"{attemptgrid.Query.OrderBy}",
-    Expand = "Tenant, Course",
     Select = string.Join(",", attemptgrid.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? c.Property + " as " + c.Property.Replace(".", "") : c.Property))
 }, "Quizzes");
 
@@ -127,11 +126,10 @@ namespace MELLETIX.Client.Pages
 
             if (args == null || args.Value == "xlsx")
             {
-                response = await melletixService.ExportQuizzesToExcel(new Query
+                response = await melletixService.ExportVQuizAttemptScoresToExcel(new Query
 {
-    Filter = $@"{(string.IsNullOrEmpty(attemptgrid.Query.Filter) ? "true" : attemptgrid.Query.Filter)}",
+    Filter = $@"tenant_id eq {currentUser.selectedTenantId} and {(quizid > 0 ? $"quiz_id eq {quizid}" : "true")} and {(string.IsNullOrEmpty(attemptgrid.Query.Filter) ? "true" : attemptgrid.Query.Filter)}",
     OrderBy = $"{attemptgrid.Query.OrderBy}",
-    Expand = "Tenant, Course",
     Select = string.Join(",", attemptgrid.ColumnsCollection.Where(c => c.GetVisible() && !string.IsNullOrEmpty(c.Property)).Select(c => c.Property.Contains(".") ? c.Property + " as " + c.Property.Replace(".", "") : c.Property))
 }, "Quizzes");
 

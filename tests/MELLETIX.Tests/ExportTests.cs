@@ -38,7 +38,7 @@ public class ExportTests : IClassFixture<MelletixFactory>
     }
 
     [Fact]
-    public async Task CoursesExportToCSVAppliesTheGridFilterAndOrderAndQuotesValues()
+    public async Task CoursesExportToCSVAppliesThePagesFilterWithTheGridsLambdaAndQuotesValues()
     {
         var (service, tenant, _, course) = await Seeded("csv@example.com", "Lifting, heavy");
         await service.CreateCourse(new Course { name = "Ladders", category_id = course.category_id, tenant_id = tenant.id, created_by = "csv@example.com", modified_by = "csv@example.com" });
@@ -46,7 +46,7 @@ public class ExportTests : IClassFixture<MelletixFactory>
 
         var response = await service.ExportCoursesToCSV(new Query
         {
-            Filter = $"(tenant_id eq {tenant.id}) and active eq true and (contains(tolower(Category/name),'safe') and price eq 0)",
+            Filter = $"(tenant_id eq {tenant.id}) and active eq true and x => (((x.Category == null) ? null : x.Category.name) ?? \"\").ToLower().Contains(\"safe\") && x.price == 0",
             OrderBy = "name desc",
             Expand = "Category,InstructionType,Provider,Status,Tenant",
             Select = "name,Category.name as Categoryname"
@@ -67,13 +67,15 @@ public class ExportTests : IClassFixture<MelletixFactory>
 
         async Task<string[]> Ids(string set, string filter)
         {
-            var csv = await client.GetStringAsync($"export/melletix/{set}/csv(fileName='x')?$filter={Uri.EscapeDataString($"tenant_id eq {tenant.id} and ({filter})")}&$select=id");
+            var csv = await client.GetStringAsync($"export/melletix/{set}/csv(fileName='x')?$filter={Uri.EscapeDataString($"tenant_id eq {tenant.id} and {filter}")}&$select=id");
             return csv.TrimEnd().Split(Environment.NewLine).Skip(1).ToArray();
         }
 
         Assert.Equal([$"{open.id}", $"{closed.id}"], await Ids("courseassignments", $"id in ({open.id},{closed.id})"));
         Assert.Equal([$"{closed.id}"], await Ids("courseassignments", "date_completed ne null and date_completed lt 2024-06-01T00:00:00.000Z"));
         Assert.Equal([$"{open.id}"], await Ids("courseassignments", "contains(User/full_name,'Test') and not(passed eq true) and date_completed eq null"));
+        Assert.Equal([$"{closed.id}"], await Ids("courseassignments", "x => (x.date_completed == DateTime.SpecifyKind(DateTime.Parse(\"2024-05-01\", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind), DateTimeKind.Unspecified))"));
+        Assert.Equal([$"{open.id}"], await Ids("courseassignments", $"x => new [] {{ {open.id} }}.Contains(x.id) && ((x.User == null) ? null : x.User.full_name).ToLower().Contains(\"test\")"));
         Assert.Single(await Ids("usertenantassignments", "tenant_role eq 'Admin'"));
         Assert.Empty(await Ids("usertenantassignments", "tenant_role eq 'User'"));
 

@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Linq.Dynamic.Core;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using ClosedXML.Excel;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
@@ -87,27 +88,7 @@ namespace MELLETIX.Server.Controllers
             {
                 return null;
             }
-            var type = property.PropertyType.GetGenericArguments()[0];
-            var query = (IQueryable)GetType().GetMethod(nameof(Include), BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(type).Invoke(this, []);
-
-            var (model, services) = odataOptions.RouteComponents["odata/melletix"];
-            var entitySet = model.EntityContainer.FindEntitySet(property.Name);
-            var filter = $"{Request.Query["$filter"]}";
-            var orderBy = $"{Request.Query["$orderBy"]}";
-            var queryContext = new ODataQueryContext(model, type, new ODataPath(new EntitySetSegment(entitySet)));
-            var parser = new ODataQueryOptionParser(model, entitySet.EntityType, entitySet, new Dictionary<string, string> { ["$filter"] = filter, ["$orderby"] = orderBy })
-            {
-                Resolver = services.GetRequiredService<ODataUriResolver>()
-            };
-            var settings = new ODataQuerySettings { HandleNullPropagation = HandleNullPropagationOption.False };
-            if (!string.IsNullOrEmpty(filter))
-            {
-                query = new FilterQueryOption(filter, queryContext, parser).ApplyTo(query, settings);
-            }
-            if (!string.IsNullOrEmpty(orderBy))
-            {
-                query = new OrderByQueryOption(orderBy, queryContext, parser).ApplyTo(query, settings);
-            }
+            var query = (IQueryable)GetType().GetMethod(nameof(Filter), BindingFlags.NonPublic | BindingFlags.Instance).MakeGenericMethod(property.PropertyType.GetGenericArguments()[0]).Invoke(this, [property.Name]);
             if (int.TryParse(Request.Query["$skip"], out var skip))
             {
                 query = query.Skip(skip);
@@ -120,15 +101,39 @@ namespace MELLETIX.Server.Controllers
             return string.IsNullOrEmpty(select) ? query : query.Select($"new ({select})");
         }
 
-        // the set with each dotted $expand path included
-        protected IQueryable<T> Include<T>() where T : class
+        // the set with each dotted $expand path included, filtered and ordered. A page's $filter is OData
+        // ("(tenant_id eq 5) and date_completed eq null"), optionally followed by " and " and the grid's own
+        // filter, which Radzen writes as a C# lambda ("x => (x.name ?? \"\").Contains(\"a\")") and parses with its ExpressionParser.
+        protected IQueryable Filter<T>(string set) where T : class
         {
             IQueryable<T> query = context.Set<T>();
             foreach (var path in $"{Request.Query["$expand"]}".Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
             {
                 query = query.Include(path);
             }
-            return query;
+            var filter = $"{Request.Query["$filter"]}";
+            var lambda = Regex.Match(filter, @"\b\w+\s*=>");
+            if (lambda.Success)
+            {
+                query = query.Where(Radzen.ExpressionParser.ParsePredicate<T>(filter[lambda.Index..], null));
+                filter = Regex.Replace(filter[..lambda.Index], @"\s*\band\s*$", "");
+            }
+
+            var (model, services) = odataOptions.RouteComponents["odata/melletix"];
+            var entitySet = model.EntityContainer.FindEntitySet(set);
+            var orderBy = $"{Request.Query["$orderBy"]}";
+            var queryContext = new ODataQueryContext(model, typeof(T), new ODataPath(new EntitySetSegment(entitySet)));
+            var parser = new ODataQueryOptionParser(model, entitySet.EntityType, entitySet, new Dictionary<string, string> { ["$filter"] = filter, ["$orderby"] = orderBy })
+            {
+                Resolver = services.GetRequiredService<ODataUriResolver>()
+            };
+            var settings = new ODataQuerySettings { HandleNullPropagation = HandleNullPropagationOption.False };
+            IQueryable result = query;
+            if (!string.IsNullOrEmpty(filter))
+            {
+                result = new FilterQueryOption(filter, queryContext, parser).ApplyTo(result, settings);
+            }
+            return string.IsNullOrEmpty(orderBy) ? result : new OrderByQueryOption(orderBy, queryContext, parser).ApplyTo(result, settings);
         }
 
         // the columns of a row: its properties of simple types (navigations are left out)

@@ -1,7 +1,10 @@
 extern alias client;
 using System.Net;
+using System.Text;
+using Bunit;
 using ClosedXML.Excel;
 using Radzen;
+using client::MELLETIX.Client.Pages;
 using client::MELLETIX.Server.Models.melletix;
 
 namespace MELLETIX.Tests;
@@ -84,6 +87,30 @@ public class ExportTests : IClassFixture<MelletixFactory>
 
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("export/melletix/nosuchset/excel(fileName='x')")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await factory.ClientFor(null).GetAsync("export/melletix/courses/csv(fileName='x')")).StatusCode);
+    }
+
+    [Fact]
+    public async Task TheUsersReportExportsTheTenantsUsersAsCSV()
+    {
+        var (service, tenant, _, _) = await Seeded("report@example.com", "Reported");
+        var member = await Seed.User(service, "member@example.com", "Carl, Jr");
+        await service.CreateUserTenantAssignment(new UserTenantAssignment { tenant_id = tenant.id, user_id = member.id, tenant_role = UserTenantAssignment.Role.User, user_accepted = true });
+        var outsider = factory.ServiceFor("outsider@example.com");
+        await Seed.Tenant(outsider, await Seed.User(outsider, "outsider@example.com"), "Outside Co");
+        using var context = new PageContext(factory, "report@example.com");
+        var page = context.RenderFor<Reports>(await Seed.SignedIn(service, "report@example.com"));
+
+        PageContext.Click(page, "li.rz-dropdown-item", li => li.TextContent.Trim() == "Users");
+        page.WaitForAssertion(() => Assert.Contains("member@example.com", page.Markup));
+        PageContext.Click(page, "button", b => b.TextContent.Contains("Export"));
+
+        var download = context.JSInterop.Invocations["DownloadFileBase64"].Single();
+        var lines = Encoding.UTF8.GetString(Convert.FromBase64String((string)download.Arguments[1])).TrimEnd().Split(Environment.NewLine);
+        Assert.StartsWith("TOME_Users_", (string)download.Arguments[2]);
+        Assert.StartsWith("id,created,modified,created_by,modified_by,email,first_name,", lines[0]);
+        Assert.Equal(3, lines.Length);
+        Assert.Contains(lines, l => l.Contains(",report@example.com,Test,User,"));
+        Assert.Contains(lines, l => l.Contains(",member@example.com,\"Carl, Jr\",User,"));
     }
 
     // a signed-in admin of a tenant named after the user, with a course in category "Safety" and status "Active" that the user owns

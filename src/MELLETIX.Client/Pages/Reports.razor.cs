@@ -96,7 +96,7 @@ namespace MELLETIX.Client.Pages
                     switch (reportChoice)
                     { 
                         case "Users":
-                            var usersResult = await melletixService.GetUsers(filter: @$"({(search != null && search != string.Empty ? $@"contains(first_name,""{search}"") or contains(last_name,""{search}"") or contains(email,""{search}"") or contains(full_name,""{search}"")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
+                            var usersResult = await melletixService.GetUsers(filter: @$"(UserTenantAssignments/any(a: a/tenant_id eq {currentUser.selectedTenantId})) and ({(search != null && search != string.Empty ? $@"contains(first_name,""{search}"") or contains(last_name,""{search}"") or contains(email,""{search}"") or contains(full_name,""{search}"")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
                             items = usersResult.Value.AsODataEnumerable();
                             count = usersResult.Count;
                         break;
@@ -150,7 +150,7 @@ namespace MELLETIX.Client.Pages
                 for (int i = 0; i < Props.Length; i++)
                 {
                     var value = $"{firstItem.GetType().GetProperties()[i].GetValue(item)}".Trim();
-                    propValues.Add(value);
+                    propValues.Add(value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0 ? value : $"\"{value.Replace("\"", "\"\"")}\"");
                 }
                 sb.AppendLine(string.Join(",", propValues.ToArray()));
             }

@@ -19,7 +19,7 @@ public class PageContext : BunitContext
         DefaultWaitTimeout = TimeSpan.FromSeconds(15);
     }
 
-    public PageContext(MelletixFactory factory, string email)
+    public PageContext(MelletixFactory factory, string email, IDictionary<string, string> settings = null)
     {
         JSInterop.Mode = JSRuntimeMode.Loose;
         Services.AddRadzenComponents();
@@ -31,13 +31,19 @@ public class PageContext : BunitContext
         Services.AddSingleton<FlowService>();
         Services.AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
         Services.AddSingleton(typeof(ILogger<>), typeof(NullLogger<>));
-        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "client.appsettings.json")).Build());
+        Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "client.appsettings.json")).AddInMemoryCollection(settings).Build());
     }
 
     // clicks the element the page shows now, again after a re-render of the page's own loads
     public static void Click<T>(IRenderedComponent<T> page, string selector, Func<AngleSharp.Dom.IElement, bool> which) where T : Microsoft.AspNetCore.Components.IComponent
     {
         page.WaitForAssertion(() => page.FindAll(selector).Single(which).Click());
+    }
+
+    // double-clicks a grid row, as Click does
+    public static void DoubleClick<T>(IRenderedComponent<T> page, string text) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        page.WaitForAssertion(() => page.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains(text)).QuerySelector("td").DoubleClick());
     }
 
     // renders a page as the layout does: with the signed-in user cascaded

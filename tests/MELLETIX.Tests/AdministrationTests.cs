@@ -1,0 +1,149 @@
+extern alias client;
+using Bunit;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen.Blazor;
+using MELLETIX.Server.Data;
+using client::MELLETIX.Client.Pages;
+using client::MELLETIX.Server.Models.melletix;
+
+namespace MELLETIX.Tests;
+
+public class AdministrationTests : IClassFixture<MelletixFactory>
+{
+    private readonly MelletixFactory factory;
+
+    public AdministrationTests(MelletixFactory factory)
+    {
+        this.factory = factory;
+    }
+
+    // an Admin of a new tenant, as MainLayout loads them
+    private async Task<User> Admin(string email)
+    {
+        var service = factory.ServiceFor(email);
+        await Seed.Tenant(service, await Seed.User(service, email), email + " Co");
+        return await Seed.SignedIn(service, email);
+    }
+
+    private T Saved<T>(Func<melletixContext, T> read)
+    {
+        using var scope = factory.Services.CreateScope();
+        return read(scope.ServiceProvider.GetRequiredService<melletixContext>());
+    }
+
+    private static string Rows<T>(IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        return string.Join("|", page.FindAll("tr.rz-data-row").Select(r => string.Join(" ", r.QuerySelectorAll("td").Select(c => c.TextContent.Trim()).Where(t => t.Length > 0 && t != "delete"))));
+    }
+
+    [Fact]
+    public async Task StatusesAreListedSearchedAddedEditedAndDeleted()
+    {
+        var admin = await Admin("statuses@example.com");
+        var other = await Admin("otherstatuses@example.com");
+        await factory.ServiceFor("otherstatuses@example.com").CreateStatus(new Status { name = "Elsewhere", tenant_id = other.selectedTenantId, created_by = "x", modified_by = "x" });
+        using var context = new PageContext(factory, admin.email);
+        var dialogs = context.RenderFor<RadzenDialog>(admin);
+        var page = context.RenderFor<Statuses>(admin);
+
+        PageContext.Click(page, "button", b => b.TextContent.EndsWith("Add"));
+        dialogs.WaitForElement("form").Submit();
+        Assert.Contains("Name Required", dialogs.Markup);
+        dialogs.Find("input[name=name]").Change("Draft");
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("Draft", Rows(page)));
+        PageContext.Click(page, "button", b => b.TextContent.EndsWith("Add"));
+        dialogs.WaitForElement("input[name=name]").Change("Published");
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+        Assert.DoesNotContain("Elsewhere", Rows(page));
+
+        page.Find("input[placeholder='Search ...']").Input("Pub");
+        page.WaitForAssertion(() => Assert.Equal("Published", Rows(page)));
+        page.Find("input[placeholder='Search ...']").Input("");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+
+        PageContext.DoubleClick(page, "Draft");
+        dialogs.WaitForAssertion(() => Assert.Equal("Draft", dialogs.Find("input[name=name]").GetAttribute("value")));
+        dialogs.Find("input[name=name]").Change("Draft 2");
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("Draft 2", Rows(page)));
+
+        PageContext.Click(page, "tr.rz-data-row button", b => b.Closest("tr").TextContent.Contains("Published"));
+        PageContext.Click(dialogs, "button", b => b.TextContent.Contains("Ok"));
+        page.WaitForAssertion(() => Assert.Equal("Draft 2", Rows(page)));
+    }
+
+    [Fact]
+    public async Task ACategoryIsSavedWithItsSubCategoriesAndARemovedOneIsDeleted()
+    {
+        var admin = await Admin("categories@example.com");
+        using var context = new PageContext(factory, admin.email);
+        var dialogs = context.RenderFor<RadzenDialog>(admin);
+        var page = context.RenderFor<Categories>(admin);
+
+        PageContext.Click(page, "button", b => b.TextContent.EndsWith("Add"));
+        dialogs.WaitForElement("form").Submit();
+        Assert.Contains("Name Required", dialogs.Markup);
+        dialogs.Find("input[name=name]").Change("Safety");
+        foreach (var name in new[] { "Fire", "Ladders" })
+        {
+            dialogs.FindAll("button").Single(b => b.TextContent.Contains("Add Sub Category")).Click();
+            dialogs.FindAll(".rz-stack input").Last().Change(name);
+        }
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("Fire, Ladders", Rows(page)));
+
+        PageContext.DoubleClick(page, "Safety");
+        dialogs.WaitForAssertion(() => Assert.Equal(2, dialogs.FindAll(".rz-stack input").Count));
+        dialogs.FindAll(".rz-stack").Single(s => s.QuerySelector("input")?.GetAttribute("value") == "Ladders" && s.QuerySelector("button") != null).QuerySelector("button").Click();
+        dialogs.FindAll("button").Single(b => b.TextContent.Contains("Add Sub Category")).Click();
+        dialogs.FindAll(".rz-stack input").Last().Change("Chemicals");
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("Fire, Chemicals", Rows(page)));
+
+        var saved = Saved(db => db.Categories.Include(c => c.SubCategories).Single(c => c.tenant_id == admin.selectedTenantId));
+        Assert.Equal("categories@example.com", saved.created_by);
+        Assert.Equal(new[] { "Chemicals", "Fire" }, saved.SubCategories.Select(s => s.name).OrderBy(n => n));
+    }
+
+    [Fact]
+    public async Task CategoriesUpsertKeepsTheCreatedStampAndRenamesExistingSubCategories()
+    {
+        var admin = await Admin("upsertcategory@example.com");
+        var service = factory.ServiceFor(admin.email);
+        await service.UpsertCategory(new Category { name = "Tools", tenant_id = admin.selectedTenantId, SubCategories = new List<SubCategory> { new SubCategory { name = "Hand", tenant_id = admin.selectedTenantId } } });
+        var category = (await service.GetCategories(filter: $"tenant_id eq {admin.selectedTenantId}", expand: "SubCategories")).Value.Single();
+
+        category.name = "Tooling";
+        category.SubCategories.Single().name = "Hand tools";
+        category.SubCategories.Add(new SubCategory { name = "Power tools", tenant_id = admin.selectedTenantId });
+        await factory.ServiceFor("editor@example.com").UpsertCategory(category);
+
+        var saved = Saved(db => db.Categories.Include(c => c.SubCategories).Single(c => c.id == category.id));
+        Assert.Equal("Tooling", saved.name);
+        Assert.Equal(("upsertcategory@example.com", "editor@example.com"), (saved.created_by, saved.modified_by));
+        Assert.Equal(new[] { "Hand tools", "Power tools" }, saved.SubCategories.OrderBy(s => s.id).Select(s => s.name));
+        Assert.All(saved.SubCategories, s => Assert.Equal(admin.selectedTenantId, s.tenant_id));
+    }
+
+    [Fact]
+    public async Task EditCategoryOpensByItsRouteAndSavesNameAndNotes()
+    {
+        var admin = await Admin("editcategory@example.com");
+        var service = factory.ServiceFor(admin.email);
+        await service.UpsertCategory(new Category { name = "Old", tenant_id = admin.selectedTenantId });
+        var id = (await service.GetCategories(filter: $"tenant_id eq {admin.selectedTenantId}")).Value.Single().id;
+        using var context = new PageContext(factory, admin.email);
+        context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo($"edit-category?id={id}");
+
+        var page = context.RenderFor<EditCategory>(admin);
+        page.WaitForAssertion(() => Assert.Equal("Old", page.Find("input[name=name]").GetAttribute("value")));
+        page.Find("input[name=name]").Change("New");
+        page.Find("textarea[name=notes]").Change("renamed");
+        page.Find("form").Submit();
+
+        page.WaitForAssertion(() => Assert.Equal(("New", "renamed"), Saved(db => db.Categories.Where(c => c.id == id).Select(c => new { c.name, c.notes }).AsEnumerable().Select(c => (c.name, c.notes)).Single())));
+    }
+}

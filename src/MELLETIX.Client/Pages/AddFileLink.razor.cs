@@ -44,7 +44,7 @@ public class AddFileLink : ComponentBase
     [CascadingParameter]
     public MELLETIX.Server.Models.melletix.User currentUser { get; set; }
 
-    [Parameter]
+    [Parameter, SupplyParameterFromQuery]
     public int? courseid { get; set; }
     protected MELLETIX.Server.Models.melletix.FileLink fileLink;
 

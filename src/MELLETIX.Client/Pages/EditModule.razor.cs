@@ -94,7 +94,7 @@ public partial class EditModule
                 moduleUploadingIndex = module.id;
                 await blobClient.UploadAsync(fileToUpload);
                 await fileLinksForFileLinkIdLoadData(new LoadDataArgs());
-                FileLink link = fileLinksForFileLinkId.FirstOrDefault(x => x.filename_display == file.Name);
+                FileLink link = fileLinksForFileLinkId.FirstOrDefault(x => x.id == result.FileLink.id);
                 await moduleFileSelected(link, module);
                 uploadingFile = false;
                 moduleUploadingIndex = -1;

@@ -67,7 +67,7 @@ namespace MELLETIX.Client.Pages
             if (result != null)
             {
                 filelink = result;
-                var opt = await melletixService.GetBlobLinkCourseAssignmentData(result.filename_internal);
+                var opt = await GetBlobLink(result);
                 if (opt != null)
                 {
                     saslink = opt;                    
@@ -80,9 +80,15 @@ namespace MELLETIX.Client.Pages
         protected async Task fileLinkSelected(FileLink fileLink)
         {
             if (fileLink == null) { return; }
-            var url = await melletixService.GetBlobLinkCourseAssignmentData(fileLink.filename_internal);
+            var url = await GetBlobLink(fileLink);
             await JSRuntime.InvokeVoidAsync("triggerFileDownload", filelink.filename_display, url);
              
+        }
+
+        // assignment attachments live in the course-assignment container, course files and certificates in the course one
+        protected Task<string> GetBlobLink(FileLink fileLink)
+        {
+            return fileLink.course_assignment_id != null ? melletixService.GetBlobLinkCourseAssignmentData(fileLink.filename_internal) : melletixService.GetBlobLinkCourseData(fileLink.filename_internal);
         }
     }
 }

@@ -46,13 +46,13 @@ namespace MELLETIX.Client.Pages
         [CascadingParameter]
         public User currentUser { get; set; }
 
-        [Parameter]
+        [Parameter, SupplyParameterFromQuery]
         public int? courseid { get; set; }
 
-        [Parameter]
+        [Parameter, SupplyParameterFromQuery]
         public int? assignmentid { get; set; }
 
-        [Parameter]
+        [Parameter, SupplyParameterFromQuery]
         public int? completionid { get; set; }
 
         protected IEnumerable<FileLink> filelinks;

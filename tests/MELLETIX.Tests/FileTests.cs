@@ -138,6 +138,20 @@ public class FileTests : IClassFixture<MelletixFactory>
         Assert.Equal("logo", await browser.GetStringAsync((string)download.Arguments[1]));
     }
 
+    [Fact]
+    public async Task ANewBlobIsUploadedThroughTheServerUnderItsFileLink()
+    {
+        var (service, _, _) = await Author("newblob@example.com");
+        // the assignment pages' UploadAttachments: a new blob, named, then sent with its content
+        var fileLink = await service.GetNewBlob();
+        fileLink.filename_display = "report.csv";
+        Assert.True(await service.UploadBlobCourseAssignmentData(fileLink, new MemoryStream("a,b"u8.ToArray())));
+
+        var saved = (await service.GetFileLinks(filter: $"filename_internal eq '{fileLink.filename_internal}'")).Value.Single();
+        Assert.Equal(("report.csv", "text/csv", "newblob@example.com"), (saved.filename_display, saved.type, saved.created_by));
+        Assert.Equal("a,b", await browser.GetStringAsync(await service.GetBlobLinkCourseAssignmentData(saved.filename_internal)));
+    }
+
     private async Task<(melletixService, User, Course)> Author(string email)
     {
         var service = factory.ServiceFor(email);

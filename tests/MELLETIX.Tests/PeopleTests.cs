@@ -1,0 +1,163 @@
+extern alias client;
+using Bunit;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
+using Radzen.Blazor;
+using MELLETIX.Server.Data;
+using client::MELLETIX.Client.Pages;
+using client::MELLETIX.Server.Models.melletix;
+
+namespace MELLETIX.Tests;
+
+public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowStandIn>
+{
+    private readonly MelletixFactory factory;
+    private readonly FlowStandIn flows;
+
+    public PeopleTests(MelletixFactory factory, FlowStandIn flows)
+    {
+        this.factory = factory;
+        this.flows = flows;
+    }
+
+    private async Task<User> Admin(string email)
+    {
+        var service = factory.ServiceFor(email);
+        await Seed.Tenant(service, await Seed.User(service, email), email + " Co");
+        return await Seed.SignedIn(service, email);
+    }
+
+    private async Task<Group> Group(User admin, string name)
+    {
+        return await factory.ServiceFor(admin.email).CreateGroup(new Group { name = name, tenant_id = admin.selectedTenantId, active = true, created_by = admin.email, modified_by = admin.email });
+    }
+
+    private T Saved<T>(Func<melletixContext, T> read)
+    {
+        using var scope = factory.Services.CreateScope();
+        return read(scope.ServiceProvider.GetRequiredService<melletixContext>());
+    }
+
+    private PageContext Context(User admin)
+    {
+        return new PageContext(factory, admin.email, new Dictionary<string, string> { ["Flows:InviteUser"] = flows.Url("invite-user") });
+    }
+
+    // picks an item of the dropdown in the given element (a cell or a form row)
+    private static void Pick(AngleSharp.Dom.IElement within, string text)
+    {
+        within.QuerySelectorAll("li").Single(li => li.TextContent.Trim() == text).Click();
+    }
+
+    [Fact]
+    public async Task AddUserChecksEachRowThenSavesTheUsersAndSendsTheirInvites()
+    {
+        var admin = await Admin("adder@example.com");
+        var service = factory.ServiceFor(admin.email);
+        var unit = await service.CreateBusinessUnit(new BusinessUnit { name = "Operations", tenant_id = admin.selectedTenantId, created_by = admin.email, modified_by = admin.email });
+        var jobRole = await service.CreateUserJobRole(new UserJobRole { name = "Welder", tenant_id = admin.selectedTenantId, created_by = admin.email, modified_by = admin.email });
+        var crew = await Group(admin, "Crew");
+        using var context = Context(admin);
+        var page = context.RenderFor<AddUser>(admin);
+        AngleSharp.Dom.IElement Cell(int row, int column) => page.FindAll("tr.rz-data-row")[row].QuerySelectorAll("td")[column];
+        // types into a row's text box, again if a re-render of the grid was under way
+        void Type(int row, int column, string text) => page.WaitForAssertion(() =>
+        {
+            Cell(row, column).QuerySelector("input").Change(text);
+            Assert.Equal(text, Cell(row, column).QuerySelector("input").GetAttribute("value"));
+        });
+        page.WaitForAssertion(() => Assert.Contains("Welder", Cell(0, 5).InnerHtml));
+
+        Type(0, 2, "Jones");
+        Type(0, 3, "carl@example.com");
+        page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
+        page.WaitForAssertion(() => Assert.Contains("Please enter a first name.", page.Markup));
+        Assert.Contains("Please assign a tenant role.", page.Markup);
+        Assert.DoesNotContain("Please enter a last name.", page.Markup);
+
+        Type(0, 1, "Carl");
+        Pick(Cell(0, 4), "Operations");
+        Pick(Cell(0, 5), "Welder");
+        Pick(Cell(0, 6), "Crew");
+        Pick(Cell(0, 7), "User");
+        page.Find("th button").Click();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+        Type(1, 1, "Dana");
+        Type(1, 2, "Diaz");
+        Type(1, 3, "dana@example.com");
+        Pick(Cell(1, 7), "Instructor");
+        page.WaitForAssertion(() => Assert.Contains("Instructor", Cell(1, 7).QuerySelector(".rz-dropdown-label").TextContent));
+        foreach (var row in new[] { 0, 1 })
+        {
+            Cell(row, 9).QuerySelector(".rz-switch").Click();
+        }
+        page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
+
+        page.WaitForAssertion(() => Assert.Equal(2, Saved(db => db.InviteCodes.Count(i => i.tenant_id == admin.selectedTenantId))));
+        var carl = Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "carl@example.com"));
+        Assert.Equal((unit.id, jobRole.id, crew.id), (carl.business_unit_id, carl.job_role_id, carl.UserGroupAssignments.Single().group_id));
+        Assert.Equal((admin.selectedTenantId, "User", false), (carl.UserTenantAssignments.Single().tenant_id ?? 0, carl.UserTenantAssignments.Single().tenant_role.ToString(), carl.UserTenantAssignments.Single().user_accepted));
+        var codes = Saved(db => db.InviteCodes.Include(i => i.User).Where(i => i.tenant_id == admin.selectedTenantId).ToList());
+        var invites = await flows.Bodies("invite-user");
+        foreach (var code in codes)
+        {
+            Assert.Contains(invites, body => body.Contains($"\"id\":{code.invite_code}") && body.Contains(code.User.email) && body.Contains("adder@example.com Co"));
+        }
+        Assert.Equal(new[] { "carl@example.com", "dana@example.com" }, codes.Select(c => c.User.email).OrderBy(e => e));
+    }
+
+    [Fact]
+    public async Task UsersUpsertAddsAnotherTenantToAUserAndSetsOnlyThatTenantsGroups()
+    {
+        var first = await Admin("firsttenant@example.com");
+        var second = await Admin("secondtenant@example.com");
+        var firstGroup = await Group(first, "First crew");
+        var secondGroups = new[] { await Group(second, "Night"), await Group(second, "Day") };
+        var firstService = factory.ServiceFor(first.email);
+        var shared = await firstService.UpsertUser(new User { email = "shared@example.com", first_name = "Sam", last_name = "Shared", UserTenantAssignments = [new UserTenantAssignment { tenant_id = first.selectedTenantId, tenant_role = UserTenantAssignment.Role.User }], UserGroupAssignments = [new UserGroupAssignment { group_id = firstGroup.id }] });
+
+        var again = new User { id = shared.id, email = "shared@example.com", UserTenantAssignments = [new UserTenantAssignment { tenant_id = second.selectedTenantId, tenant_role = UserTenantAssignment.Role.Instructor, active = true }], UserGroupAssignments = [new UserGroupAssignment { group_id = secondGroups[0].id }] };
+        again.UserGroupAssignments.First().User = again;
+        await factory.ServiceFor(second.email).UpsertUser(again);
+        again.UserGroupAssignments = [new UserGroupAssignment { group_id = secondGroups[1].id }];
+        await factory.ServiceFor(second.email).UpsertUser(again);
+
+        var saved = Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "shared@example.com"));
+        Assert.Equal(shared.id, saved.id);
+        Assert.Equal(new[] { (first.selectedTenantId, "User"), (second.selectedTenantId, "Instructor") }, saved.UserTenantAssignments.OrderBy(a => a.id).Select(a => (a.tenant_id ?? 0, a.tenant_role.ToString())));
+        Assert.Equal(new int?[] { firstGroup.id, secondGroups[1].id }, saved.UserGroupAssignments.Select(g => g.group_id).OrderBy(id => id));
+        Assert.Equal("Sam", saved.first_name);
+    }
+
+    [Fact]
+    public async Task TheUsersListEditsAUsersRoleActiveFlagAndGroupsAndResendsAnInvite()
+    {
+        var admin = await Admin("lister@example.com");
+        var crew = await Group(admin, "Crew");
+        var office = await Group(admin, "Office");
+        var service = factory.ServiceFor(admin.email);
+        var invited = await service.UpsertUser(new User { email = "invited@example.com", first_name = "Ivy", last_name = "Invited", UserTenantAssignments = [new UserTenantAssignment { tenant_id = admin.selectedTenantId, tenant_role = UserTenantAssignment.Role.User }], UserGroupAssignments = [new UserGroupAssignment { group_id = crew.id }] });
+        await service.CreateInviteCode(new InviteCode { date_created = DateTime.UtcNow, invite_code = "246810", tenant_id = admin.selectedTenantId, user_id = invited.id });
+        using var context = Context(admin);
+        var dialogs = context.RenderFor<RadzenDialog>(admin);
+        var page = context.RenderFor<Users>(admin);
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+        Assert.Contains("Crew", page.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("invited@example.com")).TextContent);
+
+        PageContext.DoubleClick(page, "invited@example.com");
+        dialogs.WaitForAssertion(() => Assert.Equal("invited@example.com", dialogs.Find("input[name=email]").GetAttribute("value")));
+        dialogs.Find(".rz-chkbox-box").Click();
+        Pick(dialogs.FindAll(".rz-form-field, .rz-row").Last(r => r.TextContent.Contains("Role") && r.QuerySelector("li") != null), "Instructor");
+        Pick(dialogs.FindAll(".rz-row").Last(r => r.TextContent.Contains("Groups") && r.QuerySelector("li") != null), "Office");
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Contains("Instructor", page.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("invited@example.com")).TextContent));
+
+        var saved = Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.id == invited.id));
+        Assert.True(saved.UserTenantAssignments.Single().active);
+        Assert.Equal(new int?[] { crew.id, office.id }, saved.UserGroupAssignments.Select(g => g.group_id).OrderBy(id => id));
+
+        PageContext.Click(page, "tr.rz-data-row button", b => b.TextContent.Contains("replay") && b.Closest("tr").TextContent.Contains("invited@example.com"));
+        PageContext.Click(dialogs, "button", b => b.TextContent.Contains("Ok"));
+        page.WaitForAssertion(async () => Assert.Contains(await flows.Bodies("invite-user"), b => b.Contains("\"id\":246810") && b.Contains("invited@example.com")));
+    }
+}

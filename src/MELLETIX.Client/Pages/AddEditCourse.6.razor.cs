@@ -64,19 +64,25 @@ namespace MELLETIX.Client.Pages
         [Parameter]
         public int? courseid { get; set; }
 
-        protected override async Task OnInitializedAsync()
+        // loads once the layout has cascaded the signed-in user: the lookups below read its tenant
+        protected override async Task OnParametersSetAsync()
         {
+            if (currentUser == null || course != null)
+            {
+                return;
+            }
             courseid ??= EditCourseId;
             dataLoaded = false;
             course = new Server.Models.melletix.Course();
 
             if (courseid != null && courseid > 0)
             {
-                var result = await melletixService.GetCourseById(expand: "Tenant,Category,InstructionType,Status,Provider,FileLinks,GroupDefaultAssignments,CourseModules($filter=index ge 0;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions))),Quizzes", id: (int)courseid);
+                var result = await melletixService.GetCourseById(expand: courseExpand, id: (int)courseid);
 
                 if (result != null)
                 {
                     course = result;
+                    course.CourseModules = ModulesOf(course);
                 }
             }
 
@@ -105,6 +111,15 @@ namespace MELLETIX.Client.Pages
             await quizzesForQuizIdLoadData(new LoadDataArgs());
 
             dataLoaded = true;
+        }
+
+        // Course.CourseModules is no column: the modules shown here are those of the course's lessons, numbered in order
+        protected const string courseExpand = "Tenant,Category,InstructionType,Status,Provider,FileLinks,GroupDefaultAssignments,Lessons($filter=active eq true;$expand=Modules($filter=active eq true;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions)))),Quizzes";
+
+        private static List<CourseModule> ModulesOf(Course course)
+        {
+            var index = 0;
+            return course.Lessons.OrderBy(x => x.index).SelectMany(x => x.Modules.OrderBy(m => m.index)).Select(m => { m.index = index++; return m; }).ToList();
         }
 
         protected IEnumerable<Server.Models.melletix.SubCategory> subcategoriesForsubcategoryId;
@@ -324,7 +339,8 @@ namespace MELLETIX.Client.Pages
 
                 if (course != null)
                 {
-                    course = await melletixService.GetCourseById(id: course.id, expand: "Tenant,Category,InstructionType,Status,Provider,FileLinks,GroupDefaultAssignments,CourseModules($filter=index ge 0;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions))),Quizzes");
+                    course = await melletixService.GetCourseById(id: course.id, expand: courseExpand);
+                    course.CourseModules = ModulesOf(course);
 
                 }
 

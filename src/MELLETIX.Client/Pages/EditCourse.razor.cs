@@ -43,6 +43,7 @@ namespace MELLETIX.Client.Pages
         public User currentUser { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int id { get; set; }
 
         protected bool submittingData = false;

@@ -146,4 +146,86 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
 
         page.WaitForAssertion(() => Assert.Equal(("New", "renamed"), Saved(db => db.Categories.Where(c => c.id == id).Select(c => new { c.name, c.notes }).AsEnumerable().Select(c => (c.name, c.notes)).Single())));
     }
+
+    // a page as its route opens it (key from the query string), the layout's user cascaded
+    private IRenderedComponent<T> Open<T>(PageContext context, User admin, string route) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo(route);
+        return context.RenderFor<T>(admin);
+    }
+
+    // picks a row in the open page's drop-down grid (or an item in its drop-down)
+    private static void Pick<T>(IRenderedComponent<T> page, string name, string text) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        page.WaitForAssertion(() => page.FindAll($".rz-dropdown:has(input[name={name}]) td, .rz-dropdown:has(input[name={name}]) li").First(e => e.TextContent.Trim() == text).Click());
+    }
+
+    private static void SubmitNamed<T>(IRenderedComponent<T> page, string name) where T : Microsoft.AspNetCore.Components.IComponent
+    {
+        page.WaitForElement("form").Submit();
+        Assert.Contains("name is required", page.Markup);
+        page.Find("input[name=name]").Change(name);
+        page.Find("form").Submit();
+    }
+
+    [Fact]
+    public async Task RolesAndJobRolesAreAddedByTheirRoutesAndNeedAName()
+    {
+        var admin = await Admin("roles@example.com");
+        using var context = new PageContext(factory, admin.email);
+        SubmitNamed(Open<AddUserRole>(context, admin, "add-user-role"), "Mentor");
+        var jobRole = Open<AddUserJobRole>(context, admin, "add-user-job-role");
+        SubmitNamed(jobRole, "Driver");
+
+        jobRole.WaitForAssertion(() => Assert.Equal(("Mentor", "Driver"), Saved(db => (db.UserRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name, db.UserJobRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name))));
+    }
+
+    [Fact]
+    public async Task RoleAndGroupAssignmentsAreSavedAndEditedByTheirRoutes()
+    {
+        var admin = await Admin("assigner@example.com");
+        var service = factory.ServiceFor(admin.email);
+        var role = await service.CreateUserRole(new UserRole { name = "Mentor", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
+        await service.CreateGroup(new Group { name = "Crew", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
+        using var context = new PageContext(factory, admin.email);
+
+        var roleAssignment = Open<AddUserRoleAssignment>(context, admin, "add-user-role-assignment");
+        Pick(roleAssignment, "user_id", admin.full_name);
+        Pick(roleAssignment, "user_role_id", "Mentor");
+        roleAssignment.Find("form").Submit();
+        roleAssignment.WaitForAssertion(() => Assert.Equal(role.id, Saved(db => db.UserRoleAssignments.SingleOrDefault(a => a.user_id == admin.id)?.user_role_id)));
+
+        var groupAssignment = Open<AddUserGroupAssignment>(context, admin, "add-user-group-assignment");
+        Pick(groupAssignment, "user_id", admin.full_name);
+        Pick(groupAssignment, "group_id", "Crew");
+        groupAssignment.Find("[name=notes]").Change("by route");
+        groupAssignment.Find("form").Submit();
+        groupAssignment.WaitForAssertion(() => Assert.Equal("by route", Saved(db => db.UserGroupAssignments.SingleOrDefault(a => a.user_id == admin.id)?.notes)));
+
+        var id = Saved(db => db.UserGroupAssignments.Single(a => a.user_id == admin.id).id);
+        var edit = Open<EditUserGroupAssignment>(context, admin, $"edit-user-group-assignment?id={id}");
+        edit.WaitForAssertion(() => Assert.Equal("by route", edit.Find("textarea[name=notes]").GetAttribute("value")));
+        edit.Find("textarea[name=notes]").Change("edited");
+        edit.Find("form").Submit();
+        edit.WaitForAssertion(() => Assert.Equal("edited", Saved(db => db.UserGroupAssignments.Single(a => a.id == id).notes)));
+    }
+
+    [Fact]
+    public async Task EditTenantAndTheNewUserFormSaveWhatTheyAreGiven()
+    {
+        var admin = await Admin("tenantedit@example.com");
+        var role = await factory.ServiceFor(admin.email).CreateUserRole(new UserRole { name = "Learner", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
+        using var context = new PageContext(factory, admin.email);
+
+        var tenant = Open<EditTenant>(context, admin, $"edit-tenant?id={admin.selectedTenantId}");
+        tenant.WaitForAssertion(() => Assert.Equal("tenantedit@example.com Co", tenant.Find("input[name=name]").GetAttribute("value")));
+        tenant.Find("textarea[name=notes]").Change("our tenant");
+        tenant.Find("form").Submit();
+        tenant.WaitForAssertion(() => Assert.Equal("our tenant", Saved(db => db.Tenants.Single(t => t.id == admin.selectedTenantId).notes)));
+
+        var form = context.RenderFor<AddUserNew>(admin, parameters => parameters.Add(p => p.parameter_user, new User { first_name = "Nia", last_name = "New", email = "nia@example.com", active = true }));
+        Pick(form, "app_role_id", "Learner");
+        form.Find("form").Submit();
+        form.WaitForAssertion(() => Assert.Equal(role.id, Saved(db => db.UserRoleAssignments.SingleOrDefault(a => a.User.email == "nia@example.com")?.user_role_id)));
+    }
 }

@@ -20,13 +20,13 @@ public class LayoutTests : IClassFixture<MelletixFactory>
         this.factory = factory;
     }
 
-    private IRenderedComponent<MainLayout> RenderLayout(PageContext context, string email, string name = "Lay", string familyName = "Out")
+    private IRenderedComponent<MainLayout> RenderLayout(PageContext context, string email, string name = "Lay", string familyName = "Out", Microsoft.AspNetCore.Components.RenderFragment body = null)
     {
         var authorization = context.AddAuthorization();
         authorization.SetAuthorized(name);
         authorization.SetClaims(new Claim("name", name), new Claim("family_name", familyName), new Claim("email", email));
         context.JSInterop.SetupModule("../src/animate-logo.js");
-        var layout = context.Render<MainLayout>(parameters => parameters.Add(p => p.Body, "<p>page</p>"));
+        var layout = context.Render<MainLayout>(parameters => parameters.Add(p => p.Body, body ?? (b => b.AddMarkupContent(0, "<p>page</p>"))));
         layout.WaitForState(() => layout.Instance.currentUser?.id > 0);
         return layout;
     }
@@ -138,5 +138,17 @@ public class LayoutTests : IClassFixture<MelletixFactory>
         Assert.Contains("Hello, Leaver!", display.Markup);
         display.FindAll("div").First(d => d.TextContent == "Log Out" && d.GetAttribute("blazor:onclick") != null).Click();
         Assert.EndsWith("authentication/logout", navigation.Uri);
+    }
+
+    [Fact]
+    public async Task APageOpenedByItsRouteStartsWithTheSignedInUser()
+    {
+        var service = factory.ServiceFor("cold@example.com");
+        await Seed.Tenant(service, await Seed.User(service, "cold@example.com"), "Cold Co");
+        using var context = new PageContext(factory, "cold@example.com");
+
+        var layout = RenderLayout(context, "cold@example.com", body: b => { b.OpenComponent<AddEditCategory>(0); b.CloseComponent(); });
+
+        layout.WaitForAssertion(() => Assert.Contains("Add Sub Category", layout.Markup));
     }
 }

@@ -50,9 +50,9 @@ public class GroupsTests : IClassFixture<MelletixFactory>
         // the dialog checks names against the tenant's groups, which it reads as it opens
         var addGroup = dialogs.WaitForComponent<AddGroup>();
         dialogs.WaitForState(() => typeof(AddGroup).GetField("groupNames", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(addGroup.Instance) != null);
-        dialogs.Find("input[name=name]").Change(" crew");
+        dialogs.WaitForAssertion(() => dialogs.Find("input[name=name]").Change(" crew"));
         dialogs.Find("form").Submit();
-        Assert.Contains("name already exists", dialogs.Markup);
+        dialogs.WaitForAssertion(() => Assert.Contains("name already exists", dialogs.Markup));
         dialogs.Find("input[name=name]").Change("Drivers");
         dialogs.Find("th button").Click();
         PageContext.Click(dialogs, "li", li => li.TextContent.Trim() == "Forklift");
@@ -130,7 +130,7 @@ public class AutomationRuleTests : IClassFixture<MelletixFactory>
         dialogs.FindAll("button").Single(b => b.TextContent.Contains("New Group")).Click();
         var addGroup = dialogs.WaitForComponent<AddGroup>();
         dialogs.WaitForState(() => typeof(AddGroup).GetField("groupNames", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(addGroup.Instance) != null);
-        dialogs.FindAll("form").Last().QuerySelector("input[name=name]").Change("Sales team");
+        dialogs.WaitForAssertion(() => dialogs.FindAll("form").Last().QuerySelector("input[name=name]").Change("Sales team"));
         dialogs.FindAll("form").Last().Submit();
         dialogs.WaitForAssertion(() => Assert.Single(dialogs.FindAll("form")));
         dialogs.Find("form").Submit();

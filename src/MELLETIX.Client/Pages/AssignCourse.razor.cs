@@ -40,9 +40,6 @@ namespace MELLETIX.Client.Pages
         public melletixService melletixService { get; set; } = default!;
 
         [Inject]
-        protected ApplicationUser user { get; set; } = default!;
-
-        [Inject]
         protected GlobalsService globals { get; set; } = default!;
 
         [CascadingParameter]
@@ -110,8 +107,8 @@ namespace MELLETIX.Client.Pages
                         date_assigned = DateTime.Now,
                         created = DateTime.Now,
                         modified = DateTime.Now,
-                        created_by = this.user.Email,
-                        modified_by = this.user.Email,
+                        created_by = currentUser.email,
+                        modified_by = currentUser.email,
                         tenant_id = 1
 
                     };

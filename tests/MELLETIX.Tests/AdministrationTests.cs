@@ -19,19 +19,6 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     }
 
     // an Admin of a new tenant, as MainLayout loads them
-    private async Task<User> Admin(string email)
-    {
-        var service = factory.ServiceFor(email);
-        await Seed.Tenant(service, await Seed.User(service, email), email + " Co");
-        return await Seed.SignedIn(service, email);
-    }
-
-    private T Saved<T>(Func<melletixContext, T> read)
-    {
-        using var scope = factory.Services.CreateScope();
-        return read(scope.ServiceProvider.GetRequiredService<melletixContext>());
-    }
-
     private static string Rows<T>(IRenderedComponent<T> page) where T : Microsoft.AspNetCore.Components.IComponent
     {
         return string.Join("|", page.FindAll("tr.rz-data-row").Select(r => string.Join(" ", r.QuerySelectorAll("td").Select(c => c.TextContent.Trim()).Where(t => t.Length > 0 && t != "delete"))));
@@ -40,8 +27,8 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     [Fact]
     public async Task StatusesAreListedSearchedAddedEditedAndDeleted()
     {
-        var admin = await Admin("statuses@example.com");
-        var other = await Admin("otherstatuses@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("statuses@example.com"), "statuses@example.com");
+        var other = await Seed.Admin(factory.ServiceFor("otherstatuses@example.com"), "otherstatuses@example.com");
         await factory.ServiceFor("otherstatuses@example.com").CreateStatus(new Status { name = "Elsewhere", tenant_id = other.selectedTenantId, created_by = "x", modified_by = "x" });
         using var context = new PageContext(factory, admin.email);
         var dialogs = context.RenderFor<RadzenDialog>(admin);
@@ -78,7 +65,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     [Fact]
     public async Task ACategoryIsSavedWithItsSubCategoriesAndARemovedOneIsDeleted()
     {
-        var admin = await Admin("categories@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("categories@example.com"), "categories@example.com");
         using var context = new PageContext(factory, admin.email);
         var dialogs = context.RenderFor<RadzenDialog>(admin);
         var page = context.RenderFor<Categories>(admin);
@@ -103,7 +90,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         dialogs.Find("form").Submit();
         page.WaitForAssertion(() => Assert.Contains("Fire, Chemicals", Rows(page)));
 
-        var saved = Saved(db => db.Categories.Include(c => c.SubCategories).Single(c => c.tenant_id == admin.selectedTenantId));
+        var saved = factory.Saved(db => db.Categories.Include(c => c.SubCategories).Single(c => c.tenant_id == admin.selectedTenantId));
         Assert.Equal("categories@example.com", saved.created_by);
         Assert.Equal(new[] { "Chemicals", "Fire" }, saved.SubCategories.Select(s => s.name).OrderBy(n => n));
     }
@@ -111,7 +98,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     [Fact]
     public async Task CategoriesUpsertKeepsTheCreatedStampAndRenamesExistingSubCategories()
     {
-        var admin = await Admin("upsertcategory@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("upsertcategory@example.com"), "upsertcategory@example.com");
         var service = factory.ServiceFor(admin.email);
         await service.UpsertCategory(new Category { name = "Tools", tenant_id = admin.selectedTenantId, SubCategories = new List<SubCategory> { new SubCategory { name = "Hand", tenant_id = admin.selectedTenantId } } });
         var category = (await service.GetCategories(filter: $"tenant_id eq {admin.selectedTenantId}", expand: "SubCategories")).Value.Single();
@@ -121,7 +108,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         category.SubCategories.Add(new SubCategory { name = "Power tools", tenant_id = admin.selectedTenantId });
         await factory.ServiceFor("editor@example.com").UpsertCategory(category);
 
-        var saved = Saved(db => db.Categories.Include(c => c.SubCategories).Single(c => c.id == category.id));
+        var saved = factory.Saved(db => db.Categories.Include(c => c.SubCategories).Single(c => c.id == category.id));
         Assert.Equal("Tooling", saved.name);
         Assert.Equal(("upsertcategory@example.com", "editor@example.com"), (saved.created_by, saved.modified_by));
         Assert.Equal(new[] { "Hand tools", "Power tools" }, saved.SubCategories.OrderBy(s => s.id).Select(s => s.name));
@@ -131,7 +118,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     [Fact]
     public async Task EditCategoryOpensByItsRouteAndSavesNameAndNotes()
     {
-        var admin = await Admin("editcategory@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("editcategory@example.com"), "editcategory@example.com");
         var service = factory.ServiceFor(admin.email);
         await service.UpsertCategory(new Category { name = "Old", tenant_id = admin.selectedTenantId });
         var id = (await service.GetCategories(filter: $"tenant_id eq {admin.selectedTenantId}")).Value.Single().id;
@@ -144,7 +131,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         page.Find("textarea[name=notes]").Change("renamed");
         page.Find("form").Submit();
 
-        page.WaitForAssertion(() => Assert.Equal(("New", "renamed"), Saved(db => db.Categories.Where(c => c.id == id).Select(c => new { c.name, c.notes }).AsEnumerable().Select(c => (c.name, c.notes)).Single())));
+        page.WaitForAssertion(() => Assert.Equal(("New", "renamed"), factory.Saved(db => db.Categories.Where(c => c.id == id).Select(c => new { c.name, c.notes }).AsEnumerable().Select(c => (c.name, c.notes)).Single())));
     }
 
     // a page as its route opens it (key from the query string), the layout's user cascaded
@@ -171,19 +158,19 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     [Fact]
     public async Task RolesAndJobRolesAreAddedByTheirRoutesAndNeedAName()
     {
-        var admin = await Admin("roles@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("roles@example.com"), "roles@example.com");
         using var context = new PageContext(factory, admin.email);
         SubmitNamed(Open<AddUserRole>(context, admin, "add-user-role"), "Mentor");
         var jobRole = Open<AddUserJobRole>(context, admin, "add-user-job-role");
         SubmitNamed(jobRole, "Driver");
 
-        jobRole.WaitForAssertion(() => Assert.Equal(("Mentor", "Driver"), Saved(db => (db.UserRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name, db.UserJobRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name))));
+        jobRole.WaitForAssertion(() => Assert.Equal(("Mentor", "Driver"), factory.Saved(db => (db.UserRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name, db.UserJobRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name))));
     }
 
     [Fact]
     public async Task RoleAndGroupAssignmentsAreSavedAndEditedByTheirRoutes()
     {
-        var admin = await Admin("assigner@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("assigner@example.com"), "assigner@example.com");
         var service = factory.ServiceFor(admin.email);
         var role = await service.CreateUserRole(new UserRole { name = "Mentor", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
         await service.CreateGroup(new Group { name = "Crew", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
@@ -193,27 +180,27 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         Pick(roleAssignment, "user_id", admin.full_name);
         Pick(roleAssignment, "user_role_id", "Mentor");
         roleAssignment.Find("form").Submit();
-        roleAssignment.WaitForAssertion(() => Assert.Equal(role.id, Saved(db => db.UserRoleAssignments.SingleOrDefault(a => a.user_id == admin.id)?.user_role_id)));
+        roleAssignment.WaitForAssertion(() => Assert.Equal(role.id, factory.Saved(db => db.UserRoleAssignments.SingleOrDefault(a => a.user_id == admin.id)?.user_role_id)));
 
         var groupAssignment = Open<AddUserGroupAssignment>(context, admin, "add-user-group-assignment");
         Pick(groupAssignment, "user_id", admin.full_name);
         Pick(groupAssignment, "group_id", "Crew");
         groupAssignment.Find("[name=notes]").Change("by route");
         groupAssignment.Find("form").Submit();
-        groupAssignment.WaitForAssertion(() => Assert.Equal("by route", Saved(db => db.UserGroupAssignments.SingleOrDefault(a => a.user_id == admin.id)?.notes)));
+        groupAssignment.WaitForAssertion(() => Assert.Equal("by route", factory.Saved(db => db.UserGroupAssignments.SingleOrDefault(a => a.user_id == admin.id)?.notes)));
 
-        var id = Saved(db => db.UserGroupAssignments.Single(a => a.user_id == admin.id).id);
+        var id = factory.Saved(db => db.UserGroupAssignments.Single(a => a.user_id == admin.id).id);
         var edit = Open<EditUserGroupAssignment>(context, admin, $"edit-user-group-assignment?id={id}");
         edit.WaitForAssertion(() => Assert.Equal("by route", edit.Find("textarea[name=notes]").GetAttribute("value")));
         edit.Find("textarea[name=notes]").Change("edited");
         edit.Find("form").Submit();
-        edit.WaitForAssertion(() => Assert.Equal("edited", Saved(db => db.UserGroupAssignments.Single(a => a.id == id).notes)));
+        edit.WaitForAssertion(() => Assert.Equal("edited", factory.Saved(db => db.UserGroupAssignments.Single(a => a.id == id).notes)));
     }
 
     [Fact]
     public async Task EditTenantAndTheNewUserFormSaveWhatTheyAreGiven()
     {
-        var admin = await Admin("tenantedit@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("tenantedit@example.com"), "tenantedit@example.com");
         var role = await factory.ServiceFor(admin.email).CreateUserRole(new UserRole { name = "Learner", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
         using var context = new PageContext(factory, admin.email);
 
@@ -221,11 +208,11 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         tenant.WaitForAssertion(() => Assert.Equal("tenantedit@example.com Co", tenant.Find("input[name=name]").GetAttribute("value")));
         tenant.Find("textarea[name=notes]").Change("our tenant");
         tenant.Find("form").Submit();
-        tenant.WaitForAssertion(() => Assert.Equal("our tenant", Saved(db => db.Tenants.Single(t => t.id == admin.selectedTenantId).notes)));
+        tenant.WaitForAssertion(() => Assert.Equal("our tenant", factory.Saved(db => db.Tenants.Single(t => t.id == admin.selectedTenantId).notes)));
 
         var form = context.RenderFor<AddUserNew>(admin, parameters => parameters.Add(p => p.parameter_user, new User { first_name = "Nia", last_name = "New", email = "nia@example.com", active = true }));
         Pick(form, "app_role_id", "Learner");
         form.Find("form").Submit();
-        form.WaitForAssertion(() => Assert.Equal(role.id, Saved(db => db.UserRoleAssignments.SingleOrDefault(a => a.User.email == "nia@example.com")?.user_role_id)));
+        form.WaitForAssertion(() => Assert.Equal(role.id, factory.Saved(db => db.UserRoleAssignments.SingleOrDefault(a => a.User.email == "nia@example.com")?.user_role_id)));
     }
 }

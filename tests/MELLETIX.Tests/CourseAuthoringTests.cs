@@ -22,8 +22,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
     private async Task<(melletixService service, User user)> Admin(string email)
     {
         var service = factory.ServiceFor(email);
-        await Seed.Tenant(service, await Seed.User(service, email), email + " Co");
-        return (service, await Seed.SignedIn(service, email));
+        return (service, await Seed.Admin(service, email));
     }
 
     // a course and its lessons as AddEditCoursePage and AddLessonDialog save them
@@ -43,17 +42,11 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         return await service.CreateCourseModule(new CourseModule { title = title, index = index, lesson_id = lessonId, tenant_id = user.selectedTenantId, course_module_type = type, created = DateTime.UtcNow, modified = DateTime.UtcNow, created_by = user.email, modified_by = user.email });
     }
 
-    private T Query<T>(Func<melletixContext, T> query)
-    {
-        using var scope = factory.Services.CreateScope();
-        return query(scope.ServiceProvider.GetRequiredService<melletixContext>());
-    }
-
     private async Task<T> Until<T>(Func<melletixContext, T> query, Func<T, bool> done)
     {
         for (var i = 0; i < 100; i++)
         {
-            var result = Query(query);
+            var result = factory.Saved(query);
             if (done(result))
             {
                 return result;
@@ -90,7 +83,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         Assert.Equal("author@example.com", added.created_by);
 
         var course = await CourseWithLessons(service, user, "Scaffolds", "Intro", "Checks", "Old");
-        var created = Query(db => db.Courses.Single(c => c.id == course.id).created);
+        var created = factory.Saved(db => db.Courses.Single(c => c.id == course.id).created);
         var dialogs = context.Render<RadzenDialog>();
         var edit = context.RenderFor<AddEditCoursePage>(user, p => p.Add(x => x.Id, course.id));
         ClickInRow(edit, "Old", "Delete");
@@ -174,7 +167,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
     public async Task QuizUpsertKeepsOptionsAndAnswersInStepWithTheQuestionsAndLinksTheirImages()
     {
         var (service, user) = await Admin("quizzes@example.com");
-        var image = Query(db =>
+        var image = factory.Saved(db =>
         {
             var link = db.FileLinks.Add(new MELLETIX.Server.Models.melletix.FileLink { filename_display = "sign.png", filename_internal = "sign", created = DateTime.UtcNow, modified = DateTime.UtcNow, created_by = "x", modified_by = "x", tenant_id = user.selectedTenantId }).Entity;
             db.SaveChanges();
@@ -208,8 +201,8 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         Assert.Equal(["Fist", "Palm"], question.QuizQuestionOptions.OrderBy(o => o.index).Select(o => o.value));
         Assert.Equal("Palm", Assert.Single(question.QuizQuestionAnswers).answer);
         Assert.Equal(2, again.passing_score);
-        Assert.Equal(2, Query(db => db.QuizQuestionOptions.Count(o => o.question_id == question.id)));
-        Assert.False(Query(db => db.QuizQuestions.Single(q => q.id == text.id).active));
+        Assert.Equal(2, factory.Saved(db => db.QuizQuestionOptions.Count(o => o.question_id == question.id)));
+        Assert.False(factory.Saved(db => db.QuizQuestions.Single(q => q.id == text.id).active));
     }
 
     [Fact]
@@ -228,7 +221,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         PageContext.Click(page, "li", li => li.TextContent.Trim() == "deleteDelete");
         Confirm(dialogs);
         page.WaitForAssertion(() => Assert.DoesNotContain("Harness fit", page.Markup));
-        Assert.False(Query(db => db.Quizzes.Single(q => q.name == "Harness fit").active));
+        Assert.False(factory.Saved(db => db.Quizzes.Single(q => q.name == "Harness fit").active));
 
         page.Find(".rz-switch").Click();
         PageContext.Click(page, "li", li => li.TextContent.Trim() == "restore_from_trashRestore");
@@ -255,7 +248,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         Confirm(dialogs);
 
         page.WaitForAssertion(() => Assert.DoesNotContain("Soldering", page.Markup));
-        Assert.False(Query(db => db.Courses.Single(c => c.id == old.id).active));
+        Assert.False(factory.Saved(db => db.Courses.Single(c => c.id == old.id).active));
     }
     [Fact]
     public async Task TheOlderCourseEditorsOpenTheCourseAndSaveItsDetailsAndModules()
@@ -264,7 +257,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         var course = await CourseWithLessons(service, user, "Rigging", "Rigging");
         var overview = await Module(service, user, course.Lessons.Single().id, "Overview", 1);
         await Module(service, user, course.Lessons.Single().id, "Knots", 2);
-        Query(db =>
+        factory.Saved(db =>
         {
             var row = db.Courses.Single(c => c.id == course.id);
             row.Category = new MELLETIX.Server.Models.melletix.Category { name = "Safety", tenant_id = user.selectedTenantId, created_by = "x", modified_by = "x" };

@@ -18,28 +18,15 @@ public class GroupsTests : IClassFixture<MelletixFactory>
         this.factory = factory;
     }
 
-    private async Task<User> Admin(string email)
-    {
-        var service = factory.ServiceFor(email);
-        await Seed.Tenant(service, await Seed.User(service, email), email + " Co");
-        return await Seed.SignedIn(service, email);
-    }
-
     private async Task<Course> Course(User admin, string name)
     {
         return await factory.ServiceFor(admin.email).CreateCourse(new Course { name = name, tenant_id = admin.selectedTenantId, active = true, created_by = admin.email, modified_by = admin.email });
     }
 
-    private T Saved<T>(Func<melletixContext, T> read)
-    {
-        using var scope = factory.Services.CreateScope();
-        return read(scope.ServiceProvider.GetRequiredService<melletixContext>());
-    }
-
     [Fact]
     public async Task AGroupIsAddedWithADefaultCourseButNotUnderANameTaken()
     {
-        var admin = await Admin("groups@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("groups@example.com"), "groups@example.com");
         var forklift = await Course(admin, "Forklift");
         await factory.ServiceFor(admin.email).CreateGroup(new Group { name = "Crew", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
         using var context = new PageContext(factory, admin.email);
@@ -59,7 +46,7 @@ public class GroupsTests : IClassFixture<MelletixFactory>
         dialogs.Find("form").Submit();
 
         page.WaitForAssertion(() => Assert.Contains("Drivers", page.Find("tbody").TextContent));
-        var drivers = Saved(db => db.Groups.Include(g => g.GroupDefaultAssignments).Single(g => g.name == "Drivers"));
+        var drivers = factory.Saved(db => db.Groups.Include(g => g.GroupDefaultAssignments).Single(g => g.name == "Drivers"));
         Assert.Equal((admin.selectedTenantId, forklift.id), (drivers.tenant_id ?? 0, drivers.GroupDefaultAssignments.Single().course_id ?? 0));
         page.Find("input[placeholder='Search ...']").Input("Driv");
         page.WaitForAssertion(() => Assert.Single(page.FindAll("tr.rz-data-row")));
@@ -68,7 +55,7 @@ public class GroupsTests : IClassFixture<MelletixFactory>
     [Fact]
     public async Task EditGroupAddsMembersAndDefaultCoursesAndAGroupWithMembersIsDeleted()
     {
-        var admin = await Admin("editgroup@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("editgroup@example.com"), "editgroup@example.com");
         var firstAid = await Course(admin, "First Aid");
         var service = factory.ServiceFor(admin.email);
         var group = await service.CreateGroup(new Group { name = "Office", tenant_id = admin.selectedTenantId, created_by = "x", modified_by = "x" });
@@ -85,13 +72,13 @@ public class GroupsTests : IClassFixture<MelletixFactory>
         dialogs.FindAll("th button").Last().Click();
         PageContext.Click(dialogs, "li", li => li.TextContent.Trim() == "First Aid");
         dialogs.Find("form").Submit();
-        page.WaitForAssertion(() => Assert.Equal(firstAid.id, Saved(db => db.GroupDefaultAssignments.SingleOrDefault(d => d.group_id == group.id)?.course_id)));
-        Assert.Equal(member.id, Saved(db => db.UserGroupAssignments.Single(m => m.group_id == group.id).user_id));
+        page.WaitForAssertion(() => Assert.Equal(firstAid.id, factory.Saved(db => db.GroupDefaultAssignments.SingleOrDefault(d => d.group_id == group.id)?.course_id)));
+        Assert.Equal(member.id, factory.Saved(db => db.UserGroupAssignments.Single(m => m.group_id == group.id).user_id));
 
         PageContext.Click(page, "tr.rz-data-row button", b => b.Closest("tr").TextContent.Contains("Office"));
         PageContext.Click(dialogs, "button", b => b.TextContent.Contains("Ok"));
         page.WaitForAssertion(() => Assert.Empty(page.FindAll("tr.rz-data-row")));
-        Assert.False(Saved(db => db.Groups.Any(g => g.id == group.id)));
+        Assert.False(factory.Saved(db => db.Groups.Any(g => g.id == group.id)));
     }
 }
 

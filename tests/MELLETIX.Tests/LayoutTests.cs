@@ -36,12 +36,6 @@ public class LayoutTests : IClassFixture<MelletixFactory>
         PageContext.Click(layout, "li.rz-navigation-item", item => item.QuerySelector(".rz-navigation-item-text").TextContent == text);
     }
 
-    private async Task<List<MELLETIX.Server.Models.melletix.User>> UsersNamed(string email)
-    {
-        using var scope = factory.Services.CreateScope();
-        return await scope.ServiceProvider.GetRequiredService<melletixContext>().Users.Where(u => u.email == email).ToListAsync();
-    }
-
     [Fact]
     public async Task AnUnauthenticatedCallIsRefused()
     {
@@ -65,7 +59,7 @@ public class LayoutTests : IClassFixture<MelletixFactory>
             layout.WaitForAssertion(() => Assert.Contains("Feedback", layout.Markup));
         }
 
-        var user = Assert.Single(await UsersNamed("newcomer@example.com"));
+        var user = Assert.Single(factory.Saved(db => db.Users.Where(u => u.email == "newcomer@example.com").ToList()));
         Assert.Equal("New", user.first_name);
         Assert.Equal("Comer", user.last_name);
         Assert.Equal("newcomer@example.com", user.created_by);
@@ -107,8 +101,7 @@ public class LayoutTests : IClassFixture<MelletixFactory>
         layout.Find(".rz-dialog form").Submit();
 
         layout.WaitForAssertion(() => Assert.Empty(layout.FindAll(".rz-dialog")));
-        using var scope = factory.Services.CreateScope();
-        var saved = await scope.ServiceProvider.GetRequiredService<melletixContext>().Suggestions.SingleAsync(s => s.email == "feedback@example.com");
+        var saved = factory.Saved(db => db.Suggestions.Single(s => s.email == "feedback@example.com"));
         Assert.Equal("More quizzes, please", saved.comments);
         Assert.Equal(tenant.id, saved.tenant_id);
     }

@@ -58,6 +58,13 @@ public class MelletixFactory : WebApplicationFactory<Program>
         return new melletixService(new TestNavigationManager(), ClientFor(email), new ConfigurationBuilder().Build(), NullLogger<melletixService>.Instance);
     }
 
+    // reads what the server saved
+    public T Saved<T>(Func<MELLETIX.Server.Data.melletixContext, T> read)
+    {
+        using var scope = Services.CreateScope();
+        return read(scope.ServiceProvider.GetRequiredService<MELLETIX.Server.Data.melletixContext>());
+    }
+
     protected override void Dispose(bool disposing)
     {
         base.Dispose(disposing);

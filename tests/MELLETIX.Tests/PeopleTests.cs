@@ -20,22 +20,9 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         this.flows = flows;
     }
 
-    private async Task<User> Admin(string email)
-    {
-        var service = factory.ServiceFor(email);
-        await Seed.Tenant(service, await Seed.User(service, email), email + " Co");
-        return await Seed.SignedIn(service, email);
-    }
-
     private async Task<Group> Group(User admin, string name)
     {
         return await factory.ServiceFor(admin.email).CreateGroup(new Group { name = name, tenant_id = admin.selectedTenantId, active = true, created_by = admin.email, modified_by = admin.email });
-    }
-
-    private T Saved<T>(Func<melletixContext, T> read)
-    {
-        using var scope = factory.Services.CreateScope();
-        return read(scope.ServiceProvider.GetRequiredService<melletixContext>());
     }
 
     private PageContext Context(User admin)
@@ -52,7 +39,7 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
     [Fact]
     public async Task AddUserChecksEachRowThenSavesTheUsersAndSendsTheirInvites()
     {
-        var admin = await Admin("adder@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("adder@example.com"), "adder@example.com");
         var service = factory.ServiceFor(admin.email);
         var unit = await service.CreateBusinessUnit(new BusinessUnit { name = "Operations", tenant_id = admin.selectedTenantId, created_by = admin.email, modified_by = admin.email });
         var jobRole = await service.CreateUserJobRole(new UserJobRole { name = "Welder", tenant_id = admin.selectedTenantId, created_by = admin.email, modified_by = admin.email });
@@ -93,11 +80,11 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         }
         page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
 
-        page.WaitForAssertion(() => Assert.Equal(2, Saved(db => db.InviteCodes.Count(i => i.tenant_id == admin.selectedTenantId))));
-        var carl = Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "carl@example.com"));
+        page.WaitForAssertion(() => Assert.Equal(2, factory.Saved(db => db.InviteCodes.Count(i => i.tenant_id == admin.selectedTenantId))));
+        var carl = factory.Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "carl@example.com"));
         Assert.Equal((unit.id, jobRole.id, crew.id), (carl.business_unit_id, carl.job_role_id, carl.UserGroupAssignments.Single().group_id));
         Assert.Equal((admin.selectedTenantId, "User", false), (carl.UserTenantAssignments.Single().tenant_id ?? 0, carl.UserTenantAssignments.Single().tenant_role.ToString(), carl.UserTenantAssignments.Single().user_accepted));
-        var codes = Saved(db => db.InviteCodes.Include(i => i.User).Where(i => i.tenant_id == admin.selectedTenantId).ToList());
+        var codes = factory.Saved(db => db.InviteCodes.Include(i => i.User).Where(i => i.tenant_id == admin.selectedTenantId).ToList());
         var invites = await flows.Bodies("invite-user");
         foreach (var code in codes)
         {
@@ -109,8 +96,8 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
     [Fact]
     public async Task UsersUpsertAddsAnotherTenantToAUserAndSetsOnlyThatTenantsGroups()
     {
-        var first = await Admin("firsttenant@example.com");
-        var second = await Admin("secondtenant@example.com");
+        var first = await Seed.Admin(factory.ServiceFor("firsttenant@example.com"), "firsttenant@example.com");
+        var second = await Seed.Admin(factory.ServiceFor("secondtenant@example.com"), "secondtenant@example.com");
         var firstGroup = await Group(first, "First crew");
         var secondGroups = new[] { await Group(second, "Night"), await Group(second, "Day") };
         var firstService = factory.ServiceFor(first.email);
@@ -122,7 +109,7 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         again.UserGroupAssignments = [new UserGroupAssignment { group_id = secondGroups[1].id }];
         await factory.ServiceFor(second.email).UpsertUser(again);
 
-        var saved = Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "shared@example.com"));
+        var saved = factory.Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "shared@example.com"));
         Assert.Equal(shared.id, saved.id);
         Assert.Equal(new[] { (first.selectedTenantId, "User"), (second.selectedTenantId, "Instructor") }, saved.UserTenantAssignments.OrderBy(a => a.id).Select(a => (a.tenant_id ?? 0, a.tenant_role.ToString())));
         Assert.Equal(new int?[] { firstGroup.id, secondGroups[1].id }, saved.UserGroupAssignments.Select(g => g.group_id).OrderBy(id => id));
@@ -132,7 +119,7 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
     [Fact]
     public async Task TheUsersListEditsAUsersRoleActiveFlagAndGroupsAndResendsAnInvite()
     {
-        var admin = await Admin("lister@example.com");
+        var admin = await Seed.Admin(factory.ServiceFor("lister@example.com"), "lister@example.com");
         var crew = await Group(admin, "Crew");
         var office = await Group(admin, "Office");
         var service = factory.ServiceFor(admin.email);
@@ -152,7 +139,7 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         dialogs.Find("form").Submit();
         page.WaitForAssertion(() => Assert.Contains("Instructor", page.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains("invited@example.com")).TextContent));
 
-        var saved = Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.id == invited.id));
+        var saved = factory.Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.id == invited.id));
         Assert.True(saved.UserTenantAssignments.Single().active);
         Assert.Equal(new int?[] { crew.id, office.id }, saved.UserGroupAssignments.Select(g => g.group_id).OrderBy(id => id));
 

@@ -21,6 +21,13 @@ public static class Seed
         return tenant;
     }
 
+    // a new user who has made a tenant of their own, as MainLayout loads them
+    public static async Task<User> Admin(melletixService service, string email)
+    {
+        await Tenant(service, await User(service, email), email + " Co");
+        return await SignedIn(service, email);
+    }
+
     // the user as MainLayout loads it, with the first accepted tenant selected
     public static async Task<User> SignedIn(melletixService service, string email)
     {

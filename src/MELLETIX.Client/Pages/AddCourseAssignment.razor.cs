@@ -197,7 +197,8 @@ namespace MELLETIX.Client.Pages
                             time_spent = courseAssignment.time_spent,
                             proof_of_completion = courseAssignment.proof_of_completion,
                             comments_assign = courseAssignment.comments_assign,
-                            comments_complete = courseAssignment.comments_complete
+                            comments_complete = courseAssignment.comments_complete,
+                            approval_status = courseAssignment.approval_status
                         };
 
                         var assignment = await melletixService.CreateCourseAssignment(newAssignment);

@@ -48,9 +48,11 @@ namespace MELLETIX.Client.Pages
         public User currentUser { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int? courseid { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int? userid { get; set; }
         [Parameter]
         public DateTime? selectedDate { get; set; }
@@ -142,7 +144,12 @@ namespace MELLETIX.Client.Pages
             submittingData = true;
             try
             {
-
+                foreach (var assignment in assignments)
+                {
+                    assignment.created = assignment.modified = assignment.date_assigned = DateTime.UtcNow;
+                    assignment.created_by = assignment.modified_by = currentUser.email;
+                    await melletixService.CreateCourseAssignment(assignment);
+                }
 
                 DialogService.Close(null);
             }
@@ -257,6 +264,7 @@ namespace MELLETIX.Client.Pages
                     buttons.AddComponentParameter(146, "Icon", "save");
                     buttons.AddComponentParameter(147, "Text", "Save");
                     buttons.AddComponentParameter(148, "Variant", Variant.Flat);
+                    buttons.AddComponentParameter(149, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, FormSubmit));
                     buttons.CloseComponent();
 
                     buttons.OpenComponent<RadzenButton>(150);

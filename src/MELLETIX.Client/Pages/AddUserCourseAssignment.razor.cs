@@ -60,6 +60,7 @@ namespace MELLETIX.Client.Pages
     public melletixService melletixService { get; set; }
 
     [Parameter]
+    [SupplyParameterFromQuery]
     public int userid { get; set; }
 
     protected override async Task OnInitializedAsync()
@@ -71,7 +72,7 @@ namespace MELLETIX.Client.Pages
       courseAssignment = new CourseAssignment();
       courseAssignment.user_id = userid;
       SelectedUser = await melletixService.GetUserById(id: userid);
-      var resultValue = await melletixService.GetCourses();
+      var resultValue = await melletixService.GetCourses(filter: $"tenant_id eq {currentUser.selectedTenantId}");
       this.coursesForcourseId = resultValue.Value.AsODataEnumerable();
       this.coursesForcourseIdCount = resultValue.Count;
 

@@ -40,9 +40,6 @@ namespace MELLETIX.Client.Pages
         public melletixService melletixService { get; set; } = default!;
 
         [Inject]
-        protected ApplicationUser user { get; set; } = default!;
-
-        [Inject]
         protected GlobalsService globals { get; set; } = default!;
 
         [CascadingParameter]
@@ -53,6 +50,7 @@ namespace MELLETIX.Client.Pages
         // <param name="courseid" />
         // </summary>
         [Parameter]
+        [SupplyParameterFromQuery]
         public int courseid { get; set; }
 
         protected Course course;
@@ -110,9 +108,9 @@ namespace MELLETIX.Client.Pages
                         date_assigned = DateTime.Now,
                         created = DateTime.Now,
                         modified = DateTime.Now,
-                        created_by = this.user.Email,
-                        modified_by = this.user.Email,
-                        tenant_id = 1
+                        created_by = currentUser.email,
+                        modified_by = currentUser.email,
+                        tenant_id = currentUser.selectedTenantId
 
                     };
                     courseAssignments.Insert(0, newCourseAssignment);
@@ -167,7 +165,7 @@ namespace MELLETIX.Client.Pages
                         created_by = assignment.created_by,
                         modified_by = assignment.modified_by,
                         due_date = assignment.due_date,
-                        comments_assign = assignment.comments_assign, tenant_id = 1
+                        comments_assign = assignment.comments_assign, tenant_id = currentUser.selectedTenantId
                     };
                     var newResult = await melletixService.CreateCourseAssignment(newAssignment);
                 }

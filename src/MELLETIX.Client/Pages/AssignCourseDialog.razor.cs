@@ -89,7 +89,7 @@ public partial class AssignCourseDialog : ComponentBase
 	private async Task LoadUsers(LoadDataArgs args)
 	{
 		var users = await LmsService.GetUsers(
-			filter: $"contains(full_name, '{args.Filter?.Replace("'", "''")}')",
+			filter: $"contains(full_name, '{args.Filter?.Replace("'", "''")}') and UserTenantAssignments/any(a: a/tenant_id eq {CurrentUser!.selectedTenantId})",
 			orderby: args.OrderBy,
 			expand: "UserTenantAssignments",
 			top: args.Top,

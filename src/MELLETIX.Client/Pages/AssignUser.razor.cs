@@ -21,6 +21,7 @@ namespace MELLETIX.Client.Pages
         [CascadingParameter]
         public Server.Models.melletix.User currentUser {get;set;}
         [Parameter]
+        [SupplyParameterFromQuery]
         public int userid { get; set; }
         protected Server.Models.melletix.User u;
 
@@ -89,7 +90,7 @@ namespace MELLETIX.Client.Pages
             closedCourseAssignmentsCount = closedCourseAssignments.Count();
 
             var courseidsToSkip = results.Select(x => x.course_id).ToList();
-            var coursesResult = await melletixService.GetCourses(filter:$"tenant_id eq {currentUser.selectedTenantId}", expand:"Category,InstructionType,Product,Provider,Status,Tenant");
+            var coursesResult = await melletixService.GetCourses(filter:$"tenant_id eq {currentUser.selectedTenantId}", expand:"Category,InstructionType,Provider,Status,Tenant");
             courseList = coursesResult.Value.AsODataEnumerable().Where(x => !courseidsToSkip.Contains(x.id));
 
             courseListCount = courseList.Count();
@@ -103,7 +104,7 @@ namespace MELLETIX.Client.Pages
         protected async Task LoadCourses()
         {
             coursesLoading = true;
-            var courses = await melletixService.GetCourses(filter:$"tenant_id eq {currentUser.selectedTenantId}", expand:"Category,InstructionType,Product,Provider,Status,Tenant");
+            var courses = await melletixService.GetCourses(filter:$"tenant_id eq {currentUser.selectedTenantId}", expand:"Category,InstructionType,Provider,Status,Tenant");
             var assignmentCourseIds = u.CourseAssignments.Select(x => x.Course); 
             courseList = courses.Value.AsODataEnumerable().Except(assignmentCourseIds);
             courseListCount = courseList.Count();
@@ -159,7 +160,7 @@ namespace MELLETIX.Client.Pages
                         modified = DateTime.Now,
                         created_by = currentUser.email,
                         modified_by = currentUser.email,
-                        tenant_id = 1,
+                        tenant_id = currentUser.selectedTenantId,
                         date_completed = null
                 };
                 courseAssignmentsToIns.Insert(0, assignment);

@@ -45,15 +45,19 @@ namespace MELLETIX.Client.Pages
         [Inject]
         protected GlobalsService globals { get; set; }
 
+        [Inject]
+        protected MSGraphService MSGraphService { get; set; }
+
 
         [CascadingParameter]
         public User currentUser { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int courseid {get; set;}
         protected Course course;
 
-        protected IEnumerable<User> userList;
+        protected IEnumerable<UserCustom> userList;
         protected List<CourseAssignment> courseAssignments =  new List<CourseAssignment>();
 
         protected int userListCount;
@@ -78,9 +82,8 @@ namespace MELLETIX.Client.Pages
         protected async Task LoadUsers()
         {
             usersLoading = true;
-            var UserTenantAssignmentResult = await melletixService.GetUserTenantAssignments(filter: $"tenant_id eq {currentUser.selectedTenantId}",
-                                                                               expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))");
-            userList = UserTenantAssignmentResult.Value.AsODataEnumerable().Select(x => x.User);
+            // the directory's users: picking one adds it to the tenant's users if it is not there yet
+            userList = await MSGraphService.GetAllUsersData();
             userListCount = userList.Count();
             usersLoading = false;
         }
@@ -99,7 +102,7 @@ namespace MELLETIX.Client.Pages
             {
 
                 var wholeUserList = await melletixService.GetUserTenantAssignments(filter: $"tenant_id eq {currentUser.selectedTenantId}",
-                                                               expand: "Tenant,User(;$expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))");
+                                                               expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))");
                 var userListAll = wholeUserList.Value.AsODataEnumerable().Select(x => x.User);
                 var addedUser = ((IEnumerable<UserCustom>)args).LastOrDefault();
 
@@ -171,6 +174,7 @@ namespace MELLETIX.Client.Pages
             }
             isValid = isAllConfirmed;
             await grid0.Reload();
+            await submitAssignments();
         }
         protected async void courseAssignmentCellRender(DataGridCellRenderEventArgs<CourseAssignment> args)
         {
@@ -207,7 +211,15 @@ namespace MELLETIX.Client.Pages
                     courseassignment.modified_by = courseAssignment.modified_by;
                     courseassignment.due_date = courseAssignment.due_date;
                     courseassignment.comments_assign = courseAssignment.comments_assign;
-                    courseassignment.tenant_id = 1;
+                    courseassignment.tenant_id = currentUser.selectedTenantId;
+                    if (courseAssignment.id > 0)
+                    {
+                        await melletixService.UpdateCourseAssignment(courseAssignment.id, courseAssignment);
+                    }
+                    else
+                    {
+                        await melletixService.CreateCourseAssignment(courseassignment);
+                    }
                 }
                 DialogService.Close();
             }

@@ -48,6 +48,7 @@ namespace MELLETIX.Client.Pages
         public User currentUser { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int userid { get; set; }
 
         protected bool errorVisible;
@@ -93,6 +94,11 @@ namespace MELLETIX.Client.Pages
 
             //reload grid to trigger error highlight if user invalid
             await grid0.Reload();
+
+            if (isValid)
+            {
+                await FormSubmit();
+            }
         }
 
         protected bool saveClicked;
@@ -132,6 +138,13 @@ namespace MELLETIX.Client.Pages
 
         protected async System.Threading.Tasks.Task FormSubmit()
         {
+            foreach (var item in courseAssignments)
+            {
+                item.modified = DateTime.UtcNow;
+                item.modified_by = currentUser.email;
+                await melletixService.UpdateCourseAssignment(item.id, item);
+            }
+            DialogService.Close(null);
         }
 
         protected async System.Threading.Tasks.Task CancelButtonClick(MouseEventArgs args)

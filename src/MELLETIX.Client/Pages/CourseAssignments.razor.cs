@@ -69,6 +69,8 @@ namespace MELLETIX.Client.Pages
             await gridClosed.GoToPage(0);
 
             await gridClosed.Reload();
+
+            await gridPending.Reload();
         }
         protected int countOpen;
         protected int countClosed;
@@ -204,9 +206,17 @@ namespace MELLETIX.Client.Pages
         {
             await DialogService.OpenAsync<EditCourseAssignment>("Edit Course Assignment", new Dictionary<string, object> { { "id", args.Data.id } });
 
+            await ReloadGrids();
+        }
+
+        // a saved or deleted assignment may leave or join any of the three tabs
+        protected async Task ReloadGrids()
+        {
             await gridOpen.Reload();
 
             await gridClosed.Reload();
+
+            await gridPending.Reload();
         }
         protected async Task GridDeleteButtonClick(MouseEventArgs args, CourseAssignment courseAssignment)
         {
@@ -217,7 +227,7 @@ namespace MELLETIX.Client.Pages
                     var deleteResult = await melletixService.DeleteCourseAssignment(id: courseAssignment.id);
                     if (deleteResult != null)
                     {
-                        await gridOpen.Reload();
+                        await ReloadGrids();
                     }
                 }
             }
@@ -242,18 +252,24 @@ namespace MELLETIX.Client.Pages
             await melletixService.UpdateCourseAssignment(id: data.id, courseAssignment: data);
 
             gridOpen.CancelEditRow(data);
+
+            await ReloadGrids();
         }
         protected async Task updateAssignmentClosed(CourseAssignment data)
         {
             await melletixService.UpdateCourseAssignment(id: data.id, courseAssignment: data);
 
             gridClosed.CancelEditRow(data);
+
+            await ReloadGrids();
         }
         protected async Task updateAssignmentPending(CourseAssignment data)
         {
             await melletixService.UpdateCourseAssignment(id: data.id, courseAssignment: data);
 
             gridPending.CancelEditRow(data);
+
+            await ReloadGrids();
         }
 
         protected async Task ExportClick(Radzen.Blazor.RadzenSplitButtonItem args)

@@ -54,6 +54,7 @@ namespace MELLETIX.Client.Pages
         public GlobalsService globals { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int id { get; set; }
 
         [CascadingParameter]

@@ -50,6 +50,7 @@ namespace MELLETIX.Client.Pages
         public User currentUser { get; set; }
 
         [Parameter]
+        [SupplyParameterFromQuery]
         public int userid { set; get; }
 
         protected IEnumerable<CourseAssignment> courseAssignmentsOpen;

@@ -50,6 +50,7 @@ namespace MELLETIX.Client.Pages
         // <param name="courseid" />
         // </summary>
         [Parameter]
+        [SupplyParameterFromQuery]
         public int courseid { get; set; }
 
         protected Course course;
@@ -109,7 +110,7 @@ namespace MELLETIX.Client.Pages
                         modified = DateTime.Now,
                         created_by = currentUser.email,
                         modified_by = currentUser.email,
-                        tenant_id = 1
+                        tenant_id = currentUser.selectedTenantId
 
                     };
                     courseAssignments.Insert(0, newCourseAssignment);
@@ -164,7 +165,7 @@ namespace MELLETIX.Client.Pages
                         created_by = assignment.created_by,
                         modified_by = assignment.modified_by,
                         due_date = assignment.due_date,
-                        comments_assign = assignment.comments_assign, tenant_id = 1
+                        comments_assign = assignment.comments_assign, tenant_id = currentUser.selectedTenantId
                     };
                     var newResult = await melletixService.CreateCourseAssignment(newAssignment);
                 }

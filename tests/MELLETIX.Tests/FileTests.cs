@@ -89,7 +89,8 @@ public class FileTests : IClassFixture<MelletixFactory>
         var assignment = await service.CreateCourseAssignment(new CourseAssignment { course_id = course.id, user_id = user.id, tenant_id = user.selectedTenantId, date_assigned = DateTime.UtcNow, created = DateTime.UtcNow, modified = DateTime.UtcNow, created_by = "assign@example.com", modified_by = "assign@example.com" });
         using var context = new PageContext(factory, "assign@example.com");
         var dialogs = context.Render<RadzenDialog>();
-        var page = context.RenderFor<EditCourseAssignment>(user, p => p.Add(x => x.id, assignment.id));
+        context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo($"edit-course-assignment?id={assignment.id}");
+        var page = context.RenderFor<EditCourseAssignment>(user);
 
         // the page saves the assignment, then its RadzenUpload posts the files without a token
         page.WaitForAssertion(() => page.FindComponent<RadzenUpload>());
@@ -101,7 +102,7 @@ public class FileTests : IClassFixture<MelletixFactory>
         Assert.All(links, f => Assert.Equal(("assign@example.com", user.selectedTenantId), (f.created_by, f.tenant_id)));
 
         // the assignment opened again
-        page = context.RenderFor<EditCourseAssignment>(user, p => p.Add(x => x.id, assignment.id));
+        page = context.RenderFor<EditCourseAssignment>(user);
         PageContext.Click(page, "button", b => b.TextContent == "brief.txt");
         Assert.Equal("read me", await browser.GetStringAsync((string)(await Invoked(context, "open")).Arguments[0]));
 

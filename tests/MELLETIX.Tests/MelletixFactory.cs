@@ -14,6 +14,9 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using melletixService = client::MELLETIX.Client.melletixService;
 
+// the pages' tests wait on renders and requests: one class at a time keeps their timing steady on a small machine
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace MELLETIX.Tests;
 
 // The real server on an in-memory SQLite database; requests are signed in by the X-Test-Email header.

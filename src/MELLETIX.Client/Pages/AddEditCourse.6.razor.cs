@@ -116,7 +116,7 @@ namespace MELLETIX.Client.Pages
         // Course.CourseModules is no column: the modules shown here are those of the course's lessons, numbered in order
         protected const string courseExpand = "Tenant,Category,InstructionType,Status,Provider,FileLinks,GroupDefaultAssignments,Lessons($filter=active eq true;$expand=Modules($filter=active eq true;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions)))),Quizzes";
 
-        private static List<CourseModule> ModulesOf(Course course)
+        internal static List<CourseModule> ModulesOf(Course course)
         {
             var index = 0;
             return course.Lessons.OrderBy(x => x.index).SelectMany(x => x.Modules.OrderBy(m => m.index)).Select(m => { m.index = index++; return m; }).ToList();

@@ -46,6 +46,7 @@ namespace MELLETIX.Client.Pages
         [Parameter]
         public int? coursecompletionid { get; set; }
         [Parameter]
+        [SupplyParameterFromQuery]
         public int courseid { get; set; }
         [Parameter]
         public int? courseassignmentid { get; set; }
@@ -60,11 +61,13 @@ namespace MELLETIX.Client.Pages
 
             if(coursecompletionid != null && coursecompletionid > 0)
             {
-                courseCompletion = await melletixService.GetCourseCompletionById(expand: "Tenant,CourseModuleCompletions($expand=QuizAttempt($expand=QuizAttemptResponses)),Course($expand=CourseModules($expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers))),Quizzes),User,CourseAssignment,FileLink", coursecompletionid.Value);
+                courseCompletion = await melletixService.GetCourseCompletionById(expand: "Tenant,CourseModuleCompletions($expand=QuizAttempt($expand=QuizAttemptResponses)),Course($expand=Lessons($filter=active eq true;$expand=Modules($filter=active eq true;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers)))),Quizzes),User,CourseAssignment,FileLink", coursecompletionid.Value);
+                courseCompletion.Course.CourseModules = AddEditCourse.ModulesOf(courseCompletion.Course);
             }
             else
             {
-                course = await melletixService.GetCourseById(expand: "Tenant,Category,InstructionType,Status,Provider,FileLinks,GroupDefaultAssignments,CourseModules($expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers))),Quizzes", courseid);
+                course = await melletixService.GetCourseById(expand: "Tenant,Category,InstructionType,Status,Provider,FileLinks,GroupDefaultAssignments,Lessons($filter=active eq true;$expand=Modules($filter=active eq true;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers)))),Quizzes", courseid);
+                course.CourseModules = AddEditCourse.ModulesOf(course);
 
                 courseCompletion = new()
                 {

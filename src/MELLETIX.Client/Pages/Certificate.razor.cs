@@ -34,6 +34,7 @@ namespace MELLETIX.Client.Pages
         [Inject]
         public melletixService melletixService { get; set; }
         [Parameter]
+        [SupplyParameterFromQuery]
         public int coursecompletionid {get; set;}
 
         public CourseCompletion courseCompletion {get;set;}

@@ -85,7 +85,7 @@ namespace MELLETIX.Client.Pages
         }
         async Task LoadData()
         {
-            lesson = await LmsService.GetLessonById($"Modules($filter=active eq true; $expand=CourseModuleCompletions($filter=CourseCompletion/user_id eq {CurrentUser?.id ?? 0}),FileLink,Quiz($expand=QuizQuestions($filter=active eq true; $expand=FileLink,QuizQuestionOptions)))", LessonId);
+            lesson = await LmsService.GetLessonById($"Modules($filter=active eq true; $expand=CourseModuleCompletions($filter=CourseCompletion/user_id eq {CurrentUser?.id ?? 0}{(ReviewOnly ? "" : $" and course_completion_id eq {CourseCompletionId}")}),FileLink,Quiz($expand=QuizQuestions($filter=active eq true; $expand=FileLink,QuizQuestionOptions)))", LessonId);
 
             lesson.Modules = lesson.Modules.OrderBy(x => x.index).ToList();
 
@@ -419,7 +419,7 @@ namespace MELLETIX.Client.Pages
             {
                 foreach (var question in currentModule.Quiz.QuizQuestions.Where(x => x.active).OrderBy(x => x.index))
                 {
-                    if (moduleCompletion?.QuizAttempt?.QuizAttemptResponses?.FirstOrDefault(x => x.quiz_question_id == question.id) != null)
+                    if (moduleCompletion?.QuizAttempt?.QuizAttemptResponses?.FirstOrDefault(x => x.quiz_question_id == question.id) != null || question.multi_select == true)
                     {
                         builder.OpenComponent<RadzenRow>(10);
                         builder.AddComponentParameter(11, "Style", "margin-bottom:2rem;");

@@ -1,6 +1,7 @@
 -- One row per quiz attempt. A question scores its points when every response to it is correct;
--- passing_score is a percentage, as the grader reads it.
-CREATE VIEW IF NOT EXISTS v_quiz_attempt_scores AS
+-- passing_score is a percentage, as the grader (CourseCompletionController.Grade) reads it.
+DROP VIEW IF EXISTS v_quiz_attempt_scores;
+CREATE VIEW v_quiz_attempt_scores AS
 SELECT qa.id,
        qa.quiz_id,
        qa.tenant_id,
@@ -12,7 +13,7 @@ SELECT qa.id,
        COALESCE(s.possible_score, 0) AS possible_score,
        CASE WHEN s.possible_score > 0 THEN s.attempt_score * 100.0 / s.possible_score END AS user_grade,
        q.passing_score,
-       CASE WHEN s.possible_score > 0 AND s.attempt_score * 100.0 / s.possible_score >= COALESCE(CAST(q.passing_score AS REAL), 0) THEN 1 ELSE 0 END AS user_passed
+       CASE WHEN COALESCE(s.attempt_score, 0) * 100.0 >= COALESCE(CAST(q.passing_score AS REAL), 0) * COALESCE(s.possible_score, 0) THEN 1 ELSE 0 END AS user_passed
 FROM quiz_attempts qa
 JOIN quizzes q ON q.id = qa.quiz_id
 LEFT JOIN courses c ON c.id = q.course_id

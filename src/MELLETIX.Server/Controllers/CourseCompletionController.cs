@@ -146,7 +146,7 @@ namespace MELLETIX.Server.Controllers
 
         // AddEditCourseAttempt.IsAnswerCorrect per active question, scored by its points; passing_score is a percentage.
         // A question left without any response gets an empty one, so the attempt keeps one row per question.
-        public static QuizGradeResult Grade(Quiz quiz, QuizAttempt attempt)
+        internal static QuizGradeResult Grade(Quiz quiz, QuizAttempt attempt)
         {
             int score = 0, outOf = 0;
             foreach (var question in quiz.QuizQuestions.Where(q => q.active))
@@ -174,7 +174,7 @@ namespace MELLETIX.Server.Controllers
 
         // the responses, trimmed and lower-cased unless the question is case sensitive, are exactly its answers;
         // a question without answers counts as correct
-        public static bool IsAnswerCorrect(QuizQuestion question, IEnumerable<QuizAttemptResponse> responses)
+        internal static bool IsAnswerCorrect(QuizQuestion question, IEnumerable<QuizAttemptResponse> responses)
         {
             if (question.QuizQuestionAnswers == null || question.QuizQuestionAnswers.Count == 0)
             {
@@ -187,7 +187,7 @@ namespace MELLETIX.Server.Controllers
         }
 
         // the course's active lessons in order, each with its active modules this completion has completed
-        public static async Task<CourseCompletionProgress> Progress(melletixContext context, CourseCompletion completion)
+        internal static async Task<CourseCompletionProgress> Progress(melletixContext context, CourseCompletion completion)
         {
             var lessons = await context.Lessons.Where(l => l.course_id == completion.course_id && l.active).OrderBy(l => l.index)
                 .Include(l => l.Modules.Where(m => m.active)).ToListAsync();
@@ -212,7 +212,7 @@ namespace MELLETIX.Server.Controllers
 
         // closes an open completion whose modules are all done: passed unless a quiz required to complete the course
         // failed, and with a certificate when the course generates one
-        public static async Task Close(melletixContext context, IConfiguration configuration, int? courseCompletionId)
+        internal static async Task Close(melletixContext context, IConfiguration configuration, int? courseCompletionId)
         {
             var completion = await context.CourseCompletions.Include(c => c.Course).Include(c => c.User)
                 .Include(c => c.CourseModuleCompletions).ThenInclude(m => m.QuizAttempt).ThenInclude(a => a.Quiz)

@@ -36,7 +36,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
 
         PageContext.Click(page, "button", b => b.TextContent.EndsWith("Add"));
         dialogs.WaitForElement("form").Submit();
-        Assert.Contains("Name Required", dialogs.Markup);
+        dialogs.WaitForAssertion(() => Assert.Contains("Name Required", dialogs.Markup));
         dialogs.Find("input[name=name]").Change("Draft");
         dialogs.Find("form").Submit();
         page.WaitForAssertion(() => Assert.Contains("Draft", Rows(page)));
@@ -72,7 +72,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
 
         PageContext.Click(page, "button", b => b.TextContent.EndsWith("Add"));
         dialogs.WaitForElement("form").Submit();
-        Assert.Contains("Name Required", dialogs.Markup);
+        dialogs.WaitForAssertion(() => Assert.Contains("Name Required", dialogs.Markup));
         dialogs.Find("input[name=name]").Change("Safety");
         foreach (var name in new[] { "Fire", "Ladders" })
         {
@@ -85,8 +85,13 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         PageContext.DoubleClick(page, "Safety");
         dialogs.WaitForAssertion(() => Assert.Equal(2, dialogs.FindAll(".rz-stack input").Count));
         dialogs.FindAll(".rz-stack").Single(s => s.QuerySelector("input")?.GetAttribute("value") == "Ladders" && s.QuerySelector("button") != null).QuerySelector("button").Click();
+        dialogs.WaitForAssertion(() => Assert.Single(dialogs.FindAll(".rz-stack input")));
         dialogs.FindAll("button").Single(b => b.TextContent.Contains("Add Sub Category")).Click();
-        dialogs.FindAll(".rz-stack input").Last().Change("Chemicals");
+        dialogs.WaitForAssertion(() =>
+        {
+            dialogs.FindAll(".rz-stack input").Last().Change("Chemicals");
+            Assert.Equal("Chemicals", dialogs.FindAll(".rz-stack input").Last().GetAttribute("value"));
+        });
         dialogs.Find("form").Submit();
         page.WaitForAssertion(() => Assert.Contains("Fire, Chemicals", Rows(page)));
 
@@ -150,8 +155,12 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     private static void SubmitNamed<T>(IRenderedComponent<T> page, string name) where T : Microsoft.AspNetCore.Components.IComponent
     {
         page.WaitForElement("form").Submit();
-        Assert.Contains("name is required", page.Markup);
-        page.Find("input[name=name]").Change(name);
+        page.WaitForAssertion(() => Assert.Contains("name is required", page.Markup));
+        page.WaitForAssertion(() =>
+        {
+            page.Find("input[name=name]").Change(name);
+            Assert.Equal(name, page.Find("input[name=name]").GetAttribute("value"));
+        });
         page.Find("form").Submit();
     }
 

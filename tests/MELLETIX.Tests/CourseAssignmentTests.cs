@@ -61,7 +61,7 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
 
         page.WaitForAssertion(() => Assert.Contains("Dialog Learner", page.Markup));
         page.Find("form").Submit();
-        Assert.Contains("Course must be specified", page.Markup);
+        page.WaitForAssertion(() => Assert.Contains("Course must be specified", page.Markup));
         PageContext.Click(page, ".rz-data-row", r => r.TextContent.Contains(course.name));
         PageContext.Click(page, ".rz-data-row", r => r.TextContent.Contains("Dialog Learner"));
         page.Find("form").Submit();
@@ -115,14 +115,11 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
     [Fact]
     public async Task AddCourseAssignmentAssignsEachCourseToEachPickedUserOnceAndNotifiesThem()
     {
-        using var flows = new WebApplicationFactory<stubs::Program>();
-        flows.UseKestrel(0);
-        flows.StartServer();
-        var flowsAddress = flows.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
+        using var flows = new FlowStandIn();
         var (service, tenant, course, learners) = await Tenant("older@example.com", "Grouped", "Listed");
         var group = await Group(service, tenant, "Older Group", learners[0]);
         using var context = new PageContext(factory, "older@example.com");
-        context.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["Flows:CourseAssignment"] = $"{flowsAddress}/flows/course-assignment/triggers/manual/paths/invoke" }).Build());
+        context.Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { ["Flows:CourseAssignment"] = flows.Url("course-assignment") }).Build());
         var user = await Seed.SignedIn(service, "older@example.com");
         var dialogs = context.Render<CascadingValue<User>>(p => p.Add(c => c.Value, user).AddChildContent<RadzenDialog>());
         var page = context.RenderFor<AddCourseAssignment>(user);
@@ -142,8 +139,13 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
         var saved = await Assignments(a => a.course_id == course.id);
         Assert.Equal(learners.Select(l => l.id).Order(), saved.Select(a => a.user_id.Value).Order());
         Assert.All(saved, a => Assert.Equal("Pending Approval", a.approval_status));
-        var runs = await new HttpClient().GetFromJsonAsync<List<JsonElement>>($"{flowsAddress}/flows/runs");
-        var notified = runs.Where(r => r.GetProperty("flow").GetString() == "course-assignment").Select(r => JsonDocument.Parse(r.GetProperty("body").GetString()).RootElement.GetProperty("id").GetInt32());
+        // each assignment's notice goes out after it is saved
+        var notified = new List<int>();
+        for (var tries = 0; tries < 50 && !saved.All(a => notified.Contains(a.id)); tries++)
+        {
+            await Task.Delay(100);
+            notified = (await flows.Bodies("course-assignment")).Select(body => JsonDocument.Parse(body).RootElement.GetProperty("id").GetInt32()).ToList();
+        }
         Assert.All(saved, a => Assert.Contains(a.id, notified));
     }
 

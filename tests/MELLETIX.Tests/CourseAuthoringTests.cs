@@ -74,7 +74,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         var page = context.RenderFor<AddEditCoursePage>(user);
 
         PageContext.Click(page, "button", b => b.TextContent.Contains("Save"));
-        Assert.Contains("Name is required.", page.Markup);
+        page.WaitForAssertion(() => Assert.Contains("Name is required.", page.Markup));
         page.Find("input[name=Name]").Change("Ladders");
         page.Find("textarea[name=Desc]").Change("Working at height");
         PageContext.Click(page, "button", b => b.TextContent.Contains("Save"));
@@ -107,7 +107,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         using var context = new PageContext(factory, "lessons@example.com");
         var dialog = context.RenderFor<AddLessonDialog>(user, p => p.Add(x => x.CourseId, course.id).Add(x => x.LessonIndex, 1));
         dialog.Find("form").Submit();
-        Assert.Contains("Lesson name is required.", dialog.Markup);
+        dialog.WaitForAssertion(() => Assert.Contains("Lesson name is required.", dialog.Markup));
         dialog.Find("input[name=Name]").Change("Basics");
         dialog.Find("form").Submit();
         var lesson = await Until(db => db.Lessons.SingleOrDefault(l => l.course_id == course.id), l => l != null);
@@ -115,7 +115,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
 
         var add = context.RenderFor<AddModuleDialog>(user, p => p.Add(x => x.LessonId, lesson.id).Add(x => x.ModuleIndex, 1));
         add.Find("form").Submit();
-        Assert.Contains("Module name is required.", add.Markup);
+        add.WaitForAssertion(() => Assert.Contains("Module name is required.", add.Markup));
         add.Find("input[name=Name]").Change("Video");
         add.Find("form").Submit();
         await Until(db => db.CourseModules.Any(m => m.lesson_id == lesson.id), any => any);
@@ -129,7 +129,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         ClickInRow(page, "Video", "v");
         page.Find("input[name=Name]").Change("Forklift basics");
         page.Find("form").Submit();
-        Assert.Contains("Introduction text is required.", page.Markup);
+        page.WaitForAssertion(() => Assert.Contains("Introduction text is required.", page.Markup));
         page.Find("textarea[name=Intro]").Change("Before you drive");
         page.Find("form").Submit();
 

@@ -96,7 +96,7 @@ public class LayoutTests : IClassFixture<MelletixFactory>
 
         ClickMenu(layout, "Feedback");
         layout.WaitForElement(".rz-dialog form").Submit();
-        Assert.Contains("Suggestion Required", layout.Markup);
+        layout.WaitForAssertion(() => Assert.Contains("Suggestion Required", layout.Markup));
         layout.Find(".rz-dialog textarea").Change("More quizzes, please");
         layout.Find(".rz-dialog form").Submit();
 

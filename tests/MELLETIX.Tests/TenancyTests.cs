@@ -25,7 +25,7 @@ public class TenancyTests : IClassFixture<MelletixFactory>
         var page = context.RenderFor<AddTenant>(user);
 
         page.Find("form").Submit();
-        Assert.Contains("name is required", page.Markup);
+        page.WaitForAssertion(() => Assert.Contains("name is required", page.Markup));
 
         page.Find("input[name=name]").Change("Acme");
         page.Find("form").Submit();
@@ -57,7 +57,7 @@ public class TenancyTests : IClassFixture<MelletixFactory>
 
         page.Find("input[placeholder='Enter invite code...']").Change("111111");
         page.Find("button").Click();
-        Assert.DoesNotContain("Join Tenant Confirmation", dialogs.Markup);
+        dialogs.WaitForAssertion(() => Assert.DoesNotContain("Join Tenant Confirmation", dialogs.Markup));
 
         page.Find("input[placeholder='Enter invite code...']").Change("654321");
         page.Find("button").Click();

@@ -78,6 +78,7 @@ namespace MELLETIX.Client.Shared
         {
             var authenticationState = await AuthenticationState;
             var user = authenticationState?.User;
+            userKnown = this.currentUser != null || user?.Identity?.IsAuthenticated != true;
             if (user?.Identity?.IsAuthenticated == true && this.currentUser == null)
             { 
                 var newUser = new Server.Models.ApplicationUser

@@ -154,6 +154,10 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         dialogs.WaitForElement("textarea[name=name]").Change("Crane signals");
         dialogs.Find(".rz-dialog form").Submit();
         page.WaitForAssertion(() => Assert.Contains("Edit Quiz", page.Markup));
+        // the new quiz is the one picked, and opens again for editing
+        PageContext.Click(page, "button", b => b.TextContent.Contains("Edit Quiz"));
+        dialogs.WaitForAssertion(() => Assert.Equal("Crane signals", dialogs.Find(".rz-dialog-title").TextContent));
+        dialogs.WaitForElement(".rz-dialog form").Submit();
         page.Find("form").Submit();
 
         var saved = await Until(db => db.CourseModules.Include(m => m.Quiz).Single(m => m.id == module.id), m => m.quiz_id != null);

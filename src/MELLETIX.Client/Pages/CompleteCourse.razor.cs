@@ -82,7 +82,7 @@ namespace MELLETIX.Client.Pages
         protected async Task LoadUsers()
         {
             usersLoading = true;
-            // the directory's users: picking one adds it to the tenant's users if it is not there yet
+            // the directory's users: picking one that has no user yet creates it
             userList = await MSGraphService.GetAllUsersData();
             userListCount = userList.Count();
             usersLoading = false;

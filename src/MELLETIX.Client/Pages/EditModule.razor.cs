@@ -126,6 +126,7 @@ public partial class EditModule
             {
                 await quizzesForQuizIdLoadData(new LoadDataArgs());
                 module.quiz_id = result.id;
+                module.Quiz = quizzesForQuizId.FirstOrDefault(x => x.id == result.id);
             }
             else
             { 
@@ -149,6 +150,7 @@ public partial class EditModule
             {
                 await quizzesForQuizIdLoadData(new LoadDataArgs());
                 module.quiz_id = result.id;
+                module.Quiz = quizzesForQuizId.FirstOrDefault(x => x.id == result.id);
             }
             else
             {

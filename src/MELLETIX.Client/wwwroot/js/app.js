@@ -1,7 +1,9 @@
 // JS helpers the pages call through IJSRuntime
-window.triggerFileDownload = (fileName, url) => {
+window.triggerFileDownload = async (fileName, url) => {
     const anchor = document.createElement('a');
-    anchor.href = url;
+    // a browser saves a link of another origin (blob storage) only once it is fetched into this page
+    const target = new URL(url, location.href);
+    anchor.href = target.protocol.startsWith('http') && target.origin !== location.origin ? URL.createObjectURL(await (await fetch(url)).blob()) : url;
     anchor.download = fileName ?? '';
     anchor.target = '_blank';
     anchor.click();

@@ -71,7 +71,8 @@ namespace MELLETIX.Client.Pages
     {
       courseAssignment = new CourseAssignment();
       courseAssignment.user_id = userid;
-      SelectedUser = await melletixService.GetUserById(id: userid);
+      // the query string supplies no user when the page is left
+      SelectedUser = userid > 0 ? await melletixService.GetUserById(id: userid) : null;
       var resultValue = await melletixService.GetCourses(filter: $"tenant_id eq {currentUser.selectedTenantId}");
       this.coursesForcourseId = resultValue.Value.AsODataEnumerable();
       this.coursesForcourseIdCount = resultValue.Count;

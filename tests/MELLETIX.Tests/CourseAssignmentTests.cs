@@ -140,12 +140,7 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
         Assert.Equal(learners.Select(l => l.id).Order(), saved.Select(a => a.user_id.Value).Order());
         Assert.All(saved, a => Assert.Equal("Pending Approval", a.approval_status));
         // each assignment's notice goes out after it is saved
-        var notified = new List<int>();
-        for (var tries = 0; tries < 50 && !saved.All(a => notified.Contains(a.id)); tries++)
-        {
-            await Task.Delay(100);
-            notified = (await flows.Bodies("course-assignment")).Select(body => JsonDocument.Parse(body).RootElement.GetProperty("id").GetInt32()).ToList();
-        }
+        var notified = await PageContext.Until(async () => (await flows.Bodies("course-assignment")).Select(body => JsonDocument.Parse(body).RootElement.GetProperty("id").GetInt32()).ToList(), ids => saved.All(a => ids.Contains(a.id)));
         Assert.All(saved, a => Assert.Contains(a.id, notified));
     }
 

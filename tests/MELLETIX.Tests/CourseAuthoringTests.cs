@@ -42,18 +42,9 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         return await service.CreateCourseModule(new CourseModule { title = title, index = index, lesson_id = lessonId, tenant_id = user.selectedTenantId, course_module_type = type, created = DateTime.UtcNow, modified = DateTime.UtcNow, created_by = user.email, modified_by = user.email });
     }
 
-    private async Task<T> Until<T>(Func<melletixContext, T> query, Func<T, bool> done)
+    private Task<T> Until<T>(Func<melletixContext, T> query, Func<T, bool> done)
     {
-        for (var i = 0; i < 100; i++)
-        {
-            var result = factory.Saved(query);
-            if (done(result))
-            {
-                return result;
-            }
-            await Task.Delay(100);
-        }
-        throw new TimeoutException();
+        return PageContext.Until(() => Task.FromResult(factory.Saved(query)), done);
     }
 
     private static void ClickInRow<T>(IRenderedComponent<T> page, string rowText, string button) where T : Microsoft.AspNetCore.Components.IComponent

@@ -281,17 +281,9 @@ public class CourseTakingTests : IClassFixture<MelletixFactory>
         Assert.False(await t.Service.CreateQuizAttemptv2(new QuizAttempt { quiz_id = -1, QuizAttemptResponses = [] }));
     }
 
-    private static async Task<T> Until<T>(Func<T> query) where T : class
+    private static Task<T> Until<T>(Func<T> query) where T : class
     {
-        for (var i = 0; i < 100; i++)
-        {
-            if (query() is T result)
-            {
-                return result;
-            }
-            await Task.Delay(100);
-        }
-        throw new TimeoutException();
+        return PageContext.Until(() => Task.FromResult(query()), result => result != null);
     }
 
     [Fact]

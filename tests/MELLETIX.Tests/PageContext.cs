@@ -46,6 +46,21 @@ public class PageContext : BunitContext
         page.WaitForAssertion(() => page.FindAll("tr.rz-data-row").Single(r => r.TextContent.Contains(text)).QuerySelector("td").DoubleClick());
     }
 
+    // reads what a job leaves outside the page (database, stand-ins) until it is done, without blocking the renderer
+    public static async Task<T> Until<T>(Func<Task<T>> read, Func<T, bool> done)
+    {
+        for (var i = 0; i < 100; i++)
+        {
+            var result = await read();
+            if (done(result))
+            {
+                return result;
+            }
+            await Task.Delay(100);
+        }
+        throw new TimeoutException();
+    }
+
     // renders a page as the layout does: with the signed-in user cascaded
     public IRenderedComponent<T> RenderFor<T>(User currentUser, Action<ComponentParameterCollectionBuilder<T>> parameters = null) where T : Microsoft.AspNetCore.Components.IComponent
     {

@@ -57,7 +57,7 @@ public class TenancyTests : IClassFixture<MelletixFactory>
 
         page.Find("input[placeholder='Enter invite code...']").Change("111111");
         page.Find("button").Click();
-        dialogs.WaitForAssertion(() => Assert.DoesNotContain("Join Tenant Confirmation", dialogs.Markup));
+        Assert.DoesNotContain("Join Tenant Confirmation", dialogs.Markup);
 
         page.Find("input[placeholder='Enter invite code...']").Change("654321");
         page.Find("button").Click();

@@ -53,6 +53,18 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
     }
 
     [Fact]
+    public async Task AssignCourseTakesAClearedUsersOrGroupsBoxAsNonePicked()
+    {
+        var (service, tenant, course, learners) = await Tenant("cleared@example.com", "Picked", "Member");
+        var group = await Group(service, tenant, "Yard", learners[1]);
+
+        await service.AssignCourse(new AssignmentRequest { CourseId = course.id, TenantId = tenant.id, UserIds = null, GroupIds = [group.id] });
+        await service.AssignCourse(new AssignmentRequest { CourseId = course.id, TenantId = tenant.id, UserIds = [learners[0].id], GroupIds = null });
+
+        Assert.Equal(learners.Select(l => l.id).Order(), (await Assignments(a => a.course_id == course.id)).Select(a => a.user_id.Value).Order());
+    }
+
+    [Fact]
     public async Task TheAssignDialogNeedsACourseAndAssignsTheUsersPicked()
     {
         var (service, tenant, course, learners) = await Tenant("dialog@example.com", "Dialog Learner");

@@ -1,4 +1,5 @@
 extern alias client;
+using Azure.Storage.Blobs;
 using Bunit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -156,6 +157,26 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         Assert.Equal(course.id, saved.Quiz.course_id);
         Assert.True(saved.Quiz.active);
         Assert.Equal("modules@example.com", saved.Quiz.created_by);
+    }
+
+    [Fact]
+    public async Task EditModuleDownloadsAFileItCannotShowUnderItsName()
+    {
+        var (service, user) = await Admin("download@example.com");
+        var course = await CourseWithLessons(service, user, "Forklifts", "Loading");
+        var module = await Module(service, user, course.Lessons.Single().id, "Limits", 1);
+        var upload = await service.RequestFileUpload(course.id, "a-notes.txt", user.selectedTenantId);
+        await new BlobClient(new Uri(upload.SasUri)).UploadAsync(BinaryData.FromString("load limits"));
+        module.file_link_id = upload.FileLink.id;
+        await service.UpdateCourseModule(module.id, module);
+        using var context = new PageContext(factory, "download@example.com");
+        var page = context.RenderFor<EditModule>(user, p => p.Add(x => x.Id, module.id));
+
+        PageContext.Click(page, "button", b => b.TextContent.Contains("Download File"));
+        page.WaitForAssertion(() => context.JSInterop.VerifyInvoke("triggerFileDownload"));
+        var download = context.JSInterop.Invocations["triggerFileDownload"].Single();
+        Assert.Equal("a-notes.txt", download.Arguments[0]);
+        Assert.Equal("load limits", await new HttpClient().GetStringAsync((string)download.Arguments[1]));
     }
 
     [Fact]

@@ -257,6 +257,25 @@ public class CourseTakingTests : IClassFixture<MelletixFactory>
     }
 
     [Fact]
+    public async Task QuizResponsesSearchLeavesTheMatchingLearnersAttempts()
+    {
+        var t = await Course("searched");
+        await Finish(t);
+        var other = factory.ServiceFor("searched-otto@example.com");
+        var otto = await Seed.User(other, "searched-otto@example.com", "Otto");
+        await other.CreateUserTenantAssignment(new UserTenantAssignment { tenant_id = t.Admin.selectedTenantId, user_id = otto.id, tenant_role = UserTenantAssignment.Role.User, user_accepted = true, created = DateTime.UtcNow, created_by = otto.email });
+        await Finish(t with { Service = other, Learner = otto });
+        using var context = new PageContext(factory, t.Admin.email);
+        var page = context.RenderFor<QuizResponses>(t.Admin, p => p.Add(x => x.quizid, t.Quiz.id));
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+
+        page.Find("input[placeholder='Search ...']").Input("Otto");
+        page.WaitForAssertion(() => Assert.Contains("Otto User", Assert.Single(page.FindAll("tr.rz-data-row")).TextContent));
+        page.Find("input[placeholder='Search ...']").Input("");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+    }
+
+    [Fact]
     public async Task TheOlderWholeCourseFormAndTheStandAloneQuizFormSaveAndGrade()
     {
         var t = await Course("older");

@@ -147,4 +147,19 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         PageContext.Click(dialogs, "button", b => b.TextContent.Contains("Ok"));
         page.WaitForAssertion(async () => Assert.Contains(await flows.Bodies("invite-user"), b => b.Contains("\"id\":246810") && b.Contains("invited@example.com")));
     }
+
+    [Fact]
+    public async Task TheUsersListSearchLeavesTheMatchingUsers()
+    {
+        var admin = await Seed.Admin(factory.ServiceFor("searcher@example.com"), "searcher@example.com");
+        await factory.ServiceFor(admin.email).UpsertUser(new User { email = "found@example.com", first_name = "Fay", last_name = "Found", UserTenantAssignments = [new UserTenantAssignment { tenant_id = admin.selectedTenantId, tenant_role = UserTenantAssignment.Role.User }] });
+        using var context = Context(admin);
+        var page = context.RenderFor<Users>(admin);
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+
+        page.Find("input[placeholder='Search ...']").Input("Fay F");
+        page.WaitForAssertion(() => Assert.Contains("found@example.com", Assert.Single(page.FindAll("tr.rz-data-row")).TextContent));
+        page.Find("input[placeholder='Search ...']").Input("");
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+    }
 }

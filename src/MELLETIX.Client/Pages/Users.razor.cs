@@ -98,7 +98,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var result = await melletixService.GetUserTenantAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and ({(args.Filter != null && args.Filter != string.Empty ? $"{args.Filter}" : "true")})", orderby: $"{args.OrderBy}", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
+                    var result = await melletixService.GetUserTenantAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? $@"contains(User/first_name,""{search}"") or contains(User/last_name,""{search}"") or contains(User/full_name,""{search}"") or contains(User/email,""{search}"")" : "true")}) and ({(args.Filter != null && args.Filter != string.Empty ? $"{args.Filter}" : "true")})", orderby: $"{args.OrderBy}", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     users = result.Value.AsODataEnumerable();
                     count = result.Count;
                 }

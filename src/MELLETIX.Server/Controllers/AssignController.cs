@@ -25,6 +25,9 @@ namespace MELLETIX.Server.Controllers
         public async Task<IActionResult> Course([FromBody] AssignmentRequest request)
         {
             var email = User.FindFirst("email")?.Value;
+            // the dialog's Users and Groups boxes send null once cleared: none picked
+            request.UserIds ??= [];
+            request.GroupIds ??= [];
             var members = await context.UserGroupAssignments.Where(i => request.GroupIds.Contains(i.group_id ?? 0) && i.Group.tenant_id == request.TenantId && i.user_id != null)
                 .Select(i => i.user_id.Value).ToListAsync();
             var now = DateTime.UtcNow;

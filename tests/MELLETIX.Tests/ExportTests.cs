@@ -85,6 +85,11 @@ public class ExportTests : IClassFixture<MelletixFactory>
         var rules = await service.ExportAutomationRulesToCSV(new Query { Filter = $"(tenant_id eq {tenant.id}) and true", Expand = "Group,Tenant", Select = "attribute,operator1,target_value,Group.name as Groupname" }, "AutomationRules");
         Assert.Equal("attribute,operator1,target_value,Groupname\nemail,contains,@example.com,".ReplaceLineEndings(), (await rules.Content.ReadAsStringAsync()).TrimEnd());
 
+        // another tenant's user, leaving the tenant out of the filter, gets none of these rows
+        var outsider = factory.ServiceFor("outsider-rules@example.com");
+        await Seed.Tenant(outsider, await Seed.User(outsider, "outsider-rules@example.com"), "Outsider Rules Co");
+        Assert.Equal("id", (await factory.ClientFor("outsider-rules@example.com").GetStringAsync($"export/melletix/courseassignments/csv(fileName='x')?$filter={Uri.EscapeDataString($"id in ({open.id},{closed.id})")}&$select=id")).TrimEnd());
+
         Assert.Equal(HttpStatusCode.NotFound, (await client.GetAsync("export/melletix/nosuchset/excel(fileName='x')")).StatusCode);
         Assert.Equal(HttpStatusCode.Unauthorized, (await factory.ClientFor(null).GetAsync("export/melletix/courses/csv(fileName='x')")).StatusCode);
     }

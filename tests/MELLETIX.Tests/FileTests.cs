@@ -83,7 +83,7 @@ public class FileTests : IClassFixture<MelletixFactory>
     }
 
     [Fact]
-    public async Task AssignmentAttachmentsAreUploadedWithoutATokenOpenedAndDeletedWithTheirBlobs()
+    public async Task AssignmentAttachmentsAreUploadedWithTheUsersTokenOpenedAndDeletedWithTheirBlobs()
     {
         var (service, user, course) = await Author("assign@example.com");
         var assignment = await service.CreateCourseAssignment(new CourseAssignment { course_id = course.id, user_id = user.id, tenant_id = user.selectedTenantId, date_assigned = DateTime.UtcNow, created = DateTime.UtcNow, modified = DateTime.UtcNow, created_by = "assign@example.com", modified_by = "assign@example.com" });
@@ -92,11 +92,13 @@ public class FileTests : IClassFixture<MelletixFactory>
         context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo($"edit-course-assignment?id={assignment.id}");
         var page = context.RenderFor<EditCourseAssignment>(user);
 
-        // the page saves the assignment, then its RadzenUpload posts the files without a token
-        page.WaitForAssertion(() => page.FindComponent<RadzenUpload>());
+        // the page saves the assignment, then its RadzenUpload posts the files from the browser with the user's token
+        page.WaitForAssertion(() => page.FindComponent<RadzenUploadHeader>());
         var url = page.FindComponent<RadzenUpload>().Instance.Url;
-        Assert.Equal(HttpStatusCode.NotFound, (await Post("upload/blob/UploadBlobCourseAssignmentData/999999", "files", ("lost.txt", "x"))).StatusCode);
-        (await Post(url, "files", ("brief.txt", "read me"), ("plan.pdf", "%PDF"))).EnsureSuccessStatusCode();
+        var token = page.FindComponent<RadzenUploadHeader>().Instance.Value;
+        Assert.Equal(HttpStatusCode.NotFound, (await Post("upload/blob/UploadBlobCourseAssignmentData/999999", token, "files", ("lost.txt", "x"))).StatusCode);
+        Assert.Equal(HttpStatusCode.Unauthorized, (await Post(url, null, "files", ("anonymous.txt", "x"))).StatusCode);
+        (await Post(url, token, "files", ("brief.txt", "read me"), ("plan.pdf", "%PDF"))).EnsureSuccessStatusCode();
         var links = (await service.GetFileLinks(filter: $"course_assignment_id eq {assignment.id}")).Value.OrderBy(f => f.filename_display).ToList();
         Assert.Equal(new[] { "brief.txt", "plan.pdf" }, links.Select(f => f.filename_display));
         Assert.All(links, f => Assert.Equal(("assign@example.com", user.selectedTenantId), (f.created_by, f.tenant_id)));
@@ -123,7 +125,8 @@ public class FileTests : IClassFixture<MelletixFactory>
         var navigation = context.Services.GetRequiredService<NavigationManager>();
         navigation.NavigateTo($"add-filelink?courseid={course.id}");
         var add = context.RenderFor<AddFileLink>(user);
-        (await Post(add.FindComponent<RadzenUpload>().Instance.Url, "files", ("logo.png", "logo"), ("guide.pdf", "guide"))).EnsureSuccessStatusCode();
+        add.WaitForAssertion(() => Assert.NotNull(add.FindComponent<RadzenUploadHeader>().Instance.Value));
+        (await Post(add.FindComponent<RadzenUpload>().Instance.Url, add.FindComponent<RadzenUploadHeader>().Instance.Value, "files", ("logo.png", "logo"), ("guide.pdf", "guide"))).EnsureSuccessStatusCode();
 
         var dialogs = context.Render<RadzenDialog>();
         navigation.NavigateTo($"file-links?courseid={course.id}");
@@ -151,6 +154,12 @@ public class FileTests : IClassFixture<MelletixFactory>
         var saved = (await service.GetFileLinks(filter: $"filename_internal eq '{fileLink.filename_internal}'")).Value.Single();
         Assert.Equal(("report.csv", "text/csv", "newblob@example.com"), (saved.filename_display, saved.type, saved.created_by));
         Assert.Equal("a,b", await browser.GetStringAsync(await service.GetBlobLinkCourseAssignmentData(saved.filename_internal)));
+
+        // another tenant's user can neither delete nor overwrite it
+        var (intruder, _, _) = await Author("intruder@example.com");
+        Assert.False(await intruder.DeleteBlobCourseAssignmentData(saved.filename_internal));
+        Assert.False(await intruder.UploadBlobCourseAssignmentData(new FileLink { id = saved.id, filename_internal = saved.filename_internal, filename_display = "report.csv" }, new MemoryStream("x,y"u8.ToArray())));
+        Assert.Equal("a,b", await browser.GetStringAsync(await service.GetBlobLinkCourseAssignmentData(saved.filename_internal)));
     }
 
     private async Task<(melletixService, User, Course)> Author(string email)
@@ -163,14 +172,17 @@ public class FileTests : IClassFixture<MelletixFactory>
     }
 
     // a RadzenUpload post: multipart, one part per file under the field name, no token
-    private async Task<HttpResponseMessage> Post(string url, string field, params (string name, string content)[] files)
+    // posts files as a page's RadzenUpload does, with its Authorization header (none: anonymous)
+    private async Task<HttpResponseMessage> Post(string url, string authorization, string field, params (string name, string content)[] files)
     {
         var form = new MultipartFormDataContent();
         foreach (var (name, content) in files)
         {
             form.Add(new StringContent(content), field, name);
         }
-        return await factory.ClientFor(null).PostAsync(url, form);
+        var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = form };
+        request.Headers.TryAddWithoutValidation("Authorization", authorization);
+        return await factory.ClientFor(null).SendAsync(request);
     }
 
     private static async Task RemoveImage(IRenderedComponent<AddEditQuiz> page, IRenderedComponent<RadzenDialog> dialogs, string answer)

@@ -19,7 +19,8 @@ using melletixService = client::MELLETIX.Client.melletixService;
 
 namespace MELLETIX.Tests;
 
-// The real server on an in-memory SQLite database; requests are signed in by the X-Test-Email header.
+// The real server on an in-memory SQLite database; requests are signed in by the X-Test-Email header
+// (or, as the pages' upload components send it, "Authorization: Bearer <e-mail>").
 public class MelletixFactory : WebApplicationFactory<Program>
 {
     private readonly string connectionString = $"Data Source=melletix{Guid.NewGuid():N};Mode=Memory;Cache=Shared";
@@ -95,6 +96,7 @@ public class TestAuthHandler(IOptionsMonitor<AuthenticationSchemeOptions> option
     protected override Task<AuthenticateResult> HandleAuthenticateAsync()
     {
         var email = Request.Headers["X-Test-Email"].ToString();
+        email = email == "" && Request.Headers.Authorization.ToString().StartsWith("Bearer ") ? Request.Headers.Authorization.ToString()[7..] : email;
         if (string.IsNullOrEmpty(email))
         {
             return Task.FromResult(AuthenticateResult.NoResult());

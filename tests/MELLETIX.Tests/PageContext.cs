@@ -1,5 +1,6 @@
 extern alias client;
 using Bunit;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
@@ -29,6 +30,7 @@ public class PageContext : BunitContext
         Services.AddSingleton<AutomationService>();
         Services.AddSingleton<GlobalsService>();
         Services.AddSingleton<FlowService>();
+        Services.AddSingleton<IAccessTokenProvider>(new TokenProvider(email));
         Services.AddSingleton<ILoggerFactory>(NullLoggerFactory.Instance);
         Services.AddSingleton(typeof(ILogger<>), typeof(NullLogger<>));
         Services.AddSingleton<IConfiguration>(new ConfigurationBuilder().AddJsonFile(Path.Combine(AppContext.BaseDirectory, "client.appsettings.json")).AddInMemoryCollection(settings).Build());
@@ -59,6 +61,14 @@ public class PageContext : BunitContext
             await Task.Delay(100);
         }
         throw new TimeoutException();
+    }
+
+    // the signed-in user's access token, which the test server reads as their e-mail
+    private class TokenProvider(string email) : IAccessTokenProvider
+    {
+        public ValueTask<AccessTokenResult> RequestAccessToken() => ValueTask.FromResult(new AccessTokenResult(AccessTokenResultStatus.Success, new AccessToken { Value = email, Expires = DateTimeOffset.MaxValue }, null, null));
+
+        public ValueTask<AccessTokenResult> RequestAccessToken(AccessTokenRequestOptions options) => RequestAccessToken();
     }
 
     // renders a page as the layout does: with the signed-in user cascaded

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.Extensions.Logging;
 using Microsoft.JSInterop;
@@ -46,6 +47,12 @@ namespace MELLETIX.Client.Pages
         [Inject]
         protected Microsoft.Extensions.Logging.ILogger<MELLETIX.Client.Pages.AddCourseAssignment> Logger { get; set; }
 
+        [Inject]
+        protected IAccessTokenProvider TokenProvider { get; set; }
+
+        // the upload component posts from the browser itself, signed in with this header
+        protected string uploadAuthorization;
+
         [CascadingParameter]
         public User currentUser { get; set; }
 
@@ -90,6 +97,7 @@ namespace MELLETIX.Client.Pages
                 // Init vars
                 courseAssignment = new CourseAssignment();
                 courseAssignment.approval_status = "Pending Approval";
+                uploadAuthorization = (await TokenProvider.RequestAccessToken()).TryGetToken(out var token) ? $"Bearer {token.Value}" : null;
                 selectedCourses = new();
                 selectedUsers = new();
                 selectedGroups = new();
@@ -303,8 +311,6 @@ namespace MELLETIX.Client.Pages
                 return;
             }
 
-
-            DialogService.Close(null);
 
             courseAssignment.FileLinks.Add(uploadedFile);
         }

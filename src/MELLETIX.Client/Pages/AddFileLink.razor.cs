@@ -1,6 +1,7 @@
 using MELLETIX.Server.Models.melletix;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.AspNetCore.Components.Forms;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
@@ -35,9 +36,16 @@ public class AddFileLink : ComponentBase
     [Inject]
     public melletixService melletixService { get; set; }
 
+    [Inject]
+    protected IAccessTokenProvider TokenProvider { get; set; }
+
+    // the upload component posts from the browser itself, signed in with this header
+    protected string uploadAuthorization;
+
     protected override async Task OnInitializedAsync()
     {
         fileLink = new MELLETIX.Server.Models.melletix.FileLink();
+        uploadAuthorization = (await TokenProvider.RequestAccessToken()).TryGetToken(out var token) ? $"Bearer {token.Value}" : null;
     }
     protected bool submittingData = false;
     protected bool errorVisible;
@@ -132,7 +140,14 @@ public class AddFileLink : ComponentBase
                         uploadColumn.AddComponentParameter(41, "Accept", "*");
                         uploadColumn.AddComponentParameter(42, "Auto", false);
                         uploadColumn.AddComponentParameter(43, "Url", $"upload/blob/UploadBlobCourseData/{courseid}");
-                        uploadColumn.AddComponentReferenceCapture(44, upload => _uploadComp = (RadzenUpload)upload);
+                        uploadColumn.AddAttribute(44, "ChildContent", (RenderFragment)(headers =>
+                        {
+                            headers.OpenComponent<RadzenUploadHeader>(0);
+                            headers.AddComponentParameter(1, "Name", "Authorization");
+                            headers.AddComponentParameter(2, "Value", uploadAuthorization);
+                            headers.CloseComponent();
+                        }));
+                        uploadColumn.AddComponentReferenceCapture(45, upload => _uploadComp = (RadzenUpload)upload);
                         uploadColumn.CloseComponent();
                     }));
                     row.CloseComponent();

@@ -6,6 +6,7 @@ using System.Security.Claims;
 
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
+using Microsoft.AspNetCore.Components.WebAssembly.Authentication;
 using Microsoft.AspNetCore.Components.Authorization;
 using Microsoft.AspNetCore.Components.Web;
 using Microsoft.JSInterop;
@@ -53,6 +54,12 @@ namespace MELLETIX.Client.Pages
         [Inject]
         public GlobalsService globals { get; set; }
 
+        [Inject]
+        protected IAccessTokenProvider TokenProvider { get; set; }
+
+        // the upload component posts from the browser itself, signed in with this header
+        protected string uploadAuthorization;
+
         [Parameter]
         [SupplyParameterFromQuery]
         public int id { get; set; }
@@ -83,6 +90,7 @@ namespace MELLETIX.Client.Pages
         protected override async Task OnInitializedAsync()
         {
             courseAssignment = await melletixService.GetCourseAssignmentById(id: id, expand: "FileLinks");
+            uploadAuthorization = (await TokenProvider.RequestAccessToken()).TryGetToken(out var token) ? $"Bearer {token.Value}" : null;
             isComplete = courseAssignment.date_completed.HasValue;
             approvalOptions = new List<string>() { "Approved", "Rejected", "Pending Approval" };
         }
@@ -194,7 +202,6 @@ namespace MELLETIX.Client.Pages
                 return;
             }
 
-            DialogService.Close(null);
             courseAssignment.FileLinks.Add(uploadedFile);
         }
 

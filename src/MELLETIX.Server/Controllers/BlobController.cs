@@ -69,8 +69,7 @@ namespace MELLETIX.Server.Controllers
             return Upload(courseAssignmentData, data, file);
         }
 
-        // RadzenUpload posts carry no token: the files' audit names fall back to whoever saved the course last
-        [AllowAnonymous]
+        // RadzenUpload posts, signed in by the page's Authorization header, into a course of one of the caller's tenants
         [HttpPost("upload/blob/UploadBlobCourseData/{courseId}")]
         public async Task<IActionResult> UploadBlobCourseData(int courseId)
         {
@@ -79,15 +78,18 @@ namespace MELLETIX.Server.Controllers
             {
                 return NotFound();
             }
-            return await UploadFiles(courseData, CallerEmail ?? course.modified_by, fileLink =>
+            if (!await context.TenantIdsOf(CallerEmail).ContainsAsync(course.tenant_id))
+            {
+                return Forbid();
+            }
+            return await UploadFiles(courseData, CallerEmail, fileLink =>
             {
                 fileLink.course_id = course.id;
                 fileLink.tenant_id = course.tenant_id;
             });
         }
 
-        // the same for an assignment, whose page saves it (and so its modified_by) right before uploading
-        [AllowAnonymous]
+        // the same for an assignment, whose page saves it right before uploading
         [HttpPost("upload/blob/UploadBlobCourseAssignmentData/{courseAssignmentId}")]
         public async Task<IActionResult> UploadBlobCourseAssignmentData(int courseAssignmentId)
         {
@@ -96,7 +98,11 @@ namespace MELLETIX.Server.Controllers
             {
                 return NotFound();
             }
-            return await UploadFiles(courseAssignmentData, CallerEmail ?? assignment.modified_by ?? assignment.created_by, fileLink =>
+            if (!await context.TenantIdsOf(CallerEmail).ContainsAsync(assignment.tenant_id))
+            {
+                return Forbid();
+            }
+            return await UploadFiles(courseAssignmentData, CallerEmail, fileLink =>
             {
                 fileLink.course_assignment_id = assignment.id;
                 fileLink.tenant_id = assignment.tenant_id;
@@ -118,6 +124,10 @@ namespace MELLETIX.Server.Controllers
         [HttpGet("/delete/blob/DeleteBlobCourseData/{name}")]
         public async Task<IActionResult> DeleteBlobCourseData(string name)
         {
+            if (!await Owns(await context.FileLinks.FirstOrDefaultAsync(f => f.filename_internal == name)))
+            {
+                return Forbid();
+            }
             await blobService.GetBlobContainerClient(courseData).DeleteBlobIfExistsAsync(name);
             return Ok();
         }
@@ -125,11 +135,21 @@ namespace MELLETIX.Server.Controllers
         [HttpGet("/delete/blob/DeleteBlobCourseAssignmentData/{name}")]
         public async Task<IActionResult> DeleteBlobCourseAssignmentData(string name)
         {
+            if (!await Owns(await context.FileLinks.FirstOrDefaultAsync(f => f.filename_internal == name)))
+            {
+                return Forbid();
+            }
             await blobService.GetBlobContainerClient(courseAssignmentData).DeleteBlobIfExistsAsync(name);
             return Ok();
         }
 
         private string CallerEmail => User.FindFirstValue("email") ?? User.FindFirstValue(ClaimTypes.Email);
+
+        // a file the caller may change: one of their tenants', or one they made themselves (new blobs get no tenant)
+        private async Task<bool> Owns(FileLink fileLink)
+        {
+            return fileLink != null && (fileLink.created_by == CallerEmail || await context.TenantIdsOf(CallerEmail).ContainsAsync(fileLink.tenant_id));
+        }
 
         private static FileLink NewFileLink(string filename, string email)
         {
@@ -194,6 +214,11 @@ namespace MELLETIX.Server.Controllers
                 return BadRequest();
             }
             fileLink.filename_internal = string.IsNullOrEmpty(fileLink.filename_internal) ? Guid.NewGuid().ToString() : fileLink.filename_internal;
+            var saved = await context.FileLinks.AsNoTracking().FirstOrDefaultAsync(f => f.id == fileLink.id || f.filename_internal == fileLink.filename_internal);
+            if (saved != null && !await Owns(saved))
+            {
+                return Forbid();
+            }
             fileLink.type ??= ContentType(fileLink.filename_display);
             fileLink.modified = DateTime.UtcNow;
             fileLink.modified_by = CallerEmail;

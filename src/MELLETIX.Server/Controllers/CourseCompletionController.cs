@@ -32,6 +32,10 @@ namespace MELLETIX.Server.Controllers
         public async Task<IActionResult> Grade([FromBody] CourseModuleCompletion completion)
         {
             var user = await Caller();
+            if (completion?.course_completion_id > 0 && !await context.CourseCompletions.AnyAsync(c => c.id == completion.course_completion_id && c.user_id == user.id))
+            {
+                return Forbid();
+            }
             var (attempt, result) = await Attempt(completion?.QuizAttempt, user, completion?.tenant_id);
             if (attempt == null)
             {

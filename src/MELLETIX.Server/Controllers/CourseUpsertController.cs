@@ -19,7 +19,7 @@ namespace MELLETIX.Server.Controllers
             var saved = await Save(course);
             foreach (var lesson in course.Lessons ?? [])
             {
-                if (await context.Lessons.FindAsync(lesson.id) is Lesson row)
+                if (await context.Lessons.FindAsync(lesson.id) is Lesson row && row.course_id == saved.id)
                 {
                     row.index = lesson.index;
                 }

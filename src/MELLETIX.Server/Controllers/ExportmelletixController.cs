@@ -1,6 +1,7 @@
 using System.Globalization;
 using System.Linq.Dynamic.Core;
 using System.Reflection;
+using System.Security.Claims;
 using System.Text;
 using System.Text.RegularExpressions;
 using ClosedXML.Excel;
@@ -12,6 +13,7 @@ using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
 using Microsoft.OData.UriParser;
 using MELLETIX.Server.Data;
+using MELLETIX.Server.Models.melletix;
 
 namespace MELLETIX.Server.Controllers
 {
@@ -101,12 +103,15 @@ namespace MELLETIX.Server.Controllers
             return string.IsNullOrEmpty(select) ? query : query.Select($"new ({select})");
         }
 
-        // the set with each dotted $expand path included, filtered and ordered. A page's $filter is OData
+        // the set's rows of the caller's tenants with each dotted $expand path included, filtered and ordered. A page's $filter is OData
         // ("(tenant_id eq 5) and date_completed eq null"), optionally followed by " and " and the grid's own
         // filter, which Radzen writes as a C# lambda ("x => (x.name ?? \"\").Contains(\"a\")") and parses with its ExpressionParser.
         protected IQueryable Filter<T>(string set) where T : class
         {
-            IQueryable<T> query = context.Set<T>();
+            var tenants = context.TenantIdsOf(User.FindFirstValue("email") ?? User.FindFirstValue(ClaimTypes.Email));
+            IQueryable<T> query = typeof(T).GetProperty("tenant_id") != null ? context.Set<T>().Where(x => tenants.Contains(EF.Property<int?>(x, "tenant_id")))
+                : typeof(T) == typeof(User) ? (IQueryable<T>)context.Users.Where(u => u.UserTenantAssignments.Any(a => tenants.Contains(a.tenant_id)))
+                : context.Set<T>().Where(x => tenants.Contains(EF.Property<int?>(x, "id")));
             foreach (var path in $"{Request.Query["$expand"]}".Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
             {
                 query = query.Include(path);

@@ -17,7 +17,7 @@ namespace MELLETIX.Server.Controllers
             var saved = await Save(lesson);
             foreach (var module in lesson.Modules ?? [])
             {
-                if (await context.CourseModules.FindAsync(module.id) is CourseModule row)
+                if (await context.CourseModules.FindAsync(module.id) is CourseModule row && row.lesson_id == saved.id)
                 {
                     row.index = module.index;
                 }

@@ -1,13 +1,16 @@
 using System.Security.Claims;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
 using MELLETIX.Server.Data;
 using MELLETIX.Server.Models.melletix;
 
 namespace MELLETIX.Server.Controllers
 {
-    // The Upsert endpoints take the client's whole object graph (System.Text.Json, names as declared) and save it row by row.
+    // The Upsert endpoints take the client's whole object graph (System.Text.Json, names as declared) and save it row by row;
+    // a row of a tenant the caller has not joined, saved or posted, answers 403.
     [Authorize]
     public abstract class UpsertControllerBase : Controller
     {
@@ -18,6 +21,15 @@ namespace MELLETIX.Server.Controllers
             this.context = context;
         }
 
+        public override void OnActionExecuted(ActionExecutedContext executed)
+        {
+            if (executed.Exception is UnauthorizedAccessException)
+            {
+                executed.Result = Forbid();
+                executed.ExceptionHandled = true;
+            }
+        }
+
         // inserts the row (id 0 or unknown) or updates its columns; navigations are left alone. An update keeps the
         // created values; the caller's e-mail stamps modified, and created where the payload lacks it.
         protected async Task<T> Save<T>(T item) where T : class
@@ -25,6 +37,13 @@ namespace MELLETIX.Server.Controllers
             var values = context.Entry(item).CurrentValues.Clone();
             var email = User.FindFirstValue("email") ?? User.FindFirstValue(ClaimTypes.Email);
             var row = await context.Set<T>().FindAsync(values["id"]);
+            foreach (var tenant in new[] { TenantOf(values), row == null ? null : TenantOf(context.Entry(row).CurrentValues) })
+            {
+                if (tenant > 0 && !await context.TenantIdsOf(email).ContainsAsync(tenant))
+                {
+                    throw new UnauthorizedAccessException();
+                }
+            }
             if (row == null)
             {
                 values["id"] = 0;
@@ -44,6 +63,11 @@ namespace MELLETIX.Server.Controllers
             Stamp(current, "modified", DateTime.UtcNow, true);
             Stamp(current, "modified_by", email ?? (current.Properties.Any(p => p.Name == "modified_by") ? current["modified_by"] : null), true);
             return row;
+        }
+
+        private static int? TenantOf(PropertyValues values)
+        {
+            return values.Properties.Any(p => p.Name == "tenant_id") ? values["tenant_id"] as int? : null;
         }
 
         private static void Stamp(PropertyValues values, string name, object value, bool always)

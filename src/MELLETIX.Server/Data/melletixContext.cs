@@ -527,5 +527,11 @@ namespace MELLETIX.Server.Data
         public DbSet<UserTenantAssignment> UserTenantAssignments { get; set; }
 
         public DbSet<VQuizAttemptScore> VQuizAttemptScores { get; set; }
+
+        // the tenants the user with this e-mail has joined: the only ones whose rows they may reach
+        public IQueryable<int?> TenantIdsOf(string email)
+        {
+            return UserTenantAssignments.Where(a => a.User.email == email && a.user_accepted).Select(a => a.tenant_id);
+        }
     }
 }

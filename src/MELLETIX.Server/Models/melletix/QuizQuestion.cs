@@ -57,6 +57,8 @@ namespace MELLETIX.Server.Models.melletix
                 text = this.text,
                 multi_select = this.multi_select,
                 case_sensitive = this.case_sensitive,
+                active = this.active,
+                tenant_id = this.tenant_id,
                 QuizAttemptResponses = this.QuizAttemptResponses,
                 QuizQuestionOptions = this.QuizQuestionOptions.Select(x => x.Copy()).ToList(),
                 QuizQuestionAnswers = this.QuizQuestionAnswers.Select(x => x.Copy()).ToList()

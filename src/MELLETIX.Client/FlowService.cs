@@ -1,3 +1,4 @@
+using System.Text.Json;
 using RestSharp;
 
 namespace MELLETIX.Client
@@ -7,19 +8,23 @@ namespace MELLETIX.Client
         public static async Task RunFlow(String url, int id, String email, String name)
         {
 
-            var client = new RestClient(url ?? "");
+            using var client = new RestClient(url ?? "");
             var request = new RestRequest("", Method.Post);
             request.AddHeader("Content-Type", "application/json");
             var body = "{\r\n" + "\n" +
             $"         \"id\":{id},\r\n" +
             "\n" +
-            $"         \"email\":\"{email}\",\r\n" +
+            $"         \"email\":\"{JsonEncodedText.Encode(email ?? "")}\",\r\n" +
             "\n" +
-            $"         \"name\":\"{name}\"\r\n" +
+            $"         \"name\":\"{JsonEncodedText.Encode(name ?? "")}\"\r\n" +
             "\n" +
             $"}}";
             request.AddParameter("application/json", body, ParameterType.RequestBody);
-            await client.ExecuteAsync(request);
+            var response = await client.ExecuteAsync(request);
+            if (!response.IsSuccessful)
+            {
+                throw new HttpRequestException($"The flow answered {(int)response.StatusCode} {response.ErrorMessage}", response.ErrorException);
+            }
         }
     }
 }

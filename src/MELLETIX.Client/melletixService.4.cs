@@ -255,6 +255,14 @@ namespace MELLETIX.Client
 
             return await httpClient.SendAsync(httpRequestMessage2);
         }
+        public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteGroupDefaultAssignment(int id = 0)
+        {
+            var uri = new Uri(baseUri, $"GroupDefaultAssignments({id})");
+
+            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+
+            return await httpClient.SendAsync(httpRequestMessage2);
+        }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.InstructionType>> GetInstructionTypes(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"InstructionTypes");

@@ -223,5 +223,13 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         Pick(form, "app_role_id", "Learner");
         form.Find("form").Submit();
         form.WaitForAssertion(() => Assert.Equal(role.id, factory.Saved(db => db.UserRoleAssignments.SingleOrDefault(a => a.User.email == "nia@example.com")?.user_role_id)));
+
+        // without a role picked the user is saved, once, with no role
+        var noRole = context.RenderFor<AddUserNew>(admin, parameters => parameters.Add(p => p.parameter_user, new User { first_name = "Ned", last_name = "New", email = "ned@example.com", active = true }));
+        noRole.WaitForElement("form").Submit();
+        noRole.WaitForAssertion(() => Assert.Equal(1, factory.Saved(db => db.Users.Count(u => u.email == "ned@example.com"))));
+        noRole.WaitForAssertion(() => Assert.DoesNotContain("Saving...", noRole.Markup));
+        Assert.DoesNotContain("Cannot save User", noRole.Markup);
+        Assert.False(factory.Saved(db => db.UserRoleAssignments.Any(a => a.User.email == "ned@example.com")));
     }
 }

@@ -65,6 +65,8 @@ public class GroupsTests : IClassFixture<MelletixFactory>
         var page = context.RenderFor<Groups>(admin);
 
         PageContext.DoubleClick(page, "Office");
+        // a name typed before members are added survives the members' reload
+        dialogs.WaitForElement("input[name=name]").Change("Office team");
         PageContext.Click(dialogs, "li", li => li.TextContent.Trim() == "Mia Member");
         dialogs.FindAll("button").Single(b => b.TextContent.Contains("Add Selected Users")).Click();
         PageContext.Click(dialogs, ".rz-dialog-confirm button", b => b.TextContent.Contains("Ok"));
@@ -74,6 +76,14 @@ public class GroupsTests : IClassFixture<MelletixFactory>
         dialogs.Find("form").Submit();
         page.WaitForAssertion(() => Assert.Equal(firstAid.id, factory.Saved(db => db.GroupDefaultAssignments.SingleOrDefault(d => d.group_id == group.id)?.course_id)));
         Assert.Equal(member.id, factory.Saved(db => db.UserGroupAssignments.Single(m => m.group_id == group.id).user_id));
+        Assert.Equal("Office team", factory.Saved(db => db.Groups.Single(g => g.id == group.id).name));
+
+        // a default course deleted in the dialog is gone once it is saved
+        PageContext.DoubleClick(page, "Office team");
+        PageContext.Click(dialogs, "button", b => b.TextContent.Trim() == "edit");
+        PageContext.Click(dialogs, "button", b => b.TextContent.Trim() == "delete");
+        dialogs.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.False(factory.Saved(db => db.GroupDefaultAssignments.Any(d => d.group_id == group.id))));
 
         PageContext.Click(page, "tr.rz-data-row button", b => b.Closest("tr").TextContent.Contains("Office"));
         PageContext.Click(dialogs, "button", b => b.TextContent.Contains("Ok"));

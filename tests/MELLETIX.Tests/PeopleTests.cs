@@ -1,4 +1,5 @@
 extern alias client;
+using System.Text.Json;
 using Bunit;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.DependencyInjection;
@@ -36,6 +37,22 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         within.QuerySelectorAll("li").Single(li => li.TextContent.Trim() == text).Click();
     }
 
+    // a cell of the AddUser grid
+    private static AngleSharp.Dom.IElement Cell(IRenderedComponent<AddUser> page, int row, int column)
+    {
+        return page.FindAll("tr.rz-data-row")[row].QuerySelectorAll("td")[column];
+    }
+
+    // types into a row's text box of the AddUser grid, again if a re-render of the grid was under way
+    private static void Type(IRenderedComponent<AddUser> page, int row, int column, string text)
+    {
+        page.WaitForAssertion(() =>
+        {
+            Cell(page, row, column).QuerySelector("input").Change(text);
+            Assert.Equal(text, Cell(page, row, column).QuerySelector("input").GetAttribute("value"));
+        });
+    }
+
     [Fact]
     public async Task AddUserChecksEachRowThenSavesTheUsersAndSendsTheirInvites()
     {
@@ -44,53 +61,121 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         var unit = await service.CreateBusinessUnit(new BusinessUnit { name = "Operations", tenant_id = admin.selectedTenantId, created_by = admin.email, modified_by = admin.email });
         var jobRole = await service.CreateUserJobRole(new UserJobRole { name = "Welder", tenant_id = admin.selectedTenantId, created_by = admin.email, modified_by = admin.email });
         var crew = await Group(admin, "Crew");
+        // the flow gets the tenant's name as it is, quotes too
+        admin.selectedTenantName = "Adder \"Works\" Co";
         using var context = Context(admin);
         var page = context.RenderFor<AddUser>(admin);
-        AngleSharp.Dom.IElement Cell(int row, int column) => page.FindAll("tr.rz-data-row")[row].QuerySelectorAll("td")[column];
-        // types into a row's text box, again if a re-render of the grid was under way
-        void Type(int row, int column, string text) => page.WaitForAssertion(() =>
-        {
-            Cell(row, column).QuerySelector("input").Change(text);
-            Assert.Equal(text, Cell(row, column).QuerySelector("input").GetAttribute("value"));
-        });
-        page.WaitForAssertion(() => Assert.Contains("Welder", Cell(0, 5).InnerHtml));
+        page.WaitForAssertion(() => Assert.Contains("Welder", Cell(page, 0, 5).InnerHtml));
 
-        Type(0, 2, "Jones");
-        Type(0, 3, "carl@example.com");
+        Type(page, 0, 2, "Jones");
+        Type(page, 0, 3, "carl@example.com");
         page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
         page.WaitForAssertion(() => Assert.Contains("Please enter a first name.", page.Markup));
         Assert.Contains("Please assign a tenant role.", page.Markup);
         Assert.DoesNotContain("Please enter a last name.", page.Markup);
 
-        Type(0, 1, "Carl");
-        Pick(Cell(0, 4), "Operations");
-        Pick(Cell(0, 5), "Welder");
-        Pick(Cell(0, 6), "Crew");
-        Pick(Cell(0, 7), "User");
+        Type(page, 0, 1, "Carl");
+        Pick(Cell(page, 0, 4), "Operations");
+        Pick(Cell(page, 0, 5), "Welder");
+        Pick(Cell(page, 0, 6), "Crew");
+        Pick(Cell(page, 0, 7), "User");
         page.Find("th button").Click();
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
-        Type(1, 1, "Dana");
-        Type(1, 2, "Diaz");
-        Type(1, 3, "dana@example.com");
-        Pick(Cell(1, 7), "Instructor");
-        page.WaitForAssertion(() => Assert.Contains("Instructor", Cell(1, 7).QuerySelector(".rz-dropdown-label").TextContent));
+        Type(page, 1, 1, "Dana");
+        Type(page, 1, 2, "Diaz");
+        Type(page, 1, 3, "dana@example.com");
+        Pick(Cell(page, 1, 7), "Instructor");
+        page.WaitForAssertion(() => Assert.Contains("Instructor", Cell(page, 1, 7).QuerySelector(".rz-dropdown-label").TextContent));
         foreach (var row in new[] { 0, 1 })
         {
-            Cell(row, 9).QuerySelector(".rz-switch").Click();
+            Cell(page, row, 9).QuerySelector(".rz-switch").Click();
         }
         page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
 
         page.WaitForAssertion(() => Assert.Equal(2, factory.Saved(db => db.InviteCodes.Count(i => i.tenant_id == admin.selectedTenantId))));
         var carl = factory.Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "carl@example.com"));
         Assert.Equal((unit.id, jobRole.id, crew.id), (carl.business_unit_id, carl.job_role_id, carl.UserGroupAssignments.Single().group_id));
-        Assert.Equal((admin.selectedTenantId, "User", false), (carl.UserTenantAssignments.Single().tenant_id ?? 0, carl.UserTenantAssignments.Single().tenant_role.ToString(), carl.UserTenantAssignments.Single().user_accepted));
+        // the row's assignment keeps the active, accepted state it starts with when its tenant role is picked
+        Assert.Equal((admin.selectedTenantId, "User", true, true), (carl.UserTenantAssignments.Single().tenant_id ?? 0, carl.UserTenantAssignments.Single().tenant_role.ToString(), carl.UserTenantAssignments.Single().active, carl.UserTenantAssignments.Single().user_accepted));
         var codes = factory.Saved(db => db.InviteCodes.Include(i => i.User).Where(i => i.tenant_id == admin.selectedTenantId).ToList());
-        var invites = await flows.Bodies("invite-user");
+        var invites = (await flows.Bodies("invite-user")).Select(body => JsonDocument.Parse(body).RootElement).ToList();
         foreach (var code in codes)
         {
-            Assert.Contains(invites, body => body.Contains($"\"id\":{code.invite_code}") && body.Contains(code.User.email) && body.Contains("adder@example.com Co"));
+            Assert.Contains(invites, body => $"{body.GetProperty("id")}" == code.invite_code && body.GetProperty("email").GetString() == code.User.email && body.GetProperty("name").GetString() == "Adder \"Works\" Co");
         }
         Assert.Equal(new[] { "carl@example.com", "dana@example.com" }, codes.Select(c => c.User.email).OrderBy(e => e));
+    }
+
+    [Fact]
+    public async Task AddUserShowsEachRowItsOwnErrorsAndLeavesOtherUsersAsTheyAre()
+    {
+        var admin = await Seed.Admin(factory.ServiceFor("rows@example.com"), "rows@example.com");
+        var elsewhere = await Seed.Admin(factory.ServiceFor("elsewhere@example.com"), "elsewhere@example.com");
+        await factory.ServiceFor(admin.email).UpsertUser(new User { email = "mia@example.com", first_name = "Mia", last_name = "Member", UserTenantAssignments = [new UserTenantAssignment { tenant_id = admin.selectedTenantId, tenant_role = UserTenantAssignment.Role.User }] });
+        using var context = Context(admin);
+        var page = context.RenderFor<AddUser>(admin);
+        void Save() => page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
+        page.WaitForAssertion(() => Assert.Contains("User", Cell(page, 0, 7).InnerHtml));
+        page.Find("th button").Click();
+        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+
+        // two rows without an e-mail yet: only the one without a first name says so
+        Type(page, 1, 1, "Dana");
+        Save();
+        page.WaitForAssertion(() => Assert.Contains("Please enter a first name.", Cell(page, 0, 1).TextContent));
+        Assert.DoesNotContain("Please enter a first name.", Cell(page, 1, 1).TextContent);
+
+        // a row that first names another tenant's user, then a new address, is a new user
+        Type(page, 0, 3, "elsewhere@example.com");
+        page.WaitForAssertion(() => Assert.Equal("Test", Cell(page, 0, 1).QuerySelector("input").GetAttribute("value")));
+        Type(page, 0, 3, "fresh@example.com");
+        Type(page, 1, 2, "Diaz");
+        Type(page, 1, 3, "mia@example.com");
+        foreach (var row in new[] { 0, 1 })
+        {
+            Pick(Cell(page, row, 7), "User");
+        }
+        // an invite switched on, then on for all, then off again for the row, is not sent
+        Cell(page, 0, 9).QuerySelector(".rz-switch").Click();
+        page.Find("th .rz-switch").Click();
+        Cell(page, 0, 9).QuerySelector(".rz-switch").Click();
+
+        // an address already in the tenant stops the save
+        Save();
+        page.WaitForAssertion(() => Assert.Contains("Account with email already exists in this tenant.", Cell(page, 1, 3).TextContent));
+        await Task.Delay(500);
+        Assert.Equal("Mia", factory.Saved(db => db.Users.Single(u => u.email == "mia@example.com").first_name));
+        Assert.False(factory.Saved(db => db.Users.Any(u => u.email == "fresh@example.com")));
+
+        Cell(page, 1, 0).QuerySelector("button").Click();
+        page.WaitForAssertion(() => Assert.Single(page.FindAll("tr.rz-data-row")));
+        Save();
+        var fresh = await PageContext.Until(() => Task.FromResult(factory.Saved(db => db.Users.SingleOrDefault(u => u.email == "fresh@example.com"))), user => user != null);
+        page.WaitForAssertion(() => Assert.DoesNotContain("Saving...", page.Markup));
+        Assert.NotEqual(elsewhere.id, fresh.id);
+        Assert.Equal("elsewhere@example.com", factory.Saved(db => db.Users.Single(u => u.id == elsewhere.id).email));
+        Assert.False(factory.Saved(db => db.InviteCodes.Any(i => i.user_id == fresh.id)));
+    }
+
+    [Fact]
+    public async Task AnInviteTheFlowRefusesIsReportedAndItsUserStaysToBeSavedAgain()
+    {
+        var admin = await Seed.Admin(factory.ServiceFor("refused@example.com"), "refused@example.com");
+        using var context = new PageContext(factory, admin.email, new Dictionary<string, string> { ["Flows:InviteUser"] = new Uri(flows.ClientOptions.BaseAddress, "no-such-flow").ToString() });
+        var notices = context.Services.GetRequiredService<Radzen.NotificationService>();
+        var page = context.RenderFor<AddUser>(admin);
+        page.WaitForAssertion(() => Assert.Contains("User", Cell(page, 0, 7).InnerHtml));
+        foreach (var (column, text) in new[] { (1, "Nell"), (2, "Noone"), (3, "nell@example.com") })
+        {
+            Type(page, 0, column, text);
+        }
+        Pick(Cell(page, 0, 7), "User");
+        Cell(page, 0, 9).QuerySelector(".rz-switch").Click();
+        page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
+
+        page.WaitForAssertion(() => Assert.Contains(notices.Messages, m => m.Detail.StartsWith("nell@example.com was not saved")));
+        Assert.Contains("nell@example.com", page.Find("tr.rz-data-row").InnerHtml);
+        Assert.False(factory.Saved(db => db.InviteCodes.Any(i => i.User.email == "nell@example.com")));
     }
 
     [Fact]
@@ -152,14 +237,19 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
     public async Task TheUsersListSearchLeavesTheMatchingUsers()
     {
         var admin = await Seed.Admin(factory.ServiceFor("searcher@example.com"), "searcher@example.com");
-        await factory.ServiceFor(admin.email).UpsertUser(new User { email = "found@example.com", first_name = "Fay", last_name = "Found", UserTenantAssignments = [new UserTenantAssignment { tenant_id = admin.selectedTenantId, tenant_role = UserTenantAssignment.Role.User }] });
+        foreach (var (email, last) in new[] { ("found@example.com", "Found"), ("oneil@example.com", "O'Found") })
+        {
+            await factory.ServiceFor(admin.email).UpsertUser(new User { email = email, first_name = "Fay", last_name = last, UserTenantAssignments = [new UserTenantAssignment { tenant_id = admin.selectedTenantId, tenant_role = UserTenantAssignment.Role.User }] });
+        }
         using var context = Context(admin);
         var page = context.RenderFor<Users>(admin);
-        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tr.rz-data-row").Count));
 
         page.Find("input[placeholder='Search ...']").Input("Fay F");
         page.WaitForAssertion(() => Assert.Contains("found@example.com", Assert.Single(page.FindAll("tr.rz-data-row")).TextContent));
+        page.Find("input[placeholder='Search ...']").Input("O'Found");
+        page.WaitForAssertion(() => Assert.Contains("oneil@example.com", Assert.Single(page.FindAll("tr.rz-data-row")).TextContent));
         page.Find("input[placeholder='Search ...']").Input("");
-        page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
+        page.WaitForAssertion(() => Assert.Equal(3, page.FindAll("tr.rz-data-row").Count));
     }
 }

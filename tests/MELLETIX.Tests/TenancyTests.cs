@@ -69,6 +69,24 @@ public class TenancyTests : IClassFixture<MelletixFactory>
         Assert.Equal("http://localhost/", context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().Uri);
     }
 
+    [Fact]
+    public async Task ClosingTheCreateTenantDialogLeavesTheJoinPageAsItWas()
+    {
+        var service = factory.ServiceFor("undecided@example.com");
+        var user = await Seed.SignedIn(service, (await Seed.User(service, "undecided@example.com")).email);
+        using var context = new PageContext(factory, "undecided@example.com");
+        var dialogs = context.Render<RadzenDialog>();
+        var page = context.RenderFor<JoinTenant>(user);
+
+        PageContext.Click(page, "button", b => b.TextContent.Contains("Create New Tenant"));
+        dialogs.WaitForElement("input[name=name]");
+        dialogs.Find(".rz-dialog-titlebar-close").Click();
+        dialogs.WaitForAssertion(() => Assert.Empty(dialogs.FindAll("input[name=name]")));
+        await Task.Delay(300);
+        Assert.False(context.Renderer.UnhandledException.IsCompleted);
+        Assert.NotNull(page.Find("input[placeholder='Enter invite code...']"));
+    }
+
     private static async Task<User> WaitForTenant(client::MELLETIX.Client.melletixService service, string email)
     {
         for (var i = 0; i < 50; i++)

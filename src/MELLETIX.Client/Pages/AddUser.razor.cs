@@ -59,13 +59,13 @@ namespace MELLETIX.Client.Pages
 
         protected List<string> existingEmails = new List<string>();
 
-        protected List<string> firstNameInvalid = new List<string>();
+        protected List<User> firstNameInvalid = new List<User>();
 
-        protected List<string> lastNameInvalid = new List<string>();
+        protected List<User> lastNameInvalid = new List<User>();
 
-        protected List<string> tenantRoleInvalid = new List<string>();
+        protected List<User> tenantRoleInvalid = new List<User>();
 
-        protected List<string> emailInvalid = new List<string>();
+        protected List<User> emailInvalid = new List<User>();
 
         protected List<User> existingUsersNewTenant = new List<User>();
 
@@ -112,10 +112,10 @@ namespace MELLETIX.Client.Pages
                 Console.WriteLine($"TenantId {currentUser?.selectedTenantId }");
                 emailInvites = new List<string>();
                 existingEmails = new List<string>();
-                firstNameInvalid = new List<string>();
-                lastNameInvalid = new List<string>();
-                tenantRoleInvalid = new List<string>();
-                emailInvalid = new List<string>();
+                firstNameInvalid = new List<User>();
+                lastNameInvalid = new List<User>();
+                tenantRoleInvalid = new List<User>();
+                emailInvalid = new List<User>();
                 var businessUnitsMultipleTenantsResult = await melletixService.GetBusinessUnits(filter: $@"tenant_id eq {currentUser.selectedTenantId}");
                 businessUnitOptions = businessUnitsMultipleTenantsResult.Value.AsODataEnumerable();
 
@@ -141,7 +141,7 @@ namespace MELLETIX.Client.Pages
             {
                 submittingData = true;
 
-                foreach (var user in newUsers)
+                foreach (var user in newUsers.ToList())
                 {
                     try
                     {
@@ -161,18 +161,23 @@ namespace MELLETIX.Client.Pages
                                 user_id = user.id
                             });
                         }
-
+                        newUsers.Remove(user);
                     }
                     catch (Exception e)
                     {
                         Console.WriteLine(e.Message);
+                        NotificationService.Notify(NotificationSeverity.Error, "Error", $"{user.email} was not saved: {e.Message}");
                         continue;
                     }
                 }
 
                 submittingData = false;
+                await grid0.RefreshDataAsync();
 
-                DialogService.Close(null);
+                if (!newUsers.Any())
+                {
+                    DialogService.Close(null);
+                }
             }
         }
         protected async Task<int?> FindFirstBusinessUnit(UserCustom user)
@@ -257,7 +262,7 @@ namespace MELLETIX.Client.Pages
         {
             if (args)
             {
-                emailInvites.AddRange(newUsers.Select(x => x.email));
+                emailInvites.AddRange(newUsers.Select(x => x.email).Except(emailInvites).ToList());
             }
             else
             {
@@ -273,45 +278,50 @@ namespace MELLETIX.Client.Pages
             var valid = true;
             foreach (var user in newUsers)
             {
+                if (existingEmails.Contains(user.email))
+                {
+                    valid = false;
+                }
+
                 if (!Regex.IsMatch(user.email ?? String.Empty, @"\A(?:[a-z0-9!#$%&'*+/=?^_`{|}~-]+(?:\.[a-z0-9!#$%&'*+/=?^_`{|}~-]+)*@(?:[a-z0-9](?:[a-z0-9-]*[a-z0-9])?\.)+[a-z0-9](?:[a-z0-9-]*[a-z0-9])?)\Z", RegexOptions.IgnoreCase))
                 {
-                    emailInvalid.Add(user.email);
+                    emailInvalid.Add(user);
                     valid = false;
                 }
                 else
                 {
-                    emailInvalid.Remove(user.email);
+                    emailInvalid.Remove(user);
                 }
 
                 if (user.first_name == null || user.first_name.Trim().Length == 0)
                 {
-                    firstNameInvalid.Add(user.email);
+                    firstNameInvalid.Add(user);
                     valid = false;
                 }
                 else
                 {
-                    firstNameInvalid.Remove(user.email);
+                    firstNameInvalid.Remove(user);
                 }
 
                 if (user.last_name == null || user.last_name.Trim().Length == 0)
                 {
-                    lastNameInvalid.Add(user.email);
+                    lastNameInvalid.Add(user);
                     valid = false;
                 }
                 else
                 {
-                    lastNameInvalid.Remove(user.email);
+                    lastNameInvalid.Remove(user);
                 }
 
                 var tenantRole = user.UserTenantAssignments.FirstOrDefault()?.tenant_role;
                 if (tenantRole == null || user.UserTenantAssignments.FirstOrDefault().tenant_role == 0)
                 {
-                    tenantRoleInvalid.Add(user.email);
+                    tenantRoleInvalid.Add(user);
                     valid = false;
                 }
                 else
                 {
-                    tenantRoleInvalid.Remove(user.email);
+                    tenantRoleInvalid.Remove(user);
                 }
             }
 
@@ -363,6 +373,10 @@ namespace MELLETIX.Client.Pages
 
         protected async Task checkIfUserExists(User user)
         {
+            if (existingUsersNewTenant.Remove(user))
+            {
+                user.id = 0;
+            }
             var userResult = await melletixService.GetUsers(filter: $@"email eq '{user.email?.Replace("'", "''")}'", null, expand: "UserTenantAssignments");
             if (userResult.Value.Any())
             {
@@ -390,13 +404,7 @@ namespace MELLETIX.Client.Pages
 
         protected async Task tenantRolesChanged(UserTenantAssignment.Role data, User user)
         {
-            user.UserTenantAssignments = new List<UserTenantAssignment>
-            {
-                new UserTenantAssignment
-                {
-                    tenant_role = data
-                }
-            };
+            user.UserTenantAssignments.First().tenant_role = data;
         }
 
         protected async Task groupDropdownChanged(User u, IEnumerable<Group> groups)
@@ -487,7 +495,7 @@ namespace MELLETIX.Client.Pages
                         cell.CloseComponent();
                         cell.OpenComponent<RadzenText>(46);
                         cell.AddComponentParameter(47, "Text", "Please enter a first name.");
-                        cell.AddComponentParameter(48, "Visible", validatingSubmit && firstNameInvalid.Contains(x.email));
+                        cell.AddComponentParameter(48, "Visible", validatingSubmit && firstNameInvalid.Contains(x));
                         cell.CloseComponent();
                     }));
                     columns.CloseComponent();
@@ -507,7 +515,7 @@ namespace MELLETIX.Client.Pages
                         cell.CloseComponent();
                         cell.OpenComponent<RadzenText>(62);
                         cell.AddComponentParameter(63, "Text", "Please enter a last name.");
-                        cell.AddComponentParameter(64, "Visible", validatingSubmit && lastNameInvalid.Contains(x.email));
+                        cell.AddComponentParameter(64, "Visible", validatingSubmit && lastNameInvalid.Contains(x));
                         cell.CloseComponent();
                     }));
                     columns.CloseComponent();
@@ -532,7 +540,7 @@ namespace MELLETIX.Client.Pages
                         cell.CloseComponent();
                         cell.OpenComponent<RadzenText>(83);
                         cell.AddComponentParameter(84, "Text", "Please enter a valid email.");
-                        cell.AddComponentParameter(85, "Visible", validatingSubmit && emailInvalid.Contains(x.email));
+                        cell.AddComponentParameter(85, "Visible", validatingSubmit && emailInvalid.Contains(x));
                         cell.CloseComponent();
                     }));
                     columns.CloseComponent();
@@ -609,7 +617,7 @@ namespace MELLETIX.Client.Pages
                         cell.CloseComponent();
                         cell.OpenComponent<RadzenText>(142);
                         cell.AddComponentParameter(143, "Text", "Please assign a tenant role.");
-                        cell.AddComponentParameter(144, "Visible", validatingSubmit && tenantRoleInvalid.Contains(x.email));
+                        cell.AddComponentParameter(144, "Visible", validatingSubmit && tenantRoleInvalid.Contains(x));
                         cell.CloseComponent();
                     }));
                     columns.CloseComponent();

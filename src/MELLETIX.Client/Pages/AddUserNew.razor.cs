@@ -146,7 +146,8 @@ namespace MELLETIX.Client.Pages
                     business_unit_id = u.business_unit_id
                 };
 
-                var result = await melletixService.CreateUser(user);
+                var result = u.id > 0 ? u : await melletixService.CreateUser(user);
+                u.id = result.id;
 
                 var ras = new MELLETIX.Server.Models.melletix.UserRoleAssignment
                 {
@@ -155,10 +156,13 @@ namespace MELLETIX.Client.Pages
                     created_by = currentUser.email,
                     modified_by = currentUser.email,
                     user_id = result.id,
-                    user_role_id = appRolesValue.id,
+                    user_role_id = appRolesValue?.id,
                     tenant_id = currentUser.selectedTenantId
                 };
-                await melletixService.CreateUserRoleAssignment(ras);
+                if (appRolesValue != null)
+                {
+                    await melletixService.CreateUserRoleAssignment(ras);
+                }
 
                 DialogService.Close(result);
             }

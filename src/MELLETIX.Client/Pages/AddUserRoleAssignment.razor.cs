@@ -65,7 +65,8 @@ namespace MELLETIX.Client.Pages
         {
             try
             {
-                var result = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId}", orderby: $"{args.OrderBy}", expand: $@"Tenant,User($filter=contains(first_name,'{(!string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''") : "")}') or contains(last_name,'{(!string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''") : "")}') or contains(email,'{(!string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''") : "")}');$expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null));
+                var filter = !string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''").Replace("\"", "\"\"") : "";
+                var result = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,'{filter}') or contains(User/last_name,'{filter}') or contains(User/email,'{filter}'))", orderby: $"{args.OrderBy}", expand: $@"Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null));
                 usersForuserId = result.Value.AsODataEnumerable().Select(x => x.User);
                 usersForuserIdCount = result.Count;
             }
@@ -83,7 +84,7 @@ namespace MELLETIX.Client.Pages
         {
             try
             {
-                var result = await melletixService.GetUserRoles(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and contains(created_by, '{(!string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''") : "")}')", orderby: $"{args.OrderBy}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null));
+                var result = await melletixService.GetUserRoles(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and contains(name, '{(!string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''") : "")}')", orderby: $"{args.OrderBy}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null));
                 userRolesForuserRoleId = result.Value.AsODataEnumerable();
                 userRolesForuserRoleIdCount = result.Count;
             }

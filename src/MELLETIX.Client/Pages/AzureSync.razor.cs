@@ -77,7 +77,7 @@ namespace MELLETIX.Client.Pages
                 if(code != null)
                 {
                     var pkResponse2 = await http.PostAsJsonAsync($"MSGraph/GetGroups?redirect_uri={NavigationManager.BaseUri}azure-sync", code);
-                    azgroupsresult = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(pkResponse2.Content.ReadAsStream());
+                    azgroupsresult = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(await pkResponse2.Content.ReadAsStreamAsync());
                 }
             }
             catch (System.Exception)

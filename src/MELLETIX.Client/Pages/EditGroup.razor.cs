@@ -69,6 +69,8 @@ namespace MELLETIX.Client.Pages
 
         protected IEnumerable<MELLETIX.Server.Models.melletix.Course> courseOptions { get; set; }
 
+        protected List<GroupDefaultAssignment> removedDefaultAssignments = new List<GroupDefaultAssignment>();
+
         protected override async System.Threading.Tasks.Task OnInitializedAsync()
         {
             group = await melletixService.GetGroupById(expand: "UserGroupAssignments,GroupDefaultAssignments,GroupDefaultAssignments($expand = Course)", id: id);
@@ -76,7 +78,7 @@ namespace MELLETIX.Client.Pages
             this.jobRoles = jobRolesResult.Value;
             var businessUnitsResult = await melletixService.GetBusinessUnits(filter: $"tenant_id eq {currentUser.selectedTenantId}");
             this.businessUnits = businessUnitsResult.Value;
-            loadCourseOptions();
+            await loadCourseOptions();
         }
         protected async System.Threading.Tasks.Task FormSubmit()
         {
@@ -91,6 +93,10 @@ namespace MELLETIX.Client.Pages
                     foreach (var item in group.GroupDefaultAssignments.Where(x => x.id > 0))
                     {
                         await melletixService.UpdateGroupDefaultAssignment(item.id, item);
+                    }
+                    foreach (var item in removedDefaultAssignments)
+                    {
+                        await melletixService.DeleteGroupDefaultAssignment(item.id);
                     }
                     foreach (var item in group.GroupDefaultAssignments.Where(x => x.id == 0))
                     {
@@ -110,7 +116,7 @@ namespace MELLETIX.Client.Pages
 
         protected async System.Threading.Tasks.Task grid0LoadData(LoadDataArgs args)
         {
-            group = await melletixService.GetGroupById(expand: "UserGroupAssignments,GroupDefaultAssignments,GroupDefaultAssignments($expand = Course)", id: id);
+            group.UserGroupAssignments = (await melletixService.GetGroupById(expand: "UserGroupAssignments", id: id)).UserGroupAssignments;
             var filterText = EscapeODataString(args.Filter);
             var result = await melletixService.GetUserTenantAssignments(filter: $"tenant_id eq {currentUser.selectedTenantId}", top: args.Top, skip: args.Skip, orderby: $"{args.OrderBy}", expand: $"Tenant,User($filter=contains(first_name,'{filterText}') or contains(last_name,'{filterText}') or contains(email,'{filterText}');$expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", count: (args.Top != null && args.Skip != null));
 
@@ -194,6 +200,10 @@ namespace MELLETIX.Client.Pages
         protected async System.Threading.Tasks.Task onDeleteDefaultCourse(GroupDefaultAssignment args)
         {
             group.GroupDefaultAssignments.Remove(args);
+            if (args.id > 0)
+            {
+                removedDefaultAssignments.Add(args);
+            }
         }
     }
 }

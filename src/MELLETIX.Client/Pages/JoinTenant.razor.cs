@@ -107,6 +107,10 @@ namespace MELLETIX.Client.Pages
         protected async System.Threading.Tasks.Task CreateNewTenantClick(MouseEventArgs args)
         {
             var result = await DialogService.OpenAsync<AddTenant>("Create Tenant", null, new DialogOptions() { Width = globals.dialogueWidth });
+            if (result == null)
+            {
+                return;
+            }
             var tenantAssignment = new UserTenantAssignment
             {
                 created = DateTime.UtcNow,

@@ -57,16 +57,17 @@ namespace MELLETIX.Client.Pages
             try
             {
 
-                    var resultUser = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId}", orderby: args.OrderBy ?? "", expand: "Tenant,User($filter=contains(first_name,'" + (!string.IsNullOrEmpty(args.Filter) ? args.Filter : "") + "') or contains(last_name,'" + (!string.IsNullOrEmpty(args.Filter) ? args.Filter : "") + "') or contains(email,'" + (!string.IsNullOrEmpty(args.Filter) ? args.Filter : "") + @"');$expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
+                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var resultUser = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,""{searchLiteral}"") or contains(User/last_name,""{searchLiteral}"") or contains(User/email,""{searchLiteral}""))", orderby: args.OrderBy ?? "", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     users = resultUser.Value.AsODataEnumerable().Select(x => x.User);
 
-                var result = await melletixService.GetGroups(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{search}"") or contains(modified_by,""{search}"") or contains(name,""{search}"") or contains(notes,""{search}"")) and {( string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId}", orderby: args.OrderBy ?? "", expand: "UserGroupAssignments,UserGroupAssignments($expand=User)", top: args.Top, skip: args.Skip, count:args.Top!=null && args.Skip!=null);
+                var result = await melletixService.GetGroups(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"") or contains(name,""{searchLiteral}"") or contains(notes,""{searchLiteral}"")) and {( string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId}", orderby: args.OrderBy ?? "", expand: "UserGroupAssignments,UserGroupAssignments($expand=User)", top: args.Top - users.Count(), skip: Math.Max(0, (args.Skip ?? 0) - resultUser.Count), count:args.Top!=null && args.Skip!=null);
                 groups = result.Value.AsODataEnumerable();
 
                 usersgroups = new List<UserGroupWrapper>();
                 usersgroups.AddRange(users.Select(x => new UserGroupWrapper { user = x, type = "user" }));
                 usersgroups.AddRange(groups.Select(x => new UserGroupWrapper { group = x, type = "group" }));
-                count = usersgroups.Count();
+                count = resultUser.Count + result.Count;
 
             }
             catch (Exception)

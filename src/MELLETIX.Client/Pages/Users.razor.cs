@@ -98,7 +98,8 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var result = await melletixService.GetUserTenantAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? $@"contains(User/first_name,""{search}"") or contains(User/last_name,""{search}"") or contains(User/full_name,""{search}"") or contains(User/email,""{search}"")" : "true")}) and ({(args.Filter != null && args.Filter != string.Empty ? $"{args.Filter}" : "true")})", orderby: $"{args.OrderBy}", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
+                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var result = await melletixService.GetUserTenantAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? $@"contains(User/first_name,""{searchLiteral}"") or contains(User/last_name,""{searchLiteral}"") or contains(User/full_name,""{searchLiteral}"") or contains(User/email,""{searchLiteral}"")" : "true")}) and ({(args.Filter != null && args.Filter != string.Empty ? $"{args.Filter}" : "true")})", orderby: $"{args.OrderBy}", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     users = result.Value.AsODataEnumerable();
                     count = result.Count;
                 }
@@ -193,7 +194,15 @@ namespace MELLETIX.Client.Pages
                     return;
                 }
                 var inviteCode = user?.InviteCodes?.FirstOrDefault(x => x?.tenant_id == currentUser.selectedTenantId)?.invite_code;
-                await AutomationService.flow_inviteUser(user, inviteCode, currentUser.selectedTenantName);
+                try
+                {
+                    await AutomationService.flow_inviteUser(user, inviteCode, currentUser.selectedTenantName);
+                }
+                catch (Exception e)
+                {
+                    NotificationService.Notify(NotificationSeverity.Error, "Error", $"Invitation to {assignment.User.full_name} was not sent: {e.Message}");
+                    return;
+                }
 
                 NotificationService.Notify(NotificationSeverity.Success, "Success!", $"Invitation sent to {assignment.User.full_name}!");
             }

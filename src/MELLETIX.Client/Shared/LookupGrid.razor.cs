@@ -85,7 +85,8 @@ namespace MELLETIX.Client.Shared
                 try
                 {
                     var searchText = search.Replace("\\", "").Replace("\"", "");
-                    var result = await Load($@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(name,""{searchText}"") or contains(notes,""{searchText}"") or contains(created_by,""{searchText}"") or contains(modified_by,""{searchText}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)}", $"{args.OrderBy}", args.Top, args.Skip);
+                    var searchLiteral = (searchText ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var result = await Load($@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(name,""{searchLiteral}"") or contains(notes,""{searchLiteral}"") or contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)}", $"{args.OrderBy}", args.Top, args.Skip);
                     items = result.Value.AsODataEnumerable();
                     count = result.Count;
                 }

@@ -22,8 +22,10 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"QuizQuestions");
             var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
             httpRequestMessage.Content = new StringContent(Radzen.ODataJsonSerializer.Serialize(quizquestion), Encoding.UTF8, "application/json");
+            OnCreateQuizQuestion(httpRequestMessage);
             return await (await httpClient.SendAsync(httpRequestMessage)).ReadAsync<MELLETIX.Server.Models.melletix.QuizQuestion>();
         }
+partial void OnCreateQuizQuestion(HttpRequestMessage httpRequestMessage);
 partial void OnDeleteQuizQuestion(HttpRequestMessage httpRequestMessage);
 
         public async Task<HttpResponseMessage> DeleteQuizQuestion(int id = default(int))

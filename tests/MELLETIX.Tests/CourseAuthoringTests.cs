@@ -198,6 +198,11 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         ] };
         await service.UpsertQuiz(quiz);
         Assert.True(quiz.id > 0);
+        // another tenant's admin cannot save over it
+        var (thief, thiefUser) = await Admin("quizthief@example.com");
+        await Assert.ThrowsAnyAsync<Exception>(() => thief.UpsertQuiz(new Quiz { id = quiz.id, name = "Taken", tenant_id = thiefUser.selectedTenantId, QuizQuestions = [] }));
+        var kept = factory.Saved(db => db.Quizzes.Single(q => q.id == quiz.id));
+        Assert.Equal(("Signals", user.selectedTenantId), (kept.name, kept.tenant_id ?? 0));
 
         const string expand = "Tenant,Course,QuizQuestions($expand=FileLink),QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers)";
         var loaded = await service.GetQuizById(expand: expand, id: quiz.id);
@@ -226,9 +231,11 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
     {
         var (service, user) = await Admin("library@example.com");
         await service.UpsertQuiz(new Quiz { name = "Harness fit", tenant_id = user.selectedTenantId, QuizQuestions = [] });
-        await service.UpsertQuiz(new Quiz { name = "Lockout", tenant_id = user.selectedTenantId, QuizQuestions = [] });
+        var course = await CourseWithLessons(service, user, "Isolation");
+        var steps = new[] { "Shut down", "Lock", "Test" }.Select((text, i) => new QuizQuestion { text = text, index = i, point_value = 1, active = true, tenant_id = user.selectedTenantId, question_type = QuizQuestion.QuestionType.Text, QuizQuestionOptions = [], QuizQuestionAnswers = [] }).ToList();
+        await service.UpsertQuiz(new Quiz { name = "Lockout", tenant_id = user.selectedTenantId, course_id = course.id, QuizQuestions = steps });
         using var context = new PageContext(factory, "library@example.com");
-        var dialogs = context.Render<RadzenDialog>();
+        var dialogs = context.RenderFor<RadzenDialog>(user);
         var page = context.RenderFor<Quizzes>(user);
         page.WaitForAssertion(() => Assert.Contains("Lockout", page.Markup));
 
@@ -243,6 +250,18 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         PageContext.Click(page, "li", li => li.TextContent.Trim() == "restore_from_trashRestore");
         Confirm(dialogs);
         await Until(db => db.Quizzes.Single(q => q.name == "Harness fit"), q => q.active);
+
+        // edited from the list, which names no course: the first question removed, the last moved up; the course stays
+        page.Find("input[placeholder='Search ...']").Input("");
+        PageContext.DoubleClick(page, "Lockout");
+        dialogs.WaitForAssertion(() => dialogs.FindAll("button").First(b => b.TextContent.Trim() == "delete" && b.PreviousElementSibling?.TextContent.Trim() == "arrow_drop_up").Click());
+        dialogs.WaitForAssertion(() => Assert.Equal(2, dialogs.FindAll("button").Count(b => b.TextContent.Trim() == "arrow_drop_up")));
+        dialogs.FindAll("button").Where(b => b.TextContent.Trim() == "arrow_drop_up").Last().Click();
+        dialogs.Find("form").Submit();
+        var saved = await Until(db => db.Quizzes.Include(q => q.QuizQuestions).Single(q => q.name == "Lockout"), q => !q.QuizQuestions.All(x => x.active));
+        Assert.Equal(course.id, saved.course_id);
+        Assert.Equal(["Test", "Lock"], saved.QuizQuestions.Where(q => q.active).OrderBy(q => q.index).Select(q => q.text));
+        Assert.Equal([0, 1], saved.QuizQuestions.Where(q => q.active).Select(q => q.index).Order());
     }
 
     [Fact]
@@ -258,6 +277,8 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
 
         page.Find("input[placeholder='Search ...']").Input("Weld");
         page.WaitForAssertion(() => Assert.DoesNotContain("Soldering", page.Markup));
+        page.Find("input[placeholder='Search ...']").Input("Weld'");
+        page.WaitForAssertion(() => Assert.DoesNotContain("Welding", page.Markup));
         page.Find("input[placeholder='Search ...']").Input("");
         page.WaitForAssertion(() => Assert.Contains("Soldering", page.Markup));
         page.WaitForAssertion(() => page.FindAll("tr").Single(r => r.TextContent.Contains("Soldering")).QuerySelector("button.rz-danger").Click());
@@ -280,6 +301,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
             row.InstructionType = new MELLETIX.Server.Models.melletix.InstructionType { name = "Online", tenant_id = user.selectedTenantId, created_by = "x", modified_by = "x" };
             row.Provider = new MELLETIX.Server.Models.melletix.Provider { name = "In house", tenant_id = user.selectedTenantId, created_by = "x", modified_by = "x" };
             row.Status = new MELLETIX.Server.Models.melletix.Status { name = "Live", tenant_id = user.selectedTenantId, created_by = "x", modified_by = "x" };
+            (row.created, row.created_by, row.owner_id) = (new DateTime(2025, 3, 1), "founder@example.com", null);
             return db.SaveChanges();
         });
         using var context = new PageContext(factory, "legacy@example.com");
@@ -299,6 +321,9 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         Assert.Equal(["Knots", "Slings"], modules.Where(m => m.active).OrderBy(m => m.index).Select(m => m.title));
         Assert.False(modules.Single(m => m.id == overview.id).active);
         Assert.All(modules, m => Assert.Equal(course.Lessons.Single().id, m.lesson_id));
+        // the course saved again keeps who made it, when, and its owner
+        var kept = factory.Saved(db => db.Courses.Single(c => c.id == course.id));
+        Assert.Equal((new DateTime(2025, 3, 1), "founder@example.com", (int?)null), (kept.created, kept.created_by, kept.owner_id));
 
         context.Services.GetRequiredService<Microsoft.AspNetCore.Components.NavigationManager>().NavigateTo($"edit-course?id={course.id}");
         var edit = context.RenderFor<EditCourse>(user);

@@ -144,6 +144,19 @@ public class CourseTakingTests : IClassFixture<MelletixFactory>
     }
 
     [Fact]
+    public async Task ACompletionIsStillCompletedOnTheDayItExpires()
+    {
+        var t = await Course("boundary");
+        await t.Service.CreateCourseCompletion(new CourseCompletion { course_id = t.Course.id, user_id = t.Learner.id, tenant_id = t.Admin.selectedTenantId, complete = true, passed = true, date_completed = DateTime.Today.AddMonths(-1), created = DateTime.UtcNow, modified = DateTime.UtcNow, created_by = t.Learner.email, modified_by = t.Learner.email });
+        using var context = new PageContext(factory, t.Learner.email);
+        var page = context.RenderFor<CourseLanding>(t.Learner, p => p.Add(x => x.Id, t.Course.id));
+
+        page.WaitForAssertion(() => Assert.Contains("Completed", page.Markup));
+        Assert.Contains("Review Course", page.Markup);
+        Assert.DoesNotContain("Start Course", page.Markup);
+    }
+
+    [Fact]
     public async Task ALessonTakenAgainCountsOnlyTheNewAttemptsModules()
     {
         var t = await Course("again");
@@ -271,6 +284,8 @@ public class CourseTakingTests : IClassFixture<MelletixFactory>
 
         page.Find("input[placeholder='Search ...']").Input("Otto");
         page.WaitForAssertion(() => Assert.Contains("Otto User", Assert.Single(page.FindAll("tr.rz-data-row")).TextContent));
+        page.Find("input[placeholder='Search ...']").Input("Otto'");
+        page.WaitForAssertion(() => Assert.Empty(page.FindAll("tr.rz-data-row")));
         page.Find("input[placeholder='Search ...']").Input("");
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll("tr.rz-data-row").Count));
     }
@@ -357,6 +372,10 @@ public class CourseTakingTests : IClassFixture<MelletixFactory>
         await Module(t.Author, t.Admin, old.id, "Old module", 1, null);
 
         var id = await Start(t, readBasic: false);
+        // another user's grade naming this completion is refused
+        var intruder = factory.ServiceFor("intruder@example.com");
+        await Seed.User(intruder, "intruder@example.com");
+        await Assert.ThrowsAsync<HttpRequestException>(() => Answer(t with { Service = intruder }, id, ("Where is the first aid kit?", "office")));
         var progress = await t.Service.GetCourseCompletionProgress(id);
         Assert.Equal((id, 0), (progress.CourseCompletionId, progress.PrecentComplete));
         Assert.Equal([(lessonId, "Basics", 0, 1), (empty.id, "Later", 100, 2)], progress.LessonProgress.Select(l => (l.LessonId, l.LessonName, l.PercentComplete, l.Index)));

@@ -319,12 +319,12 @@ namespace MELLETIX.Client.Pages
             submittingData = true;
 
             //basic model items
-            course.created = System.DateTime.UtcNow;
+            course.created = course.id == 0 ? System.DateTime.UtcNow : course.created;
             course.modified = System.DateTime.UtcNow;
-            course.created_by = currentUser.email;
+            course.created_by = course.id == 0 ? currentUser.email : course.created_by;
             course.modified_by = currentUser.email;
             course.tenant_id = currentUser.selectedTenantId;
-            course.owner_id = currentUser.id;
+            course.owner_id = course.id == 0 ? currentUser.id : course.owner_id;
 
             try
             {

@@ -97,8 +97,8 @@ namespace MELLETIX.Client.Pages
       {
 
         // delete the records no longer in the course
-        var originalCourse = await melletixService.GetCourseById("Tenant,Category,InstructionType,Status,Provider,FileLinks,GroupDefaultAssignments,CourseModules($expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions))),Quizzes", course.id);
-        var itemsToBeDeleted = originalCourse.CourseModules.Select(x => x.id).Except(course.CourseModules.Select(x => x.id)).ToList();
+        var originalCourse = await melletixService.GetCourseById(courseExpand, course.id);
+        var itemsToBeDeleted = ModulesOf(originalCourse).Select(x => x.id).Except(course.CourseModules.Select(x => x.id)).ToList();
 
         foreach (int id in itemsToBeDeleted)
         {
@@ -126,6 +126,7 @@ namespace MELLETIX.Client.Pages
               modified = DateTime.UtcNow,
               modified_by = currentUser.email,
               course_module_type = myCourseModule.course_module_type,
+              lesson_id = course.Lessons.OrderBy(x => x.index).First().id,
 
               file_link_id = myCourseModule.file_link_id,
               quiz_id = myCourseModule.quiz_id,

@@ -61,7 +61,7 @@ namespace MELLETIX.Client.Pages
 
             if(coursecompletionid != null && coursecompletionid > 0)
             {
-                courseCompletion = await melletixService.GetCourseCompletionById(expand: "Tenant,CourseModuleCompletions($expand=QuizAttempt($expand=QuizAttemptResponses)),Course($expand=Lessons($filter=active eq true;$expand=Modules($filter=active eq true;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers)))),Quizzes),User,CourseAssignment,FileLink", coursecompletionid.Value);
+                courseCompletion = await melletixService.GetCourseCompletionById(expand: "Tenant,CourseModuleCompletions($expand=CourseModule($expand=Quiz),QuizAttempt($expand=QuizAttemptResponses,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionAnswers)))),Course($expand=Lessons($filter=active eq true;$expand=Modules($filter=active eq true;$expand=FileLink,Quiz($expand=QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers)))),Quizzes),User,CourseAssignment,FileLink", coursecompletionid.Value);
                 courseCompletion.Course.CourseModules = AddEditCourse.ModulesOf(courseCompletion.Course);
             }
             else
@@ -155,7 +155,7 @@ namespace MELLETIX.Client.Pages
                         return;
                     }
 
-                    var course = await melletixService.GetCourseCompletionById(expand: "Course($Select=passing_score),CourseModuleCompletions($expand=CourseModule($select=quiz_id;$expand=Quiz($select=id,passing_score,required_to_complete_course);$select=quiz_id))", id: courseCompletion.id);
+                    var course = await melletixService.GetCourseCompletionById(expand: "Course,CourseModuleCompletions($expand=CourseModule($select=quiz_id;$expand=Quiz($select=id,passing_score,required_to_complete_course)))", id: courseCompletion.id);
 
                     bool isPassed = true;
 
@@ -210,15 +210,19 @@ namespace MELLETIX.Client.Pages
                                 response.tenant_id = currentUser.selectedTenantId;
 
                                 await melletixService.CreateQuizAttemptResponse(response);
+                            }
 
-                                outOf += quizAttemptResponse.QuizQuestion.point_value;
-                                if (response.correct == true)
+                            // each question scores its points once, however many options were picked, or none
+                            foreach (QuizQuestion question in courseModuleCompletion.QuizAttempt.Quiz.QuizQuestions)
+                            {
+                                outOf += question.point_value;
+                                if (await IsAnswerCorrect(new QuizAttemptResponse() { quiz_question_id = question.id }, courseModuleCompletion.QuizAttempt))
                                 {
-                                    score += quizAttemptResponse.QuizQuestion.point_value;
+                                    score += question.point_value;
                                 }
                             }
 
-                            if (((decimal)score / (decimal)outOf) * 100 >= courseModuleCompletion.CourseModule.Quiz.passing_score)
+                            if ((decimal)score * 100 >= courseModuleCompletion.CourseModule.Quiz.passing_score * outOf)
                             {
                                 isQuizPassed = true;
                             }
@@ -285,7 +289,7 @@ namespace MELLETIX.Client.Pages
 
             // get responses, lower-cased unless the question is case sensitive
 
-            var attempts = quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).Select(x => question.case_sensitive == true ? x.response_value.Trim() : x.response_value.Trim().ToLower()).Order().ToList();
+            var attempts = quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id && x.response_value != null).Select(x => question.case_sensitive == true ? x.response_value.Trim() : x.response_value.Trim().ToLower()).Order().ToList();
 
             return answers.SequenceEqual(attempts);
         }

@@ -137,16 +137,17 @@ namespace MELLETIX.Client.Pages
             try
             {
                 course.modified = DateTime.UtcNow;
-                course.created = DateTime.UtcNow;
+                course.created = course.id == 0 ? DateTime.UtcNow : course.created;
                 course.modified_by = CurrentUser?.email ?? "";
-                course.created_by = CurrentUser?.email ?? "";
+                course.created_by = course.id == 0 ? CurrentUser?.email ?? "" : course.created_by;
                 course.tenant_id = CurrentUser?.selectedTenantId ?? 0;
                 await LmsService.UpsertCourse(course);
                 await JsRuntime.InvokeVoidAsync("history.back");
             }
             catch (Exception e)
             {
-                DialogService.Alert("There was an issue saving the course. Please refresh and try again.", "Error");
+                Logger.LogError(e.ToString());
+                await DialogService.Alert("There was an issue saving the course. Please refresh and try again.", "Error");
             }
         }
 
@@ -159,12 +160,13 @@ namespace MELLETIX.Client.Pages
             }
             try
             {
-                LmsService.DeleteLesson(lesson.id);
+                (await LmsService.DeleteLesson(lesson.id)).EnsureSuccessStatusCode();
                 course.Lessons.Remove(lesson);
             }
             catch (Exception e)
             {
-
+                Logger.LogError(e.ToString());
+                await DialogService.Alert("There was an issue deleting the lesson. Please refresh and try again.", "Error");
             }
             StateHasChanged();
             await lessonGrid?.Reload();

@@ -102,7 +102,7 @@ namespace MELLETIX.Client.Pages
             {
                 quiz.QuizQuestions = questions;
                 quiz.tenant_id = currentUser.selectedTenantId;
-                quiz.course_id = courseid;
+                quiz.course_id = courseid ?? quiz.course_id;
                 quiz.required_to_complete_course = true;
                 if (!delayTransaction)
                 {
@@ -131,14 +131,19 @@ namespace MELLETIX.Client.Pages
             }
             var response = await this.melletixService.RequestFileUpload(0, file.Name, currentUser.selectedTenantId, question.id);
             var client = new Azure.Storage.Blobs.BlobClient(new Uri(response.SasUri), null);
-            var stream = file.OpenReadStream(1024 * 1024 * 1024);
+            using var stream = file.OpenReadStream(1024 * 1024 * 1024);
             uploadingFile = true;
-            await client.UploadAsync(stream);
+            try
+            {
+                await client.UploadAsync(stream);
 
-            question.FileLink = response.FileLink;
-            question.content_link = response.SasUri;
-
-            uploadingFile = false;
+                question.FileLink = response.FileLink;
+                question.content_link = response.SasUri;
+            }
+            finally
+            {
+                uploadingFile = false;
+            }
             StateHasChanged();
         }
 
@@ -367,20 +372,20 @@ namespace MELLETIX.Client.Pages
             }
             int indexValue = item.index;
             int newIndex = item.index - 1;
-            questions.ElementAt(newIndex).index = indexValue;
+            questions.First(x => x.index == newIndex).index = indexValue;
             item.index = newIndex;
             questions = questions.OrderBy(x => x.index).ToList();
         }
 
         protected async Task MoveQuestionDown(MouseEventArgs args, QuizQuestion item)
         {
-            if (item.index == (questions.Count() - 1))
+            if (item.index == (questions.Count(x => x.active) - 1))
             {
                 return;
             }
             int indexValue = item.index;
             int newIndex = item.index + 1;
-            questions.ElementAt(newIndex).index = indexValue;
+            questions.First(x => x.index == newIndex).index = indexValue;
             item.index = newIndex;
             questions = questions.OrderBy(x => x.index).ToList();
         }
@@ -388,7 +393,7 @@ namespace MELLETIX.Client.Pages
         protected async Task RemoveQuestion(MouseEventArgs args, QuizQuestion item)
         {
             int counter = 0;
-            var filteredQuestions = questions.Except([item]);
+            var filteredQuestions = questions.Except([item]).Where(x => x.active);
             foreach (var question in filteredQuestions)
             {
                 question.index = counter;

@@ -46,11 +46,12 @@ namespace MELLETIX.Client.Pages
             {
                 var createdLesson = await LmsService.UpsertLesson(lesson);
                 DialogService.Close(createdLesson);
-
+                return;
             }
             catch (Exception ex)
             {
                 Logger.LogError($"Failed to save lesson. \n {ex}");
+                await DialogService.Alert("There was an issue saving the lesson. Please try again.", "Error");
             }
 
             DialogService.Close(null);

@@ -112,6 +112,7 @@ namespace MELLETIX.Client.Pages
         async Task LoadCompletion()
         {
             inprogressCompletion = null;
+            courseProgress = null;
             var completions = (await LmsService.GetCourseCompletions($"user_id eq {CurrentUser?.id ?? 0} and course_id eq {course.id}")).Value.AsODataEnumerable().ToList();
             if (completions.Count == 0) { return; }
             var firstIncomplete = completions.FirstOrDefault(x => !x.complete);
@@ -143,7 +144,7 @@ namespace MELLETIX.Client.Pages
                     var renewalPeriod = course.renewal_period_months ?? 1;
                     expiration = (lastCompletion.date_completed ?? DateTime.Today).AddMonths(renewalPeriod);
                     completed = expiration >= DateTime.Today;
-                    expired = DateTime.Today >= expiration;
+                    expired = DateTime.Today > expiration;
                     return;
                 }
                 completed = false;

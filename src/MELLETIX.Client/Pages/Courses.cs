@@ -95,7 +95,8 @@ public partial class Courses
             {
                 try
                 {
-                    var result = await melletixService.GetCourses(filter: $@"(contains(created_by,""{search}"") or contains(modified_by,""{search}"") or contains(name,""{search}"") or contains(description,""{search}"") or contains(link,""{search}"") or contains(notes,""{search}"") or contains(instructor,""{search}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId} and active eq true", orderby: $"{args.OrderBy}", expand: "Category,InstructionType,Provider,Status,Tenant", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
+                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var result = await melletixService.GetCourses(filter: $@"(contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"") or contains(name,""{searchLiteral}"") or contains(description,""{searchLiteral}"") or contains(link,""{searchLiteral}"") or contains(notes,""{searchLiteral}"") or contains(instructor,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId} and active eq true", orderby: $"{args.OrderBy}", expand: "Category,InstructionType,Provider,Status,Tenant", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     courses = result.Value.AsODataEnumerable();
                     count = result.Count;
                 }

@@ -122,7 +122,7 @@ public class EditLessonPage : ComponentBase
 
         try
         {
-            LmsService.DeleteCourseModule(module.id);
+            (await LmsService.DeleteCourseModule(module.id)).EnsureSuccessStatusCode();
             lesson.Modules.Remove(module);
             this.StateHasChanged();
 
@@ -130,6 +130,8 @@ public class EditLessonPage : ComponentBase
         }
         catch (Exception ex)
         {
+            Logger.LogError(ex.ToString());
+            await DialogService.Alert("There was an issue deleting the module. Please refresh the page and try again.", "Error");
         }
     }
 

@@ -81,7 +81,7 @@ namespace MELLETIX.Client.Pages
         {
             if (fileLink == null) { return; }
             var url = await GetBlobLink(fileLink);
-            await JSRuntime.InvokeVoidAsync("triggerFileDownload", filelink.filename_display, url);
+            await JSRuntime.InvokeVoidAsync("triggerFileDownload", fileLink.filename_display, url);
              
         }
 

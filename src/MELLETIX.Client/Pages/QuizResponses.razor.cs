@@ -89,7 +89,8 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var result = await melletixService.GetVQuizAttemptScores(filter: $@"tenant_id eq {currentUser.selectedTenantId} and {(quizid > 0 ? $"quiz_id eq {quizid}" : "true")} and ({(search != null && search != string.Empty ? $@"contains(quiz_name,""{search}"") or contains(full_name,""{search}"") or contains(course_name,""{search}"")" : "true")})", orderby: $"{args.OrderBy}", expand: null, top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null, select: null);
+                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var result = await melletixService.GetVQuizAttemptScores(filter: $@"tenant_id eq {currentUser.selectedTenantId} and {(quizid > 0 ? $"quiz_id eq {quizid}" : "true")} and ({(search != null && search != string.Empty ? $@"contains(quiz_name,""{searchLiteral}"") or contains(full_name,""{searchLiteral}"") or contains(course_name,""{searchLiteral}"")" : "true")})", orderby: $"{args.OrderBy}", expand: null, top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null, select: null);
                     quizAttemptsView = result.Value.AsODataEnumerable();
                     attemptcount = result.Count;
                 }

@@ -88,6 +88,11 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
         var page = context.RenderFor<CourseAssignments>(await Seed.SignedIn(service, "overview@example.com"));
 
         page.WaitForAssertion(() => Assert.Equal(["Open User", "Closed User", "Pending User"], page.FindComponents<RadzenDataGrid<CourseAssignment>>().Select(g => Assert.Single(g.FindAll(".rz-data-row")).Children[2].TextContent.Trim())));
+        // the open tab's search takes a quote as text
+        page.FindAll("input[placeholder='Search ...']")[0].Input("seed'");
+        page.WaitForAssertion(() => Assert.Empty(page.FindComponents<RadzenDataGrid<CourseAssignment>>()[0].FindAll(".rz-data-row")));
+        page.FindAll("input[placeholder='Search ...']")[0].Input("seed");
+        page.WaitForAssertion(() => Assert.Single(page.FindComponents<RadzenDataGrid<CourseAssignment>>()[0].FindAll(".rz-data-row")));
         PageContext.Click(page, ".rz-data-row button", b => b.TextContent.Trim() == "edit" && b.Closest(".rz-data-row").TextContent.Contains("Open User"));
         page.WaitForElements(".rz-data-row .rz-datepicker input")[2].Change("12/09/2026");
         PageContext.Click(page, ".rz-data-row button", b => b.TextContent.Trim() == "save");
@@ -224,7 +229,7 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
     [Fact]
     public async Task AddUserCourseAssignmentOffersTheTenantsCoursesAndAssignsThemToTheUser()
     {
-        var (service, tenant, course, learners) = await Tenant("useradd@example.com", "Given User");
+        var (service, tenant, course, learners) = await Tenant("useradd@example.com", "Given User", "Second User");
         var (_, _, foreign, _) = await Tenant("elsewhere@example.com");
         using var context = new PageContext(factory, "useradd@example.com");
         var page = await Open<AddUserCourseAssignment>(context, service, "useradd@example.com", $"add-user-course-assignment?userid={learners[0].id}");
@@ -237,6 +242,65 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
         page.WaitForAssertion(() => Assert.Single(Assignments(a => a.course_id == course.id).Result));
         var saved = (await Assignments(a => a.course_id == course.id)).Single();
         Assert.Equal((learners[0].id, tenant.id), (saved.user_id.Value, saved.tenant_id.Value));
+
+        // opened without a user, the users picked in its box each get the course
+        page = await Open<AddUserCourseAssignment>(context, service, "useradd@example.com", "add-user-course-assignment");
+        foreach (var name in new[] { "Given User", "Second User" })
+        {
+            PageContext.Click(page, ".rz-dropdown:has(input[name=user_id]) li.rz-multiselect-item", li => li.TextContent.Contains(name));
+        }
+        PageContext.Click(page, ".rz-dropdown:has(input[name=course_id]) li.rz-multiselect-item", li => li.TextContent.Contains(course.name));
+        page.Find("form").Submit();
+        page.WaitForAssertion(() => Assert.Equal(3, Assignments(a => a.course_id == course.id).Result.Count));
+        Assert.Equal([learners[0].id, learners[0].id, learners[1].id], (await Assignments(a => a.course_id == course.id)).Select(a => a.user_id.Value).Order());
+    }
+
+    [Fact]
+    public async Task SelectUsersPagesTheUsersThenTheGroupsAndSearchesBoth()
+    {
+        var (service, tenant, _, learners) = await Tenant("pager@example.com", [.. Enumerable.Range(1, 10).Select(i => $"Pupil {i:00}"), "Zed O'Hara"]);
+        await Group(service, tenant, "Night shift");
+        using var context = new PageContext(factory, "pager@example.com");
+        var page = context.RenderFor<SelectUsers>(await Seed.SignedIn(service, "pager@example.com"));
+
+        // 12 users and a group: ten to a page, the group last
+        page.WaitForAssertion(() => Assert.Equal(10, page.FindAll(".rz-data-row").Count));
+        Assert.All(page.FindAll(".rz-data-row"), r => Assert.Contains("user", r.TextContent));
+        page.Find(".rz-pager-next").Click();
+        page.WaitForAssertion(() => Assert.Equal(["user", "user", "group"], page.FindAll(".rz-data-row").Select(r => r.Children[1].TextContent.Trim())));
+        Assert.Contains("Night shift", page.FindAll(".rz-data-row").Last().TextContent);
+
+        page.Find("input[placeholder='Search ...']").Input("O'Hara");
+        page.WaitForAssertion(() => Assert.Contains("Zed O'Hara", Assert.Single(page.FindAll(".rz-data-row")).TextContent));
+        page.Find("input[placeholder='Search ...']").Input("Night");
+        page.WaitForAssertion(() => Assert.Contains("Night shift", Assert.Single(page.FindAll(".rz-data-row")).TextContent));
+    }
+
+    [Fact]
+    public async Task TheOverviewExportsTheClosedTabsRowsAndAnEmptySelection()
+    {
+        var (service, tenant, course, learners) = await Tenant("exporter@example.com", "Approved", "Waiting");
+        await service.CreateCourseAssignment(Assignment(tenant, course, learners[0], DateTime.Today, "Approved"));
+        await service.CreateCourseAssignment(Assignment(tenant, course, learners[1], DateTime.Today, "Pending Approval"));
+        using var context = new PageContext(factory, "exporter@example.com");
+        var page = context.RenderFor<CourseAssignments>(await Seed.SignedIn(service, "exporter@example.com"));
+        page.WaitForAssertion(() => Assert.Contains("Waiting User", page.Markup));
+
+        async Task<string[][]> Export(string item)
+        {
+            var before = context.JSInterop.Invocations["downloadFileFromStream"].Count;
+            page.Find(".rz-splitbutton-menubutton").Click();
+            PageContext.Click(page, ".rz-menuitem", li => li.TextContent.Trim() == item);
+            page.WaitForAssertion(() => Assert.Equal(before + 1, context.JSInterop.Invocations["downloadFileFromStream"].Count));
+            using var workbook = new ClosedXML.Excel.XLWorkbook(((Microsoft.JSInterop.DotNetStreamReference)context.JSInterop.Invocations["downloadFileFromStream"].Last().Arguments[1]).Stream);
+            return workbook.Worksheet(1).RangeUsed().Rows().Select(r => r.Cells().Select(c => c.GetString()).ToArray()).ToArray();
+        }
+
+        // the closed tab shows the approved rows only, and so does its export
+        var closed = await Export("All Closed");
+        Assert.Equal(2, closed.Length);
+        Assert.Contains("approved.exporter@example.com", closed[1]);
+        Assert.Single(await Export("Selected Only"));
     }
 
     // the page opened by its address, as the layout shows it to the signed-in user

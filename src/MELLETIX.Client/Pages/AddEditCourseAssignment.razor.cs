@@ -144,11 +144,11 @@ namespace MELLETIX.Client.Pages
             submittingData = true;
             try
             {
-                foreach (var assignment in assignments)
+                foreach (var assignment in assignments.Where(x => x.id == 0))
                 {
                     assignment.created = assignment.modified = assignment.date_assigned = DateTime.UtcNow;
                     assignment.created_by = assignment.modified_by = currentUser.email;
-                    await melletixService.CreateCourseAssignment(assignment);
+                    assignment.id = (await melletixService.CreateCourseAssignment(assignment)).id;
                 }
 
                 DialogService.Close(null);
@@ -185,7 +185,6 @@ namespace MELLETIX.Client.Pages
                 await DialogService.Alert($@"There was an issue saving {file.Name}. Please refresh the page and try uploading it again.", $@"Error");
                 return;
             }
-            DialogService.Close(null);
             assignment.FileLinks.Add(uploadedFile);
         }
         private async Task OnUploadSelect(UploadChangeEventArgs args, CourseAssignment assignment)
@@ -342,7 +341,7 @@ namespace MELLETIX.Client.Pages
 
             row.OpenComponent<RadzenDropDownDataGrid<UserGroup>>(97);
             row.AddComponentParameter(98, "Data", users?.Select(x => new UserGroup { id = x.id, name = x.full_name, type = UserGroup.UserGroupType.user })
-                .Union(groups?.Select(x => new UserGroup { id = x.id, name = x.name, type = UserGroup.UserGroupType.group })));
+                .Union(groups?.Select(x => new UserGroup { id = x.id, name = x.name, type = UserGroup.UserGroupType.group }) ?? []));
             row.AddComponentParameter(99, "TextProperty", "name");
             row.AddComponentParameter(100, "Change", EventCallback.Factory.Create<object>(this, SelectUserGroup));
             row.AddComponentParameter(101, "AllowColumnResize", true);

@@ -88,10 +88,10 @@ namespace MELLETIX.Client.Pages
     {
       try
       {
-        var filter = !string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''") : "";
-        var result = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId}", 
+        var filter = !string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''").Replace("\"", "\"\"") : "";
+        var result = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,'{filter}') or contains(User/last_name,'{filter}') or contains(User/email,'{filter}'))", 
           orderby: $"{args.OrderBy}", 
-          expand: $@"Tenant,User($filter=contains(first_name,'{filter}') or contains(last_name,'{filter}') or contains(email,'{filter}');$expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", 
+          expand: $@"Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", 
                 top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
         usersForuserId = result.Value.AsODataEnumerable().Select(f => f.User);
         usersForuserIdCount = result.Count;
@@ -109,14 +109,14 @@ namespace MELLETIX.Client.Pages
       submittingData = true;
       try
       {
-        var userID = courseAssignment.user_id;
         var DueDate = courseAssignment.due_date;
+        foreach (var user in tempUserList.Where(x => x != null))
         foreach (var course in tempCourseList)
         {
           CourseAssignment courseAssignment = new CourseAssignment();
           courseAssignment.course_id = course.id;
           courseAssignment.due_date = DueDate;
-          courseAssignment.user_id = userID;
+          courseAssignment.user_id = user.id;
           courseAssignment.created = DateTime.UtcNow;
           courseAssignment.modified = DateTime.UtcNow;
           courseAssignment.created_by = this.currentUser.email;

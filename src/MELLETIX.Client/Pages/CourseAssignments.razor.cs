@@ -124,7 +124,8 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchOpen}"") or contains(modified_by,""{searchOpen}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed eq null", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
+                    var searchLiteral = (searchOpen ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed eq null", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
 
                     courseAssignmentsOpen = result.Value.AsODataEnumerable(); countOpen = result.Count;
                 }
@@ -143,7 +144,8 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchClosed}"") or contains(modified_by,""{searchClosed}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null and approval_status eq ""Approved""", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
+                    var searchLiteral = (searchClosed ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null and approval_status eq ""Approved""", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
 
                     courseAssignmentsClosed = result.Value.AsODataEnumerable(); countClosed = result.Count;
                 }
@@ -162,7 +164,8 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchClosed}"") or contains(modified_by,""{searchClosed}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null and approval_status eq ""Pending Approval""", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
+                    var searchLiteral = (searchClosed ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null and approval_status eq ""Pending Approval""", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
 
                     courseAssignmentsPending = result.Value.AsODataEnumerable(); countPending = result.Count;
                 }
@@ -312,7 +315,7 @@ namespace MELLETIX.Client.Pages
                         {
                             response = await melletixService.ExportCourseAssignmentsToExcel(new Radzen.Query
                             {
-                                Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null",
+                                Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null and approval_status eq 'Approved'",
                                 Expand = "Course,User,User.BusinessUnit,User.UserJobRole,Course.InstructionType,Course.Category,Course.Status,Course.Provider,Course.User",
                                 Select = "Course.name as CourseName,Course.description as CourseDescription,Course.Category.name as CourseCategory,Course.InstructionType.name as CourseInstructionType,Course.link,Course.certification_on_completion,Course.estimated_hours,Course.price,Course.notes,Course.permanent,course.Status.name as CourseStatus,Course.Provider.name as CourseProvider,Course.User.full_name as CourseOwner,Course.instructor,User.full_name,User.email,User.UserJobRole.name as JobRole,User.BusinessUnit.name as BusinessUnit,due_date,date_assigned,date_completed,passed,renewal_date,helpfullness_rating,difficulty_rating,time_spent,proof_of_completion,comments_assign,comments_complete,Tenant.name as Tenant"
                             }, fileName: "CourseAssignmentsExport_Closed");
@@ -325,7 +328,7 @@ namespace MELLETIX.Client.Pages
                         {
                             response = await melletixService.ExportCourseAssignmentsToExcel(new Radzen.Query
                             {
-                                Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and id in ({string.Join(",", this.courseAssignmentsSelected.Select(x => x.id))})",
+                                Filter = $@"(tenant_id eq {currentUser.selectedTenantId}) and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and {(this.courseAssignmentsSelected.Any() ? $"id in ({string.Join(",", this.courseAssignmentsSelected.Select(x => x.id))})" : "false")}",
                                 Expand = "Course,User,User.BusinessUnit,User.UserJobRole,Course.InstructionType,Course.Category,Course.Status,Course.Provider,Course.User",
                                 Select = "Course.name as CourseName,Course.description as CourseDescription,Course.Category.name as CourseCategory,Course.InstructionType.name as CourseInstructionType,Course.link,Course.certification_on_completion,Course.estimated_hours,Course.price,Course.notes,Course.permanent,course.Status.name as CourseStatus,Course.Provider.name as CourseProvider,Course.User.full_name as CourseOwner,Course.instructor,User.full_name,User.email,User.UserJobRole.name as JobRole,User.BusinessUnit.name as BusinessUnit,due_date,date_assigned,date_completed,passed,renewal_date,helpfullness_rating,difficulty_rating,time_spent,proof_of_completion,comments_assign,comments_complete,Tenant.name as Tenant"
                             }, fileName: "CourseAssignmentsExport");

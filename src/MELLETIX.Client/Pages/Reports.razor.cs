@@ -93,20 +93,21 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
+                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
                     switch (reportChoice)
                     { 
                         case "Users":
-                            var usersResult = await melletixService.GetUsers(filter: @$"(UserTenantAssignments/any(a: a/tenant_id eq {currentUser.selectedTenantId})) and ({(search != null && search != string.Empty ? $@"contains(first_name,""{search}"") or contains(last_name,""{search}"") or contains(email,""{search}"") or contains(full_name,""{search}"")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
+                            var usersResult = await melletixService.GetUsers(filter: @$"(UserTenantAssignments/any(a: a/tenant_id eq {currentUser.selectedTenantId})) and ({(search != null && search != string.Empty ? $@"contains(first_name,""{searchLiteral}"") or contains(last_name,""{searchLiteral}"") or contains(email,""{searchLiteral}"") or contains(full_name,""{searchLiteral}"")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
                             items = usersResult.Value.AsODataEnumerable();
                             count = usersResult.Count;
                         break;
                         case "Courses":
-                            var coursesResult = await melletixService.GetCourses(filter: @$"(tenant_id eq {@currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? $@"contains(name,""{search}"") or contains(description,""{search}"") or contains(notes,""{search}"") or contains(instructor,""{search}"") or contains(course_number,""{search}"")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
+                            var coursesResult = await melletixService.GetCourses(filter: @$"(tenant_id eq {@currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? $@"contains(name,""{searchLiteral}"") or contains(description,""{searchLiteral}"") or contains(notes,""{searchLiteral}"") or contains(instructor,""{searchLiteral}"") or contains(course_number,""{searchLiteral}"")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
                             items = coursesResult.Value.AsODataEnumerable();
                             count = coursesResult.Count;
                         break;
                         case "Course Completions":
-                            var courseCompletionsResult = await melletixService.GetCourseCompletions(filter: @$"(tenant_id eq {@currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? "contains(comments,\"" + search + "\")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
+                            var courseCompletionsResult = await melletixService.GetCourseCompletions(filter: @$"(tenant_id eq {@currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? "contains(comments,\"" + searchLiteral + "\")" : "true")} ) and {(string.IsNullOrEmpty(args.Filter) ? "true" : $@"{args.Filter}")}", orderby: $"{(string.IsNullOrEmpty(args.OrderBy) ? "" : $@"{args.OrderBy}")}", expand: null, top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null), select: null, format: null);
                             items = courseCompletionsResult.Value.AsODataEnumerable();
                             count = courseCompletionsResult.Count;
                         break;

@@ -47,22 +47,25 @@ public class LayoutTests : IClassFixture<MelletixFactory>
     [Fact]
     public async Task FirstSignInCreatesTheUserFromTheClaimsAndTheSecondFindsIt()
     {
-        using (var first = new PageContext(factory, "newcomer@example.com"))
+        using (var first = new PageContext(factory, "new.o'comer@example.com"))
         {
-            var layout = RenderLayout(first, "newcomer@example.com", "New", "Comer");
+            var layout = RenderLayout(first, "new.o'comer@example.com", "New", "Comer");
             layout.WaitForAssertion(() => Assert.Contains("Feedback", layout.Markup));
+            // an apostrophe in the address is taken as text by every lookup of the signed-in user
+            await Task.Delay(300);
+            Assert.False(first.Renderer.UnhandledException.IsCompleted);
         }
         await Task.Delay(500);
-        using (var second = new PageContext(factory, "newcomer@example.com"))
+        using (var second = new PageContext(factory, "new.o'comer@example.com"))
         {
-            var layout = RenderLayout(second, "newcomer@example.com", "New", "Comer");
+            var layout = RenderLayout(second, "new.o'comer@example.com", "New", "Comer");
             layout.WaitForAssertion(() => Assert.Contains("Feedback", layout.Markup));
         }
 
-        var user = Assert.Single(factory.Saved(db => db.Users.Where(u => u.email == "newcomer@example.com").ToList()));
+        var user = Assert.Single(factory.Saved(db => db.Users.Where(u => u.email == "new.o'comer@example.com").ToList()));
         Assert.Equal("New", user.first_name);
         Assert.Equal("Comer", user.last_name);
-        Assert.Equal("newcomer@example.com", user.created_by);
+        Assert.Equal("new.o'comer@example.com", user.created_by);
     }
 
     [Fact]

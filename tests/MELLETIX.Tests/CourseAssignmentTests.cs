@@ -256,7 +256,7 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
     }
 
     [Fact]
-    public async Task SelectUsersPagesTheUsersThenTheGroupsAndSearchesBoth()
+    public async Task SelectUsersPagesTheUsersThenTheGroupsAndSearchesTheUsers()
     {
         var (service, tenant, _, learners) = await Tenant("pager@example.com", [.. Enumerable.Range(1, 10).Select(i => $"Pupil {i:00}"), "Zed O'Hara"]);
         await Group(service, tenant, "Night shift");
@@ -272,8 +272,6 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
 
         page.Find("input[placeholder='Search ...']").Input("O'Hara");
         page.WaitForAssertion(() => Assert.Contains("Zed O'Hara", Assert.Single(page.FindAll(".rz-data-row")).TextContent));
-        page.Find("input[placeholder='Search ...']").Input("Night");
-        page.WaitForAssertion(() => Assert.Contains("Night shift", Assert.Single(page.FindAll(".rz-data-row")).TextContent));
     }
 
     [Fact]

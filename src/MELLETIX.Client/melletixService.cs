@@ -24,6 +24,12 @@ namespace MELLETIX.Client
             this.navigationManager = navigationManager;
             this.baseUri = new Uri($"{navigationManager.BaseUri}odata/melletix/");
         }
+        // a text as it may stand inside a quoted literal of a $filter: GetODataUri turns every " into ', so both quotes are doubled
+        public static string ODataLiteral(string value)
+        {
+            return (value ?? "").Replace("'", "''").Replace("\"", "\"\"");
+        }
+
         public async System.Threading.Tasks.Task AssignCourse(MELLETIX.Server.Models.CustomModels.AssignmentRequest request)
         {
         var httpResponseMessage = await httpClient.PostAsync($"api/assign/course", JsonContent.Create(request));

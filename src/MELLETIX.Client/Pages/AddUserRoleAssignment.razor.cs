@@ -65,7 +65,7 @@ namespace MELLETIX.Client.Pages
         {
             try
             {
-                var filter = !string.IsNullOrEmpty(args.Filter) ? args.Filter.Replace("'", "''").Replace("\"", "\"\"") : "";
+                var filter = melletixService.ODataLiteral(args.Filter);
                 var result = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,'{filter}') or contains(User/last_name,'{filter}') or contains(User/email,'{filter}'))", orderby: $"{args.OrderBy}", expand: $@"Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: (args.Top != null && args.Skip != null));
                 usersForuserId = result.Value.AsODataEnumerable().Select(x => x.User);
                 usersForuserIdCount = result.Count;

@@ -82,7 +82,7 @@ namespace MELLETIX.Client.Pages
         {
             try
             {
-                var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                var searchLiteral = melletixService.ODataLiteral(search);
                 var melletixServiceResult = await melletixService.GetAutomationRules(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(attribute,""{searchLiteral}"") or contains(target_value,""{searchLiteral}"") or contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)}", orderby: $"{args.OrderBy}", expand: "Group,Tenant", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                 automationRules = melletixServiceResult.Value.AsODataEnumerable();
                 count = melletixServiceResult.Count;

@@ -124,7 +124,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var searchLiteral = (searchOpen ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(searchOpen);
                     var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed eq null", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
 
                     courseAssignmentsOpen = result.Value.AsODataEnumerable(); countOpen = result.Count;
@@ -144,7 +144,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var searchLiteral = (searchClosed ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(searchClosed);
                     var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null and approval_status eq ""Approved""", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
 
                     courseAssignmentsClosed = result.Value.AsODataEnumerable(); countClosed = result.Count;
@@ -164,7 +164,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var searchLiteral = (searchClosed ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(searchClosed);
                     var result = await melletixService.GetCourseAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and {(courseid > 0 ? $"course_id eq {courseid}" : "true")} and {(userid > 0 ? $"user_id eq {userid}" : "true")} and date_completed ne null and approval_status eq ""Pending Approval""", orderby: $"{args.OrderBy}", expand: "Course,User", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
 
                     courseAssignmentsPending = result.Value.AsODataEnumerable(); countPending = result.Count;

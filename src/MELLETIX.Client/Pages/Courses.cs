@@ -95,7 +95,7 @@ public partial class Courses
             {
                 try
                 {
-                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(search);
                     var result = await melletixService.GetCourses(filter: $@"(contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"") or contains(name,""{searchLiteral}"") or contains(description,""{searchLiteral}"") or contains(link,""{searchLiteral}"") or contains(notes,""{searchLiteral}"") or contains(instructor,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId} and active eq true", orderby: $"{args.OrderBy}", expand: "Category,InstructionType,Provider,Status,Tenant", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     courses = result.Value.AsODataEnumerable();
                     count = result.Count;

@@ -114,7 +114,7 @@ namespace MELLETIX.Client.Pages
             var response = await http.PostAsJsonAsync<String>($"MSGraph/GetGroups?redirect_uri={NavigationManager.BaseUri}groups", azureCode);
             var newGroups = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(response.Content.ReadAsStream());
           }
-          var searchLiteral = (searchText ?? "").Replace("'", "''").Replace("\"", "\"\"");
+          var searchLiteral = melletixService.ODataLiteral(searchText);
           var result = await melletixService.GetGroups(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"") or contains(name,""{searchLiteral}"") or contains(notes,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId}", orderby: $"{args.OrderBy}",top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
           groups = result.Value.AsODataEnumerable();
           count = result.Count;

@@ -89,7 +89,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(search);
                     var result = await melletixService.GetVQuizAttemptScores(filter: $@"tenant_id eq {currentUser.selectedTenantId} and {(quizid > 0 ? $"quiz_id eq {quizid}" : "true")} and ({(search != null && search != string.Empty ? $@"contains(quiz_name,""{searchLiteral}"") or contains(full_name,""{searchLiteral}"") or contains(course_name,""{searchLiteral}"")" : "true")})", orderby: $"{args.OrderBy}", expand: null, top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null, select: null);
                     quizAttemptsView = result.Value.AsODataEnumerable();
                     attemptcount = result.Count;

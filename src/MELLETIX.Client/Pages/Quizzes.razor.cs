@@ -90,7 +90,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(search);
                     var result = await melletixService.GetQuizzes(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(name,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId} and {(showInactive ? "true" : "active eq true")}", orderby: $"{args.OrderBy}", expand: "Tenant, Course", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     quizzes = result.Value.AsODataEnumerable();
                     count = result.Count;

@@ -93,7 +93,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(search);
                     switch (reportChoice)
                     { 
                         case "Users":

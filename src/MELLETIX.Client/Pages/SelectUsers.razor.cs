@@ -57,7 +57,7 @@ namespace MELLETIX.Client.Pages
             try
             {
 
-                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(search);
                     var resultUser = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,""{searchLiteral}"") or contains(User/last_name,""{searchLiteral}"") or contains(User/email,""{searchLiteral}""))", orderby: args.OrderBy ?? "", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     users = resultUser.Value.AsODataEnumerable().Select(x => x.User);
 

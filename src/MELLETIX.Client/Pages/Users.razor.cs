@@ -98,7 +98,7 @@ namespace MELLETIX.Client.Pages
             {
                 try
                 {
-                    var searchLiteral = (search ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(search);
                     var result = await melletixService.GetUserTenantAssignments(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and ({(search != null && search != string.Empty ? $@"contains(User/first_name,""{searchLiteral}"") or contains(User/last_name,""{searchLiteral}"") or contains(User/full_name,""{searchLiteral}"") or contains(User/email,""{searchLiteral}"")" : "true")}) and ({(args.Filter != null && args.Filter != string.Empty ? $"{args.Filter}" : "true")})", orderby: $"{args.OrderBy}", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     users = result.Value.AsODataEnumerable();
                     count = result.Count;

@@ -85,7 +85,7 @@ namespace MELLETIX.Client.Shared
                 try
                 {
                     var searchText = search.Replace("\\", "").Replace("\"", "");
-                    var searchLiteral = (searchText ?? "").Replace("'", "''").Replace("\"", "\"\"");
+                    var searchLiteral = melletixService.ODataLiteral(searchText);
                     var result = await Load($@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(name,""{searchLiteral}"") or contains(notes,""{searchLiteral}"") or contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"")) and {(string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)}", $"{args.OrderBy}", args.Top, args.Skip);
                     items = result.Value.AsODataEnumerable();
                     count = result.Count;

@@ -87,7 +87,7 @@ namespace MELLETIX.Client.Shared
                     Surname = user.Claims.Where(x => x.Type == "family_name").FirstOrDefault()?.Value,
                     Email = user.Claims.Where(x => x.Type == "emails" || x.Type == "email" || x.Type == "signInNames.emailAddress").FirstOrDefault()?.Value
                 };
-                var getUser = await melletixService.GetUsers(filter: "email eq \"" + newUser.Email?.Replace("'", "''") + "\"", expand: "UserTenantAssignments,UserTenantAssignments($filter=user_accepted eq true;$expand=Tenant),UserGroupAssignments($expand=Group($expand=GroupDefaultAssignments($expand=Course))),CourseCompletions($expand=Course)");
+                var getUser = await melletixService.GetUsers(filter: "email eq \"" + melletixService.ODataLiteral(newUser.Email) + "\"", expand: "UserTenantAssignments,UserTenantAssignments($filter=user_accepted eq true;$expand=Tenant),UserGroupAssignments($expand=Group($expand=GroupDefaultAssignments($expand=Course))),CourseCompletions($expand=Course)");
                 this.currentUser = getUser.Value.FirstOrDefault();
 
                 if (this.currentUser == null)
@@ -127,7 +127,7 @@ namespace MELLETIX.Client.Shared
         public async Task NewUser(Server.Models.ApplicationUser user)
         {
             // check again whether the user already exists
-            var checkResult = await melletixService.GetUsers(new Radzen.Query { Filter = "email eq \"" + user.Email?.Replace("'", "''") + "\"", Top = 1 });
+            var checkResult = await melletixService.GetUsers(new Radzen.Query { Filter = "email eq \"" + melletixService.ODataLiteral(user.Email) + "\"", Top = 1 });
             var check = checkResult.Value.FirstOrDefault();
             if (check != null && check.id > 0) { currentUser = check; return; }
             var user2 = new User

@@ -42,7 +42,7 @@ namespace MELLETIX.Client.Shared
                     Email = authState.User.Claims.Where(x => (x.Type == "emails" || x.Type == "email")).FirstOrDefault()?.Value ?? ""
 
                 };
-                var safeEmail = user.Email.Replace("'", "''").Replace("\"", "\"\"");
+                var safeEmail = melletixService.ODataLiteral(user.Email);
                 var response = await melleTixService.GetUsers(filter: $"email eq \"{safeEmail}\"");
                 currentUser = response.Value.FirstOrDefault();
 

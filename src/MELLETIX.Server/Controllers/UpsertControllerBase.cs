@@ -16,6 +16,9 @@ namespace MELLETIX.Server.Controllers
     {
         protected readonly melletixContext context;
 
+        // the tenants the caller has joined, read once per request
+        private List<int?> callerTenants;
+
         protected UpsertControllerBase(melletixContext context)
         {
             this.context = context;
@@ -39,7 +42,8 @@ namespace MELLETIX.Server.Controllers
             var row = await context.Set<T>().FindAsync(values["id"]);
             foreach (var tenant in new[] { TenantOf(values), row == null ? null : TenantOf(context.Entry(row).CurrentValues) })
             {
-                if (tenant > 0 && !await context.TenantIdsOf(email).ContainsAsync(tenant))
+                callerTenants ??= await context.TenantIdsOf(email).ToListAsync();
+                if (tenant > 0 && !callerTenants.Contains(tenant))
                 {
                     throw new UnauthorizedAccessException();
                 }

@@ -152,7 +152,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
         page.WaitForAssertion(() => page.FindAll($".rz-dropdown:has(input[name={name}]) td, .rz-dropdown:has(input[name={name}]) li").First(e => e.TextContent.Trim() == text).Click());
     }
 
-    private static void SubmitNamed<T>(IRenderedComponent<T> page, string name) where T : Microsoft.AspNetCore.Components.IComponent
+    private static async Task SubmitNamed<T>(IRenderedComponent<T> page, string name) where T : Microsoft.AspNetCore.Components.IComponent
     {
         page.WaitForElement("form").Submit();
         page.WaitForAssertion(() => Assert.Contains("name is required", page.Markup));
@@ -161,7 +161,7 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
             page.Find("input[name=name]").Change(name);
             Assert.Equal(name, page.Find("input[name=name]").GetAttribute("value"));
         });
-        page.Find("form").Submit();
+        await page.Find("form").SubmitAsync();
     }
 
     [Fact]
@@ -169,9 +169,9 @@ public class AdministrationTests : IClassFixture<MelletixFactory>
     {
         var admin = await Seed.Admin(factory.ServiceFor("roles@example.com"), "roles@example.com");
         using var context = new PageContext(factory, admin.email);
-        SubmitNamed(Open<AddUserRole>(context, admin, "add-user-role"), "Mentor");
+        await SubmitNamed(Open<AddUserRole>(context, admin, "add-user-role"), "Mentor");
         var jobRole = Open<AddUserJobRole>(context, admin, "add-user-job-role");
-        SubmitNamed(jobRole, "Driver");
+        await SubmitNamed(jobRole, "Driver");
 
         jobRole.WaitForAssertion(() => Assert.Equal(("Mentor", "Driver"), factory.Saved(db => (db.UserRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name, db.UserJobRoles.SingleOrDefault(r => r.tenant_id == admin.selectedTenantId)?.name))));
     }

@@ -89,7 +89,7 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
 
         page.WaitForAssertion(() => Assert.Equal(["Open User", "Closed User", "Pending User"], page.FindComponents<RadzenDataGrid<CourseAssignment>>().Select(g => Assert.Single(g.FindAll(".rz-data-row")).Children[2].TextContent.Trim())));
         // the open tab's search takes a quote as text
-        page.FindAll("input[placeholder='Search ...']")[0].Input("seed'");
+        page.WaitForElement("input[placeholder='Search ...']").Input("seed'");
         page.WaitForAssertion(() => Assert.Empty(page.FindComponents<RadzenDataGrid<CourseAssignment>>()[0].FindAll(".rz-data-row")));
         page.FindAll("input[placeholder='Search ...']")[0].Input("seed");
         page.WaitForAssertion(() => Assert.Single(page.FindComponents<RadzenDataGrid<CourseAssignment>>()[0].FindAll(".rz-data-row")));

@@ -311,7 +311,7 @@ public class CourseAuthoringTests : IClassFixture<MelletixFactory>
         page.WaitForAssertion(() => Assert.Equal(["Overview", "Knots"], page.FindAll("input[placeholder=Title]").Select(i => i.GetAttribute("value"))));
         page.WaitForAssertion(() => Assert.DoesNotContain("Saving...", page.Markup));
         PageContext.Click(page, "button", b => b.TextContent.Contains("New Module"));
-        page.FindAll("input[placeholder=Title]")[2].Change("Slings");
+        page.WaitForAssertion(() => page.FindAll("input[placeholder=Title]")[2].Change("Slings"));
         page.FindAll(".rz-card")[0].QuerySelectorAll("button").Single(b => b.TextContent.Trim() == "delete").Click();
         page.WaitForAssertion(() => Assert.Equal(2, page.FindAll(".rz-card").Count));
         PageContext.Click(page, "button", b => b.TextContent.Contains("Review & Complete") && b.TextContent.Contains("arrow_right"));

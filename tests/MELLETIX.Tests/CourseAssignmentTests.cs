@@ -245,6 +245,7 @@ public class CourseAssignmentTests : IClassFixture<GraphFactory>
 
         // opened without a user, the users picked in its box each get the course
         page = await Open<AddUserCourseAssignment>(context, service, "useradd@example.com", "add-user-course-assignment");
+        page.WaitForAssertion(() => Assert.Contains(course.name, page.Markup));
         foreach (var name in new[] { "Given User", "Second User" })
         {
             PageContext.Click(page, ".rz-dropdown:has(input[name=user_id]) li.rz-multiselect-item", li => li.TextContent.Contains(name));

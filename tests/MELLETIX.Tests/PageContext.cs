@@ -37,10 +37,9 @@ public class PageContext : BunitContext
     }
 
     // clicks the element the page shows now, again after a re-render of the page's own loads
-    // or when the renderer, busy, ran the click after the element's handler was rendered anew
     public static void Click<T>(IRenderedComponent<T> page, string selector, Func<AngleSharp.Dom.IElement, bool> which) where T : Microsoft.AspNetCore.Components.IComponent
     {
-        page.WaitForAssertion(() => page.FindAll(selector).Single(which).ClickAsync(new Microsoft.AspNetCore.Components.Web.MouseEventArgs()).Wait(TimeSpan.FromMilliseconds(200)));
+        page.WaitForAssertion(() => page.FindAll(selector).Single(which).Click());
     }
 
     // double-clicks a grid row, as Click does

@@ -167,7 +167,7 @@ public class CourseTakingTests : IClassFixture<MelletixFactory>
         dialog.WaitForAssertion(() => Assert.Contains("Read", dialog.Markup));
         ClickText(dialog, "Next");
         dialog.WaitForAssertion(() => Assert.Contains("Where is the first aid kit?", dialog.Markup));
-        Assert.Equal(50, (await t.Service.GetCourseCompletionProgress(again)).PrecentComplete);
+        Assert.Equal(50, (await t.Service.GetCourseCompletionProgress(again)).PercentComplete);
     }
 
     [Fact]
@@ -377,18 +377,18 @@ public class CourseTakingTests : IClassFixture<MelletixFactory>
         await Seed.User(intruder, "intruder@example.com");
         await Assert.ThrowsAsync<HttpRequestException>(() => Answer(t with { Service = intruder }, id, ("Where is the first aid kit?", "office")));
         var progress = await t.Service.GetCourseCompletionProgress(id);
-        Assert.Equal((id, 0), (progress.CourseCompletionId, progress.PrecentComplete));
+        Assert.Equal((id, 0), (progress.CourseCompletionId, progress.PercentComplete));
         Assert.Equal([(lessonId, "Basics", 0, 1), (empty.id, "Later", 100, 2)], progress.LessonProgress.Select(l => (l.LessonId, l.LessonName, l.PercentComplete, l.Index)));
 
         await Answer(t, id, ("Where is the first aid kit?", "office"));
         progress = await t.Service.GetCourseCompletionProgress(id);
-        Assert.Equal((50, 50), (progress.PrecentComplete, progress.LessonProgress[0].PercentComplete));
+        Assert.Equal((50, 50), (progress.PercentComplete, progress.LessonProgress[0].PercentComplete));
         Assert.Equal("Check", progress.LessonProgress[0].CompletedModules.Single().ModuleName);
         Assert.False(Query(db => db.CourseCompletions.Single(c => c.id == id).complete));
 
         // the last module done is a Basic one: LessonAttemptDialog saves it through the OData set
         await t.Service.CreateCourseModuleCompletion(new CourseModuleCompletion { course_module_id = t.Basic.id, course_completion_id = id, tenant_id = t.Admin.selectedTenantId, complete = true, created = DateTime.UtcNow, modified = DateTime.UtcNow, created_by = t.Learner.email, modified_by = t.Learner.email });
-        Assert.Equal(100, (await t.Service.GetCourseCompletionProgress(id)).PrecentComplete);
+        Assert.Equal(100, (await t.Service.GetCourseCompletionProgress(id)).PercentComplete);
         var closed = Query(db => db.CourseCompletions.Include(c => c.FileLink).Single(c => c.id == id));
         Assert.True(closed.complete && closed.passed && closed.date_completed != null);
         Assert.Equal(("text/html", id), (closed.FileLink.type, closed.FileLink.course_completion_id));

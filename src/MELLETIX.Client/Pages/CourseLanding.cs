@@ -120,7 +120,7 @@ namespace MELLETIX.Client.Pages
             {
                 inprogressCompletion = firstIncomplete;
                 courseProgress = await LmsService.GetCourseCompletionProgress(inprogressCompletion.id);
-                completionPercent = courseProgress.PrecentComplete;
+                completionPercent = courseProgress.PercentComplete;
             }
         }
 

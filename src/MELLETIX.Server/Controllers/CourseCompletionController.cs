@@ -210,7 +210,7 @@ namespace MELLETIX.Server.Controllers
                 });
             }
             var modules = lessons.Sum(l => l.Modules.Count);
-            progress.PrecentComplete = modules == 0 ? 100 : progress.LessonProgress.Sum(l => l.CompletedModules.Count) * 100 / modules;
+            progress.PercentComplete = modules == 0 ? 100 : progress.LessonProgress.Sum(l => l.CompletedModules.Count) * 100 / modules;
             return progress;
         }
 
@@ -221,7 +221,7 @@ namespace MELLETIX.Server.Controllers
             var completion = await context.CourseCompletions.Include(c => c.Course).Include(c => c.User)
                 .Include(c => c.CourseModuleCompletions).ThenInclude(m => m.QuizAttempt).ThenInclude(a => a.Quiz)
                 .FirstOrDefaultAsync(c => c.id == courseCompletionId);
-            if (completion == null || completion.complete || (await Progress(context, completion)).PrecentComplete < 100)
+            if (completion == null || completion.complete || (await Progress(context, completion)).PercentComplete < 100)
             {
                 return;
             }

@@ -7,7 +7,7 @@ namespace MELLETIX.Server.Data
         public int CourseCompletionId { get; set; }
 
         // Percentage of the course that has been completed (0-100)
-        public int PrecentComplete { get; set; } = 0;
+        public int PercentComplete { get; set; } = 0;
 
         // List of lessons and their completion progress
         public List<LessonCompletionProgress> LessonProgress { get; set; } = new List<LessonCompletionProgress>();

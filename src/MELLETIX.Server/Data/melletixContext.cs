@@ -45,7 +45,7 @@ namespace MELLETIX.Server.Data
 
             builder.Entity<CourseCompletion>()
               .HasOne(i => i.Tenant)
-              .WithMany(i => i.CoursesCompletions)
+              .WithMany(i => i.CourseCompletions)
               .HasForeignKey(i => i.tenant_id)
               .HasPrincipalKey(i => i.id);
 

@@ -40,7 +40,7 @@ namespace MELLETIX.Server.Models.melletix
         public ICollection<UserRoleAssignment>UserRoleAssignments { get; set; }
         public ICollection<UserRole>UserRoles { get; set; }
         public ICollection<UserTenantAssignment>UserTenantAssignments { get; set; }
-        public ICollection<CourseCompletion>CoursesCompletions { get; set; }
+        public ICollection<CourseCompletion>CourseCompletions { get; set; }
         public ICollection<Quiz>Quizzes { get; set; }
         public ICollection<CourseModuleCompletion>CourseModuleCompletions { get; set; }
         public ICollection<SubCategory>SubCategories { get; set; }

@@ -12,9 +12,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Courses({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Course>();
         }
@@ -22,27 +22,27 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Courses({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(course), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(course), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteCourse(int id = 0)
         {
             var uri = new Uri(baseUri, $"Courses({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.CourseCompletion>> GetCourseCompletions(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"CourseCompletions");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.CourseCompletion>>();
         }
@@ -51,9 +51,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"CourseCompletions({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.CourseCompletion>();
         }
@@ -61,10 +61,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"CourseCompletions");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(courseCompletion), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(courseCompletion), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.CourseCompletion>();
         }
@@ -72,27 +72,27 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"CourseCompletions({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(courseCompletion), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(courseCompletion), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteCourseCompletion(int id = 0)
         {
             var uri = new Uri(baseUri, $"CourseCompletions({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<MELLETIX.Server.Models.melletix.CourseModule> GetCourseModuleById(string expand = null, int id = 0)
         {
             var uri = new Uri(baseUri, $"CourseModules({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.CourseModule>();
         }
@@ -100,10 +100,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"CourseModules");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(courseModule), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(courseModule), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.CourseModule>();
         }
@@ -111,27 +111,27 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"CourseModules({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(courseModule), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(courseModule), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteCourseModule(int id = 0)
         {
             var uri = new Uri(baseUri, $"CourseModules({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<MELLETIX.Server.Models.melletix.CourseModuleCompletion> CreateCourseModuleCompletion( MELLETIX.Server.Models.melletix.CourseModuleCompletion courseModuleCompletion = null)
         {
             var uri = new Uri(baseUri, $"CourseModuleCompletions");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(courseModuleCompletion), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(courseModuleCompletion), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.CourseModuleCompletion>();
         }
@@ -140,9 +140,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"FileLinks");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.FileLink>>();
         }
@@ -151,9 +151,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"FileLinks({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.FileLink>();
         }
@@ -161,18 +161,18 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"FileLinks({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportGroupsToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/groups/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/groups/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportGroupsToCSV(Radzen.Query query = null, string fileName = null)
@@ -180,9 +180,9 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/groups/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/groups/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Group>> GetGroups(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
@@ -190,9 +190,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Groups");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Group>>();
         }
@@ -201,9 +201,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Groups({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Group>();
         }
@@ -211,10 +211,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Groups");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(group), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(group), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Group>();
         }
@@ -222,27 +222,27 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Groups({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(group), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(group), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteGroup(int id = 0)
         {
             var uri = new Uri(baseUri, $"Groups({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<MELLETIX.Server.Models.melletix.GroupDefaultAssignment> CreateGroupDefaultAssignment( MELLETIX.Server.Models.melletix.GroupDefaultAssignment groupDefaultAssignment = null)
         {
             var uri = new Uri(baseUri, $"GroupDefaultAssignments");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(groupDefaultAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(groupDefaultAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.GroupDefaultAssignment>();
         }
@@ -250,27 +250,27 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"GroupDefaultAssignments({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(groupDefaultAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(groupDefaultAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteGroupDefaultAssignment(int id = 0)
         {
             var uri = new Uri(baseUri, $"GroupDefaultAssignments({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.InstructionType>> GetInstructionTypes(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"InstructionTypes");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.InstructionType>>();
         }
@@ -279,9 +279,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"InstructionTypes({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.InstructionType>();
         }
@@ -289,10 +289,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"InstructionTypes");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(instructionType), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(instructionType), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.InstructionType>();
         }
@@ -300,19 +300,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"InstructionTypes({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(instructionType), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(instructionType), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.InviteCode>> GetInviteCodes(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"InviteCodes");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.InviteCode>>();
         }
@@ -320,10 +320,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"InviteCodes");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(inviteCode), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(inviteCode), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.InviteCode>();
         }
@@ -332,9 +332,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Lessons({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Lesson>();
         }
@@ -342,18 +342,18 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Lessons({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Provider>> GetProviders(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"Providers");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Provider>>();
         }
@@ -362,9 +362,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Providers({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Provider>();
         }
@@ -372,10 +372,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Providers");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(provider), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(provider), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Provider>();
         }
@@ -383,19 +383,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Providers({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(provider), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(provider), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportQuizzesToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/quizzes/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/quizzes/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportQuizzesToCSV(Radzen.Query query = null, string fileName = null)
@@ -403,9 +403,9 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/quizzes/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/quizzes/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Quiz>> GetQuizzes(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
@@ -413,9 +413,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Quizzes");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Quiz>>();
         }
@@ -424,9 +424,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Quizzes({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Quiz>();
         }
@@ -434,10 +434,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Quizzes");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(quiz), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(quiz), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Quiz>();
         }
@@ -445,19 +445,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Quizzes({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(quiz), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(quiz), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Status>> GetStatuses(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"Statuses");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Status>>();
         }
@@ -466,9 +466,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Statuses({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Status>();
         }
@@ -476,10 +476,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Statuses");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(status), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(status), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Status>();
         }
@@ -487,19 +487,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Statuses({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(status), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(status), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.SubCategory>> GetSubCategories(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"SubCategories");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.SubCategory>>();
         }
@@ -507,18 +507,18 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"SubCategories({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Tenant>> GetTenants(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"Tenants");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Tenant>>();
         }
@@ -527,9 +527,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Tenants({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Tenant>();
         }
@@ -537,10 +537,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Tenants");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(tenant), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(tenant), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Tenant>();
         }
@@ -548,10 +548,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Tenants({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(tenant), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(tenant), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.User>> GetUsers(Radzen.Query query)
         {
@@ -563,9 +563,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Users");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.User>>();
         }
@@ -574,9 +574,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Users({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.User>();
         }
@@ -584,10 +584,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Users");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(user), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(user), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.User>();
         }
@@ -596,9 +596,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"UserGroupAssignments({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.UserGroupAssignment>();
         }
@@ -606,10 +606,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"UserGroupAssignments");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(userGroupAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(userGroupAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.UserGroupAssignment>();
         }
@@ -617,27 +617,27 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"UserGroupAssignments({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(userGroupAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(userGroupAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteUserGroupAssignment(int id = 0)
         {
             var uri = new Uri(baseUri, $"UserGroupAssignments({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.UserJobRole>> GetUserJobRoles(string filter = null, string orderby = null, string expand = null, int? top = null, int? skip = null, bool? count = null, string format = null, string select = null)
         {
             var uri = new Uri(baseUri, $"UserJobRoles");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.UserJobRole>>();
         }
@@ -645,10 +645,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"UserJobRoles");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(userJobRole), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(userJobRole), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.UserJobRole>();
         }
@@ -657,9 +657,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"UserRoles");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.UserRole>>();
         }
@@ -667,10 +667,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"UserRoles");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(userRole), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(userRole), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.UserRole>();
         }
@@ -678,10 +678,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"UserRoleAssignments");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(userRoleAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(userRoleAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.UserRoleAssignment>();
         }
@@ -690,9 +690,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"UserTenantAssignments");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.UserTenantAssignment>>();
         }
@@ -701,9 +701,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"UserTenantAssignments({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.UserTenantAssignment>();
         }
@@ -711,10 +711,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"UserTenantAssignments");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(userTenantAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(userTenantAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.UserTenantAssignment>();
         }
@@ -722,19 +722,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"UserTenantAssignments({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(userTenantAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(userTenantAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportInstructionTypesToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/instructiontypes/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/instructiontypes/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportInstructionTypesToCSV(Radzen.Query query = null, string fileName = null)
@@ -742,27 +742,27 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/instructiontypes/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/instructiontypes/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteInstructionType(int id = 0)
         {
             var uri = new Uri(baseUri, $"InstructionTypes({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportProvidersToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/providers/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/providers/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportProvidersToCSV(Radzen.Query query = null, string fileName = null)
@@ -770,27 +770,27 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/providers/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/providers/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteProvider(int id = 0)
         {
             var uri = new Uri(baseUri, $"Providers({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportStatusesToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/statuses/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/statuses/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportStatusesToCSV(Radzen.Query query = null, string fileName = null)
@@ -798,18 +798,18 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/statuses/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/statuses/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> DeleteStatus(int id = 0)
         {
             var uri = new Uri(baseUri, $"Statuses({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         // the upserts post the whole object graph; a back reference (such as a group assignment's User) is left out
         private static readonly JsonSerializerOptions graphOptions = new JsonSerializerOptions { ReferenceHandler = ReferenceHandler.IgnoreCycles };
@@ -818,10 +818,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(navigationManager.BaseUri + $"Courses/Upsert");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(JsonSerializer.Serialize(course, graphOptions), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(JsonSerializer.Serialize(course, graphOptions), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             var result = await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Course>();
             course.id = result.id;
@@ -831,10 +831,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(navigationManager.BaseUri + $"Lessons/Upsert");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(JsonSerializer.Serialize(lesson, graphOptions), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(JsonSerializer.Serialize(lesson, graphOptions), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             var result = await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Lesson>();
             lesson.id = result.id;
@@ -844,10 +844,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(navigationManager.BaseUri + $"Quizzes/Upsert");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(JsonSerializer.Serialize(quiz, graphOptions), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(JsonSerializer.Serialize(quiz, graphOptions), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             var result = await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Quiz>();
             quiz.id = result.id;
@@ -857,10 +857,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(navigationManager.BaseUri + $"Users/Upsert");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(JsonSerializer.Serialize(user, graphOptions), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(JsonSerializer.Serialize(user, graphOptions), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             var result = await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.User>();
             user.id = result.id;
@@ -870,10 +870,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(navigationManager.BaseUri + $"CourseCompletions/v2");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(JsonSerializer.Serialize(courseCompletion, graphOptions), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(JsonSerializer.Serialize(courseCompletion, graphOptions), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             httpResponseMessage.EnsureSuccessStatusCode();
         }
@@ -881,10 +881,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(navigationManager.BaseUri + $"QuizAttempts/v2");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(JsonSerializer.Serialize(quizAttempt, graphOptions), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(JsonSerializer.Serialize(quizAttempt, graphOptions), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<bool>();
         }

@@ -99,9 +99,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"AutomationRules");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.AutomationRule>>();
         }
@@ -109,10 +109,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"AutomationRules");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(automationRule), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(automationRule), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.AutomationRule>();
         }
@@ -120,18 +120,18 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"AutomationRules({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<MELLETIX.Server.Models.melletix.AutomationRule> GetAutomationRuleById(string expand = null, int id = 0)
         {
             var uri = new Uri(baseUri, $"AutomationRules({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.AutomationRule>();
         }
@@ -139,19 +139,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"AutomationRules({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(automationRule), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(automationRule), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportBusinessUnitsToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/businessunits/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/businessunits/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportBusinessUnitsToCSV(Radzen.Query query = null, string fileName = null)
@@ -159,9 +159,9 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/businessunits/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/businessunits/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.BusinessUnit>> GetBusinessUnits(Radzen.Query query)
@@ -174,9 +174,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"BusinessUnits");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.BusinessUnit>>();
         }
@@ -184,10 +184,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"BusinessUnits");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(businessUnit), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(businessUnit), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.BusinessUnit>();
         }
@@ -195,18 +195,18 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"BusinessUnits({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<MELLETIX.Server.Models.melletix.BusinessUnit> GetBusinessUnitById(string expand = null, int id = 0)
         {
             var uri = new Uri(baseUri, $"BusinessUnits({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.BusinessUnit>();
         }
@@ -214,19 +214,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"BusinessUnits({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(businessUnit), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(businessUnit), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportCategoriesToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/categories/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/categories/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportCategoriesToCSV(Radzen.Query query = null, string fileName = null)
@@ -234,9 +234,9 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/categories/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/categories/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Category>> GetCategories(Radzen.Query query)
@@ -249,9 +249,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Categories");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Category>>();
         }
@@ -259,10 +259,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Categories");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(category), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(category), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Category>();
         }
@@ -270,10 +270,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(navigationManager.BaseUri + $"Categories/Upsert");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(JsonSerializer.Serialize(category), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(JsonSerializer.Serialize(category), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            await httpClient.SendAsync(httpRequestMessage);
 
         }
 
@@ -281,18 +281,18 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Categories({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<MELLETIX.Server.Models.melletix.Category> GetCategoryById(string expand = null, int id = 0)
         {
             var uri = new Uri(baseUri, $"Categories({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Category>();
         }
@@ -300,19 +300,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Categories({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(category), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(category), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportCourseAssignmentsToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/courseassignments/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/courseassignments/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportCourseAssignmentsToCSV(Radzen.Query query = null, string fileName = null)
@@ -320,9 +320,9 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/courseassignments/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/courseassignments/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.CourseAssignment>> GetCourseAssignments(Radzen.Query query)
@@ -335,9 +335,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"CourseAssignments");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.CourseAssignment>>();
         }
@@ -345,10 +345,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"CourseAssignments");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(courseAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(courseAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.CourseAssignment>();
         }
@@ -356,18 +356,18 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"CourseAssignments({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Delete, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Delete, uri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<MELLETIX.Server.Models.melletix.CourseAssignment> GetCourseAssignmentById(string expand = null, int id = 0)
         {
             var uri = new Uri(baseUri, $"CourseAssignments({id})");
             uri = uri.GetODataUri(filter:null, top:null, skip:null, orderby:null, expand:expand, select:null,count:null);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.CourseAssignment>();
         }
@@ -375,19 +375,19 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"CourseAssignments({id})");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Patch, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(courseAssignment), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Patch, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(courseAssignment), System.Text.Encoding.UTF8, "application/json");
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportCoursesToExcel(Radzen.Query query = null, string fileName = null)
         {
             var uri = query != null ? query.ToUrl($"export/melletix/courses/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/courses/excel(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<HttpResponseMessage> ExportCoursesToCSV(Radzen.Query query = null, string fileName = null)
@@ -395,9 +395,9 @@ namespace MELLETIX.Client
             var uri = query != null ? query.ToUrl($"export/melletix/courses/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')") : $"export/melletix/courses/csv(fileName='{(!string.IsNullOrEmpty(fileName) ? UrlEncoder.Default.Encode(fileName) : "Export")}')";
             var fullUri = new Uri(new Uri(navigationManager.BaseUri), uri);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, fullUri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, fullUri);
 
-            return await httpClient.SendAsync(httpRequestMessage2);
+            return await httpClient.SendAsync(httpRequestMessage);
         }
 
         public async System.Threading.Tasks.Task<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Course>> GetCourses(Radzen.Query query)
@@ -410,9 +410,9 @@ namespace MELLETIX.Client
             var uri = new Uri(baseUri, $"Courses");
             uri = uri.GetODataUri(filter: filter, top: top, skip: skip, orderby: orderby, expand: expand, select:select, count:count);
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Get, uri);
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Get, uri);
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<Radzen.ODataServiceResult<MELLETIX.Server.Models.melletix.Course>>();
         }
@@ -420,10 +420,10 @@ namespace MELLETIX.Client
         {
             var uri = new Uri(baseUri, $"Courses");
 
-            var httpRequestMessage2 = new HttpRequestMessage(HttpMethod.Post, uri);
-            httpRequestMessage2.Content = new StringContent(ODataJsonSerializer.Serialize(course), System.Text.Encoding.UTF8, "application/json");
+            var httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
+            httpRequestMessage.Content = new StringContent(ODataJsonSerializer.Serialize(course), System.Text.Encoding.UTF8, "application/json");
 
-            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage2);
+            var httpResponseMessage = await httpClient.SendAsync(httpRequestMessage);
 
             return await httpResponseMessage.ReadAsync<MELLETIX.Server.Models.melletix.Course>();
         }

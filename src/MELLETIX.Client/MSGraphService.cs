@@ -22,8 +22,7 @@ namespace MELLETIX.Client
         public async Task<string> GetExampleData()
         {
             var response = await httpClient.GetAsync("/MSGraph/GetExampleData");
-            var result = await response.Content.ReadAsStringAsync();
-            return result;
+            return await response.Content.ReadAsStringAsync();
         }
 
 
@@ -47,8 +46,7 @@ namespace MELLETIX.Client
 
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                UserCustom[] resp = await JsonSerializer.DeserializeAsync<UserCustom[]>(await response.Content.ReadAsStreamAsync());
-                return resp;
+                return await JsonSerializer.DeserializeAsync<UserCustom[]>(await response.Content.ReadAsStreamAsync());
             }
             else
             {

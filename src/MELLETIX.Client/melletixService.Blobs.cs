@@ -102,7 +102,6 @@ namespace MELLETIX.Client
             {
                 var response = await httpClient.GetAsync("blob/GetCourseDataLink/" + filename_internal);
                 response.EnsureSuccessStatusCode();
-                response.Content.ReadAsStringAsync();
                 return System.Text.Json.JsonSerializer.Deserialize<string>(response.Content.ReadAsStream(), new System.Text.Json.JsonSerializerOptions { PropertyNameCaseInsensitive = true });
             }
             catch (Exception e)
@@ -154,7 +153,6 @@ namespace MELLETIX.Client
             {
                 var response = await httpClient.GetAsync("blob/GetCourseAssignmentDataLink/" + filename_internal);
                 response.EnsureSuccessStatusCode();
-                response.Content.ReadAsStringAsync();
                 return System.Text.Json.JsonSerializer.Deserialize<string>(response.Content.ReadAsStream(), new System.Text.Json.JsonSerializerOptions { PropertyNameCaseInsensitive = true });
             }
             catch (Exception e)

@@ -26,7 +26,7 @@ namespace MELLETIX.Client.Shared
                 row.AddAttribute(4, "Authorized", (RenderFragment<AuthenticationState>)(context => authorized =>
                 {
                     authorized.OpenComponent<RadzenColumn>(5);
-                    authorized.AddComponentParameter(6, "Size", (int?)12);
+                    authorized.AddComponentParameter(6, "Size", 12);
                     authorized.AddAttribute(7, "ChildContent", (RenderFragment)(column =>
                     {
                         column.OpenComponent<RadzenProfileMenu>(8);
@@ -74,7 +74,7 @@ namespace MELLETIX.Client.Shared
                 row.AddAttribute(31, "NotAuthorized", (RenderFragment<AuthenticationState>)(context => notAuthorized =>
                 {
                     notAuthorized.OpenComponent<RadzenColumn>(32);
-                    notAuthorized.AddComponentParameter(33, "Size", (int?)12);
+                    notAuthorized.AddComponentParameter(33, "Size", 12);
                     notAuthorized.AddAttribute(34, "ChildContent", (RenderFragment)(column =>
                     {
                         column.AddMarkupContent(35, "<a href=\"authentication/login\">Log in</a>");
@@ -92,9 +92,7 @@ namespace MELLETIX.Client.Shared
         }
         public void ViewProfile()
         {
-            string baseUrl = Navigation.BaseUri;
-
-            Navigation.NavigateTo(Configuration["AzureAdB2C:Authority"] + "/oauth2/v2.0/authorize?p=B2C_1A_PROFILEEDIT&client_id=YOUR_CLIENT_ID&nonce=defaultNonce&redirect_uri=" + baseUrl + "&scope=openid%20https%3A%2F%2Fsample-tenant.example%2FYOUR_API_APP_ID%2FAPI.Access&response_type=id_token%20token&prompt=login", false);
+            Navigation.NavigateTo(Configuration["AzureAdB2C:Authority"] + "/oauth2/v2.0/authorize?p=B2C_1A_PROFILEEDIT&client_id=YOUR_CLIENT_ID&nonce=defaultNonce&redirect_uri=" + Navigation.BaseUri + "&scope=openid%20https%3A%2F%2Fsample-tenant.example%2FYOUR_API_APP_ID%2FAPI.Access&response_type=id_token%20token&prompt=login", false);
         }
 		public void NewTenant()
 		{

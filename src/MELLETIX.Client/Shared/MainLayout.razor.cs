@@ -87,8 +87,8 @@ namespace MELLETIX.Client.Shared
                     Surname = user.Claims.Where(x => x.Type == "family_name").FirstOrDefault()?.Value,
                     Email = user.Claims.Where(x => x.Type == "emails" || x.Type == "email" || x.Type == "signInNames.emailAddress").FirstOrDefault()?.Value
                 };
-                var getUser = await melletixService.GetUsers(filter: "email eq \"" + melletixService.ODataLiteral(newUser.Email) + "\"", expand: "UserTenantAssignments,UserTenantAssignments($filter=user_accepted eq true;$expand=Tenant),UserGroupAssignments($expand=Group($expand=GroupDefaultAssignments($expand=Course))),CourseCompletions($expand=Course)");
-                this.currentUser = getUser.Value.FirstOrDefault();
+                var usersResult = await melletixService.GetUsers(filter: "email eq \"" + melletixService.ODataLiteral(newUser.Email) + "\"", expand: "UserTenantAssignments,UserTenantAssignments($filter=user_accepted eq true;$expand=Tenant),UserGroupAssignments($expand=Group($expand=GroupDefaultAssignments($expand=Course))),CourseCompletions($expand=Course)");
+                this.currentUser = usersResult.Value.FirstOrDefault();
 
                 if (this.currentUser == null)
                 {
@@ -128,9 +128,9 @@ namespace MELLETIX.Client.Shared
         {
             // check again whether the user already exists
             var checkResult = await melletixService.GetUsers(new Radzen.Query { Filter = "email eq \"" + melletixService.ODataLiteral(user.Email) + "\"", Top = 1 });
-            var check = checkResult.Value.FirstOrDefault();
-            if (check != null && check.id > 0) { currentUser = check; return; }
-            var user2 = new User
+            var existingUser = checkResult.Value.FirstOrDefault();
+            if (existingUser != null && existingUser.id > 0) { currentUser = existingUser; return; }
+            var newUser = new User
             {
                 email = user.Email,
                 first_name = user.Name,
@@ -140,7 +140,7 @@ namespace MELLETIX.Client.Shared
                 created_by = user.Email,
                 modified_by = user.Email
             };
-            currentUser = await melletixService.CreateUser(user2);
+            currentUser = await melletixService.CreateUser(newUser);
 
         }
 

@@ -16,7 +16,7 @@ namespace MELLETIX.Client.Shared
     public class UserComponent : ComponentBase
     {
         [Inject]
-        public melletixService melleTixService { get; set; }
+        public melletixService melletixService { get; set; }
         [CascadingParameter]
         public Task<AuthenticationState> AuthenticationState { get; set; }
         [Parameter]
@@ -43,7 +43,7 @@ namespace MELLETIX.Client.Shared
 
                 };
                 var safeEmail = melletixService.ODataLiteral(user.Email);
-                var response = await melleTixService.GetUsers(filter: $"email eq \"{safeEmail}\"");
+                var response = await melletixService.GetUsers(filter: $"email eq \"{safeEmail}\"");
                 currentUser = response.Value.FirstOrDefault();
 
 

@@ -10,13 +10,11 @@ namespace MELLETIX.Client.Pages;
 [Route("/authentication/{action}")]
 public class Authentication : ComponentBase
 {
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
-        __builder.OpenComponent<RemoteAuthenticatorView>(0);
-        __builder.AddComponentParameter(1, "Action", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<string>(
-             Action
-        ));
-        __builder.CloseComponent();
+        builder.OpenComponent<RemoteAuthenticatorView>(0);
+        builder.AddComponentParameter(1, "Action", Action);
+        builder.CloseComponent();
     }
 
     [Parameter]

@@ -12,28 +12,27 @@ namespace MELLETIX.Client.Pages
     [Route("/terms-and-conditions")]
     public class Terms : ComponentBase
     {
-        #pragma warning disable 1591
-        protected override void BuildRenderTree(RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<PageTitle>(0);
-            __builder.AddAttribute(1, "ChildContent", (RenderFragment)((__builder2) => {
-                __builder2.AddContent(2, "Privacy Policy");
+            builder.OpenComponent<PageTitle>(0);
+            builder.AddAttribute(1, "ChildContent", (RenderFragment)((title) => {
+                title.AddContent(2, "Privacy Policy");
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(3, "\r\n");
-            __builder.OpenComponent<RadzenRow>(4);
-            __builder.AddAttribute(5, "ChildContent", (RenderFragment)((__builder2) => {
-                __builder2.OpenComponent<RadzenColumn>(6);
-                __builder2.AddComponentParameter(7, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int?>(12));
-                __builder2.AddAttribute(8, "ChildContent", (RenderFragment)((__builder3) => {
-                    __builder3.OpenComponent<RadzenText>(9);
-                    __builder3.AddComponentParameter(10, "Text", "T.O.M.E. Terms of Use");
-                    __builder3.AddComponentParameter(11, "TextStyle", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<TextStyle>(TextStyle.H3));
-                    __builder3.AddComponentParameter(12, "TagName", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<TagName>(TagName.H1));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(13, "\r\n        ");
-                    __builder3.AddMarkupContent(14, @"<p>
+            builder.CloseComponent();
+            builder.AddMarkupContent(3, "\r\n");
+            builder.OpenComponent<RadzenRow>(4);
+            builder.AddAttribute(5, "ChildContent", (RenderFragment)((row) => {
+                row.OpenComponent<RadzenColumn>(6);
+                row.AddComponentParameter(7, "Size", 12);
+                row.AddAttribute(8, "ChildContent", (RenderFragment)((column) => {
+                    column.OpenComponent<RadzenText>(9);
+                    column.AddComponentParameter(10, "Text", "T.O.M.E. Terms of Use");
+                    column.AddComponentParameter(11, "TextStyle", TextStyle.H3);
+                    column.AddComponentParameter(12, "TagName", TagName.H1);
+                    column.CloseComponent();
+                    column.AddMarkupContent(13, "\r\n        ");
+                    column.AddMarkupContent(14, @"<p>
         This Privacy Policy governs the manner in which Galvedex Technology Services (""T.O.M.E."", ""we"", ""us"", or ""our"") collects, uses, maintains, and discloses information collected from users (each, a ""User"") of the T.O.M.E. application (""App""). This Privacy Policy applies to the App and all products and services offered by T.O.M.E..
         <br>
         <br>
@@ -90,21 +89,20 @@ namespace MELLETIX.Client.Pages
         This document was last updated on 11/04/2024 11:10:00 AM CST.</p>");
                 }
                 ));
-                __builder2.CloseComponent();
+                row.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
-            __builder.AddMarkupContent(15, "\r\n");
-            __builder.OpenComponent<RadzenRow>(16);
-            __builder.AddComponentParameter(17, "Style", "margin-bottom:1rem;");
-            __builder.AddAttribute(18, "ChildContent", (RenderFragment)((__builder2) => {
-                __builder2.OpenComponent<RadzenColumn>(19);
-                __builder2.AddComponentParameter(20, "Size", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<int?>(12));
-                __builder2.CloseComponent();
+            builder.CloseComponent();
+            builder.AddMarkupContent(15, "\r\n");
+            builder.OpenComponent<RadzenRow>(16);
+            builder.AddComponentParameter(17, "Style", "margin-bottom:1rem;");
+            builder.AddAttribute(18, "ChildContent", (RenderFragment)((row) => {
+                row.OpenComponent<RadzenColumn>(19);
+                row.AddComponentParameter(20, "Size", 12);
+                row.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
-        #pragma warning restore 1591
     }
 }

@@ -81,7 +81,7 @@ namespace MELLETIX.Client.Pages
                     stack.AddAttribute(7, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(8);
-                        row.AddComponentParameter(9, "Size", (int?)8);
+                        row.AddComponentParameter(9, "Size", 8);
                         row.AddAttribute(10, "ChildContent", (RenderFragment)(column =>
                         {
                             column.AddMarkupContent(11, "<div class=\"skeleton\"></div>");
@@ -89,7 +89,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(12);
-                        row.AddComponentParameter(13, "Size", (int?)2);
+                        row.AddComponentParameter(13, "Size", 2);
                         row.AddAttribute(14, "ChildContent", (RenderFragment)(column =>
                         {
                             column.AddMarkupContent(15, "<div class=\"skeleton\"></div>");
@@ -97,7 +97,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(16);
-                        row.AddComponentParameter(17, "Size", (int?)2);
+                        row.AddComponentParameter(17, "Size", 2);
                         row.AddAttribute(18, "ChildContent", (RenderFragment)(column =>
                         {
                             column.AddMarkupContent(19, "<div class=\"skeleton\"></div>");
@@ -112,7 +112,7 @@ namespace MELLETIX.Client.Pages
                     {
                         row.OpenComponent<RadzenColumn>(23);
                         row.AddComponentParameter(24, "Style", "height:100%");
-                        row.AddComponentParameter(25, "Size", (int?)12);
+                        row.AddComponentParameter(25, "Size", 12);
                         row.AddAttribute(26, "ChildContent", (RenderFragment)(column =>
                         {
                             column.AddMarkupContent(27, "<div class=\"skeleton\"></div>");
@@ -128,7 +128,7 @@ namespace MELLETIX.Client.Pages
                 stack.AddAttribute(30, "ChildContent", (RenderFragment)(row =>
                 {
                     row.OpenComponent<RadzenColumn>(31);
-                    row.AddComponentParameter(32, "Size", (int?)10);
+                    row.AddComponentParameter(32, "Size", 10);
                     row.AddAttribute(33, "ChildContent", (RenderFragment)(column =>
                     {
                         column.OpenComponent<RadzenTextBox>(34);
@@ -141,7 +141,7 @@ namespace MELLETIX.Client.Pages
                     row.CloseComponent();
 
                     row.OpenComponent<RadzenColumn>(39);
-                    row.AddComponentParameter(40, "Size", (int?)2);
+                    row.AddComponentParameter(40, "Size", 2);
                     row.AddAttribute(41, "ChildContent", (RenderFragment)(column =>
                     {
                         column.OpenComponent<RadzenButton>(42);

@@ -155,7 +155,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddAttribute(15, "SizeMD", (int?)12);
+            builder.AddAttribute(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenAlert>(17);
@@ -313,7 +313,7 @@ namespace MELLETIX.Client.Pages
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(row =>
             {
                 row.OpenComponent<RadzenColumn>(3);
-                row.AddAttribute(4, "SizeMD", (int?)3);
+                row.AddAttribute(4, "SizeMD", 3);
                 row.AddAttribute(5, "ChildContent", (RenderFragment)(labelColumn =>
                 {
                     labelColumn.OpenComponent<RadzenLabel>(6);
@@ -325,7 +325,7 @@ namespace MELLETIX.Client.Pages
                 row.CloseComponent();
 
                 row.OpenComponent<RadzenColumn>(10);
-                row.AddAttribute(11, "SizeMD", (int?)9);
+                row.AddAttribute(11, "SizeMD", 9);
                 row.AddAttribute(12, "ChildContent", editor);
                 row.CloseComponent();
             }));

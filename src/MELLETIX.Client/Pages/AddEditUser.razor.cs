@@ -153,17 +153,17 @@ namespace MELLETIX.Client.Pages
             await DialogService.OpenAsync<AddUserCourseAssignment>("Add Course Assignment", new Dictionary<string, object>() { { "userid", user.id } });
         }
 
-        protected async Task GroupsChanged(IEnumerable<int> args)
+        protected async Task GroupsChanged(IEnumerable<int> groupIds)
         {
             foreach (var assignment in user.UserGroupAssignments.ToList())
             {
-                if (!args.ToList().Contains(assignment.group_id.GetValueOrDefault()))
+                if (!groupIds.ToList().Contains(assignment.group_id.GetValueOrDefault()))
                 {
                     user.UserGroupAssignments.Remove(assignment);
                 }
             }
 
-            foreach (var grp in args)
+            foreach (var grp in groupIds)
             {
                 if (!user.UserGroupAssignments.Select(x => x.group_id).Contains(grp))
                 {

@@ -137,16 +137,16 @@ namespace MELLETIX.Client.Pages
             return;
         }
 
-        protected async Task onEditDefaultCourse(GroupDefaultAssignment args)
+        protected async Task onEditDefaultCourse(GroupDefaultAssignment assignment)
         {
-            defaultGrid.EditRow(args);
+            defaultGrid.EditRow(assignment);
 
         }
 
-        protected async Task onDeleteDefaultCourse(GroupDefaultAssignment args)
+        protected async Task onDeleteDefaultCourse(GroupDefaultAssignment assignment)
         {
 
-            group.GroupDefaultAssignments.Remove(args);
+            group.GroupDefaultAssignments.Remove(assignment);
 
 
         }
@@ -191,7 +191,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenAlert>(17);
@@ -217,7 +217,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(33, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(34);
-                        row.AddComponentParameter(35, "SizeMD", (int?)3);
+                        row.AddComponentParameter(35, "SizeMD", 3);
                         row.AddAttribute(36, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(37);
@@ -229,7 +229,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(42);
-                        row.AddComponentParameter(43, "SizeMD", (int?)9);
+                        row.AddComponentParameter(43, "SizeMD", 9);
                         row.AddAttribute(44, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextBox>(45);
@@ -260,7 +260,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(63, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(64);
-                        row.AddComponentParameter(65, "SizeMD", (int?)3);
+                        row.AddComponentParameter(65, "SizeMD", 3);
                         row.AddAttribute(66, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(67);
@@ -272,7 +272,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(72);
-                        row.AddComponentParameter(73, "SizeMD", (int?)9);
+                        row.AddComponentParameter(73, "SizeMD", 9);
                         row.AddAttribute(74, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextArea>(75);
@@ -293,11 +293,11 @@ namespace MELLETIX.Client.Pages
                     {
                         row.AddMarkupContent(85, " Default Courses ");
                         row.OpenComponent<RadzenColumn>(86);
-                        row.AddComponentParameter(87, "Size", (int?)12);
+                        row.AddComponentParameter(87, "Size", 12);
                         row.AddAttribute(88, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenDataGrid<GroupDefaultAssignment>>(89);
-                            cell.AddComponentParameter(90, "Data", (IEnumerable<GroupDefaultAssignment>)group?.GroupDefaultAssignments);
+                            cell.AddComponentParameter(90, "Data", group?.GroupDefaultAssignments);
                             cell.AddAttribute(91, "Columns", (RenderFragment)(columns =>
                             {
                                 columns.OpenComponent<RadzenDataGridColumn<GroupDefaultAssignment>>(92);

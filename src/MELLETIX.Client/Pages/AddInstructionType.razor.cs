@@ -91,7 +91,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenAlert>(17);
@@ -114,7 +114,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(33, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(34);
-                        row.AddComponentParameter(35, "SizeMD", (int?)3);
+                        row.AddComponentParameter(35, "SizeMD", 3);
                         row.AddAttribute(36, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(37);
@@ -126,7 +126,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(42);
-                        row.AddComponentParameter(43, "SizeMD", (int?)9);
+                        row.AddComponentParameter(43, "SizeMD", 9);
                         row.AddAttribute(44, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextBox>(45);
@@ -151,7 +151,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(58, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(59);
-                        row.AddComponentParameter(60, "SizeMD", (int?)3);
+                        row.AddComponentParameter(60, "SizeMD", 3);
                         row.AddAttribute(61, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(62);
@@ -163,7 +163,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(67);
-                        row.AddComponentParameter(68, "SizeMD", (int?)9);
+                        row.AddComponentParameter(68, "SizeMD", 9);
                         row.AddAttribute(69, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextArea>(70);

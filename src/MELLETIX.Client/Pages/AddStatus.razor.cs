@@ -97,7 +97,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(columnBuilder =>
             {
                 columnBuilder.OpenComponent<RadzenAlert>(17);
@@ -120,7 +120,7 @@ namespace MELLETIX.Client.Pages
                     formBuilder.AddAttribute(33, "ChildContent", (RenderFragment)(rowBuilder =>
                     {
                         rowBuilder.OpenComponent<RadzenColumn>(34);
-                        rowBuilder.AddComponentParameter(35, "SizeMD", (int?)3);
+                        rowBuilder.AddComponentParameter(35, "SizeMD", 3);
                         rowBuilder.AddAttribute(36, "ChildContent", (RenderFragment)(labelBuilder =>
                         {
                             labelBuilder.OpenComponent<RadzenLabel>(37);
@@ -132,7 +132,7 @@ namespace MELLETIX.Client.Pages
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<RadzenColumn>(42);
-                        rowBuilder.AddComponentParameter(43, "SizeMD", (int?)9);
+                        rowBuilder.AddComponentParameter(43, "SizeMD", 9);
                         rowBuilder.AddAttribute(44, "ChildContent", (RenderFragment)(inputBuilder =>
                         {
                             inputBuilder.OpenComponent<RadzenTextBox>(45);
@@ -157,7 +157,7 @@ namespace MELLETIX.Client.Pages
                     formBuilder.AddAttribute(58, "ChildContent", (RenderFragment)(rowBuilder =>
                     {
                         rowBuilder.OpenComponent<RadzenColumn>(59);
-                        rowBuilder.AddComponentParameter(60, "SizeMD", (int?)3);
+                        rowBuilder.AddComponentParameter(60, "SizeMD", 3);
                         rowBuilder.AddAttribute(61, "ChildContent", (RenderFragment)(labelBuilder =>
                         {
                             labelBuilder.OpenComponent<RadzenLabel>(62);
@@ -169,7 +169,7 @@ namespace MELLETIX.Client.Pages
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<RadzenColumn>(67);
-                        rowBuilder.AddComponentParameter(68, "SizeMD", (int?)9);
+                        rowBuilder.AddComponentParameter(68, "SizeMD", 9);
                         rowBuilder.AddAttribute(69, "ChildContent", (RenderFragment)(inputBuilder =>
                         {
                             inputBuilder.OpenComponent<RadzenTextArea>(70);

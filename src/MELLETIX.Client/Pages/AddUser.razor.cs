@@ -116,8 +116,8 @@ namespace MELLETIX.Client.Pages
                 lastNameInvalid = new List<User>();
                 tenantRoleInvalid = new List<User>();
                 emailInvalid = new List<User>();
-                var businessUnitsMultipleTenantsResult = await melletixService.GetBusinessUnits(filter: $@"tenant_id eq {currentUser.selectedTenantId}");
-                businessUnitOptions = businessUnitsMultipleTenantsResult.Value.AsODataEnumerable();
+                var businessUnitResult = await melletixService.GetBusinessUnits(filter: $@"tenant_id eq {currentUser.selectedTenantId}");
+                businessUnitOptions = businessUnitResult.Value.AsODataEnumerable();
 
                 var jobRoleResult = await melletixService.GetUserJobRoles(filter: $@"tenant_id eq {currentUser.selectedTenantId}");
                 jobRoleOptions = jobRoleResult.Value.AsODataEnumerable();
@@ -182,10 +182,10 @@ namespace MELLETIX.Client.Pages
         }
         protected async Task<int?> FindFirstBusinessUnit(UserCustom user)
         {
-            var obj1 = user.groups.Select(x => new Guid(x.uid)).ToList();
+            var groupGuids = user.groups.Select(x => new Guid(x.uid)).ToList();
             foreach (var item in businessUnitOptions)
             {
-                if (obj1.Contains(item.associated_azure_id ?? default(Guid)))
+                if (groupGuids.Contains(item.associated_azure_id ?? default(Guid)))
                 {
                     return item.id;
                 }
@@ -195,14 +195,14 @@ namespace MELLETIX.Client.Pages
 
         protected async Task<List<UserGroupAssignment>> CreateUserGroups(UserCustom u)
         {
-            List<UserGroupAssignment> userGroupAssignemnts = new List<UserGroupAssignment>();
+            List<UserGroupAssignment> userGroupAssignments = new List<UserGroupAssignment>();
             var guids = u.groups.Select(x => new Guid(x.uid)).ToList();
 
             foreach (var g in groupOptions)
             {
                 if (guids.Contains(g.associated_azure_id ?? default(Guid)))
                 {
-                    UserGroupAssignment obj = new UserGroupAssignment()
+                    UserGroupAssignment assignment = new UserGroupAssignment()
                     {
                         created = DateTime.UtcNow,
                         modified = DateTime.UtcNow,
@@ -211,10 +211,10 @@ namespace MELLETIX.Client.Pages
                         group_id = g.id,
                         Group = g
                     };
-                    userGroupAssignemnts.Add(obj);
+                    userGroupAssignments.Add(assignment);
                 }
             }
-            return userGroupAssignemnts;
+            return userGroupAssignments;
         }
         protected async Task addNewUser(MouseEventArgs args)
         {
@@ -246,9 +246,9 @@ namespace MELLETIX.Client.Pages
             newUsers.Remove(user);
             await grid0.RefreshDataAsync();
         }
-        protected async Task addEmailInvite(bool args, User user)
+        protected async Task addEmailInvite(bool sendInvite, User user)
         {
-            if (args)
+            if (sendInvite)
             {
                 emailInvites.Add(user.email);
             }
@@ -258,9 +258,9 @@ namespace MELLETIX.Client.Pages
             }
         }
 
-        protected async Task addEmailInviteAll(bool args)
+        protected async Task addEmailInviteAll(bool sendInvite)
         {
-            if (args)
+            if (sendInvite)
             {
                 emailInvites.AddRange(newUsers.Select(x => x.email).Except(emailInvites).ToList());
             }
@@ -380,17 +380,17 @@ namespace MELLETIX.Client.Pages
             var userResult = await melletixService.GetUsers(filter: $@"email eq '{user.email?.Replace("'", "''")}'", null, expand: "UserTenantAssignments");
             if (userResult.Value.Any())
             {
-                var u = userResult?.Value.FirstOrDefault();
-                if (u?.UserTenantAssignments?.Select(x => x.tenant_id).Contains(currentUser.selectedTenantId) ?? false)
+                var existingUser = userResult?.Value.FirstOrDefault();
+                if (existingUser?.UserTenantAssignments?.Select(x => x.tenant_id).Contains(currentUser.selectedTenantId) ?? false)
                 {
                     existingEmails.Add(user.email);
                 }
                 else
                 {
-                    user.id = u.id;
-                    user.first_name = u.first_name;
-                    user.last_name = u.last_name;
-                    user.active = u.active;
+                    user.id = existingUser.id;
+                    user.first_name = existingUser.first_name;
+                    user.last_name = existingUser.last_name;
+                    user.active = existingUser.active;
                     existingUsersNewTenant.Add(user);
                     existingEmails.Remove(user.email);
                     await grid0.Reload();
@@ -402,17 +402,17 @@ namespace MELLETIX.Client.Pages
             }
         }
 
-        protected async Task tenantRolesChanged(UserTenantAssignment.Role data, User user)
+        protected async Task tenantRolesChanged(UserTenantAssignment.Role role, User user)
         {
-            user.UserTenantAssignments.First().tenant_role = data;
+            user.UserTenantAssignments.First().tenant_role = role;
         }
 
         protected async Task groupDropdownChanged(User u, IEnumerable<Group> groups)
         {
-            List<UserGroupAssignment> userGroupAssignemnts = new List<UserGroupAssignment>();
+            List<UserGroupAssignment> userGroupAssignments = new List<UserGroupAssignment>();
             foreach (var g in groups)
             {      
-                UserGroupAssignment obj = new UserGroupAssignment()
+                UserGroupAssignment assignment = new UserGroupAssignment()
                 {
                     created = DateTime.UtcNow,
                     modified = DateTime.UtcNow,
@@ -423,10 +423,10 @@ namespace MELLETIX.Client.Pages
                     user_id = u.id,
                     User = u
                 };
-                userGroupAssignemnts.Add(obj);
+                userGroupAssignments.Add(assignment);
             }
 
-            u.UserGroupAssignments = userGroupAssignemnts;
+            u.UserGroupAssignments = userGroupAssignments;
         }
 
         protected override void BuildRenderTree(RenderTreeBuilder builder)
@@ -452,11 +452,11 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenComponent<RadzenDataGrid<User>>(17);
-                content.AddComponentParameter(18, "Data", (IEnumerable<User>)newUsers);
+                content.AddComponentParameter(18, "Data", newUsers);
                 content.AddComponentParameter(19, "Visible", currentUser != null);
                 content.AddComponentParameter(20, "CellRender", new Action<DataGridCellRenderEventArgs<User>>(validationDisplay));
                 content.AddAttribute(21, "Columns", (RenderFragment)(columns =>
@@ -553,10 +553,10 @@ namespace MELLETIX.Client.Pages
                     {
                         cell.OpenComponent<RadzenDropDown<int?>>(92);
                         cell.AddComponentParameter(93, "Style", "width: 100%; font-size:9pt;");
-                        cell.AddComponentParameter(94, "Data", (System.Collections.IEnumerable)businessUnitOptions);
+                        cell.AddComponentParameter(94, "Data", businessUnitOptions);
                         cell.AddComponentParameter(95, "TextProperty", "name");
                         cell.AddComponentParameter(96, "ValueProperty", "id");
-                        cell.AddComponentParameter(97, "Value", (object)x.business_unit_id);
+                        cell.AddComponentParameter(97, "Value", x.business_unit_id);
                         cell.AddComponentParameter(98, "ValueChanged", EventCallback.Factory.Create<int?>(this, value => x.business_unit_id = value));
                         cell.AddComponentParameter(99, "ValueExpression", (Expression<Func<int?>>)(() => x.business_unit_id));
                         cell.CloseComponent();
@@ -571,10 +571,10 @@ namespace MELLETIX.Client.Pages
                     {
                         cell.OpenComponent<RadzenDropDown<int?>>(106);
                         cell.AddComponentParameter(107, "Style", "width: 100%; font-size:9pt;");
-                        cell.AddComponentParameter(108, "Data", (System.Collections.IEnumerable)jobRoleOptions);
+                        cell.AddComponentParameter(108, "Data", jobRoleOptions);
                         cell.AddComponentParameter(109, "TextProperty", "name");
                         cell.AddComponentParameter(110, "ValueProperty", "id");
-                        cell.AddComponentParameter(111, "value", (object)x.job_role_id);
+                        cell.AddComponentParameter(111, "value", x.job_role_id);
                         cell.AddComponentParameter(112, "valueChanged", EventCallback.Factory.Create<int?>(this, value => x.job_role_id = value));
                         cell.CloseComponent();
                     }));
@@ -587,10 +587,10 @@ namespace MELLETIX.Client.Pages
                     {
                         cell.OpenComponent<RadzenDropDown<IEnumerable<Group>>>(118);
                         cell.AddComponentParameter(119, "Style", "width:100%;font-size:9pt;");
-                        cell.AddComponentParameter(120, "Data", (System.Collections.IEnumerable)groupOptions);
+                        cell.AddComponentParameter(120, "Data", groupOptions);
                         cell.AddComponentParameter(121, "TextProperty", "name");
                         cell.AddComponentParameter(122, "Change", EventCallback.Factory.Create<object>(this, args => groupDropdownChanged(x, args as IEnumerable<Group>)));
-                        cell.AddComponentParameter(123, "Value", (object)x.UserGroupAssignments?.Select(y => y?.Group));
+                        cell.AddComponentParameter(123, "Value", x.UserGroupAssignments?.Select(y => y?.Group));
                         cell.AddComponentParameter(124, "Multiple", true);
                         cell.AddComponentParameter(125, "AllowFiltering", true);
                         cell.AddComponentParameter(126, "AllowClear", true);
@@ -604,10 +604,10 @@ namespace MELLETIX.Client.Pages
                     columns.AddAttribute(131, "Template", (RenderFragment<User>)(x => cell =>
                     {
                         cell.OpenComponent<RadzenDropDown<UserTenantAssignment.Role>>(132);
-                        cell.AddComponentParameter(133, "Data", (System.Collections.IEnumerable)Enum.GetValues(typeof(UserTenantAssignment.Role)).Cast<UserTenantAssignment.Role>());
+                        cell.AddComponentParameter(133, "Data", Enum.GetValues(typeof(UserTenantAssignment.Role)).Cast<UserTenantAssignment.Role>());
                         cell.AddComponentParameter(134, "Placeholder", "Choose User Tenant Roles");
                         cell.AddComponentParameter(135, "style", "display: block; width: 100%");
-                        cell.AddComponentParameter(136, "Value", (object)x.UserTenantAssignments.First().tenant_role);
+                        cell.AddComponentParameter(136, "Value", x.UserTenantAssignments.First().tenant_role);
                         cell.AddComponentParameter(137, "Name", "app_role_id");
                         cell.AddComponentParameter(138, "Change", EventCallback.Factory.Create<object>(this, args => tenantRolesChanged((UserTenantAssignment.Role)args, x)));
                         cell.AddAttribute(139, "Template", (RenderFragment<object>)(role => item =>

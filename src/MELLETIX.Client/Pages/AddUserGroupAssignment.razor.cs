@@ -144,7 +144,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<Radzen.Blazor.RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddComponentParameter(16, "ChildContent", (RenderFragment)(columnBuilder =>
             {
                 columnBuilder.OpenComponent<Radzen.Blazor.RadzenAlert>(17);
@@ -167,7 +167,7 @@ namespace MELLETIX.Client.Pages
                     formBuilder.AddComponentParameter(33, "ChildContent", (RenderFragment)(rowBuilder =>
                     {
                         rowBuilder.OpenComponent<Radzen.Blazor.RadzenColumn>(34);
-                        rowBuilder.AddComponentParameter(35, "SizeMD", (int?)3);
+                        rowBuilder.AddComponentParameter(35, "SizeMD", 3);
                         rowBuilder.AddComponentParameter(36, "ChildContent", (RenderFragment)(cellBuilder =>
                         {
                             cellBuilder.OpenComponent<Radzen.Blazor.RadzenLabel>(37);
@@ -179,7 +179,7 @@ namespace MELLETIX.Client.Pages
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<Radzen.Blazor.RadzenColumn>(42);
-                        rowBuilder.AddComponentParameter(43, "SizeMD", (int?)9);
+                        rowBuilder.AddComponentParameter(43, "SizeMD", 9);
                         rowBuilder.AddComponentParameter(44, "ChildContent", (RenderFragment)(cellBuilder =>
                         {
                             cellBuilder.OpenComponent<Radzen.Blazor.RadzenDropDownDataGrid<int?>>(45);
@@ -207,7 +207,7 @@ namespace MELLETIX.Client.Pages
                     formBuilder.AddComponentParameter(62, "ChildContent", (RenderFragment)(rowBuilder =>
                     {
                         rowBuilder.OpenComponent<Radzen.Blazor.RadzenColumn>(63);
-                        rowBuilder.AddComponentParameter(64, "SizeMD", (int?)3);
+                        rowBuilder.AddComponentParameter(64, "SizeMD", 3);
                         rowBuilder.AddComponentParameter(65, "ChildContent", (RenderFragment)(cellBuilder =>
                         {
                             cellBuilder.OpenComponent<Radzen.Blazor.RadzenLabel>(66);
@@ -219,7 +219,7 @@ namespace MELLETIX.Client.Pages
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<Radzen.Blazor.RadzenColumn>(71);
-                        rowBuilder.AddComponentParameter(72, "SizeMD", (int?)9);
+                        rowBuilder.AddComponentParameter(72, "SizeMD", 9);
                         rowBuilder.AddComponentParameter(73, "ChildContent", (RenderFragment)(cellBuilder =>
                         {
                             cellBuilder.OpenComponent<Radzen.Blazor.RadzenDropDownDataGrid<int?>>(74);
@@ -247,7 +247,7 @@ namespace MELLETIX.Client.Pages
                     formBuilder.AddComponentParameter(91, "ChildContent", (RenderFragment)(rowBuilder =>
                     {
                         rowBuilder.OpenComponent<Radzen.Blazor.RadzenColumn>(92);
-                        rowBuilder.AddComponentParameter(93, "SizeMD", (int?)3);
+                        rowBuilder.AddComponentParameter(93, "SizeMD", 3);
                         rowBuilder.AddComponentParameter(94, "ChildContent", (RenderFragment)(cellBuilder =>
                         {
                             cellBuilder.OpenComponent<Radzen.Blazor.RadzenLabel>(95);
@@ -259,7 +259,7 @@ namespace MELLETIX.Client.Pages
                         rowBuilder.CloseComponent();
 
                         rowBuilder.OpenComponent<Radzen.Blazor.RadzenColumn>(100);
-                        rowBuilder.AddComponentParameter(101, "SizeMD", (int?)9);
+                        rowBuilder.AddComponentParameter(101, "SizeMD", 9);
                         rowBuilder.AddComponentParameter(102, "ChildContent", (RenderFragment)(cellBuilder =>
                         {
                             cellBuilder.OpenComponent<Radzen.Blazor.RadzenTextBox>(103);

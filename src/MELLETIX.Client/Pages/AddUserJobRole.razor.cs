@@ -102,7 +102,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenAlert>(17);
@@ -126,7 +126,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(33, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(34);
-                        row.AddComponentParameter(35, "SizeMD", (int?)3);
+                        row.AddComponentParameter(35, "SizeMD", 3);
                         row.AddAttribute(36, "ChildContent", (RenderFragment)(labelColumn =>
                         {
                             labelColumn.OpenComponent<RadzenLabel>(37);
@@ -138,7 +138,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
                         row.AddMarkupContent(41, "\r\n                ");
                         row.OpenComponent<RadzenColumn>(42);
-                        row.AddComponentParameter(43, "SizeMD", (int?)9);
+                        row.AddComponentParameter(43, "SizeMD", 9);
                         row.AddAttribute(44, "ChildContent", (RenderFragment)(inputColumn =>
                         {
                             inputColumn.OpenComponent<RadzenTextBox>(45);
@@ -164,7 +164,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(58, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(59);
-                        row.AddComponentParameter(60, "SizeMD", (int?)3);
+                        row.AddComponentParameter(60, "SizeMD", 3);
                         row.AddAttribute(61, "ChildContent", (RenderFragment)(labelColumn =>
                         {
                             labelColumn.OpenComponent<RadzenLabel>(62);
@@ -176,7 +176,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
                         row.AddMarkupContent(66, "\r\n                ");
                         row.OpenComponent<RadzenColumn>(67);
-                        row.AddComponentParameter(68, "SizeMD", (int?)9);
+                        row.AddComponentParameter(68, "SizeMD", 9);
                         row.AddAttribute(69, "ChildContent", (RenderFragment)(inputColumn =>
                         {
                             inputColumn.OpenComponent<RadzenTextArea>(70);

@@ -149,7 +149,7 @@ namespace MELLETIX.Client.Pages
                 var result = u.id > 0 ? u : await melletixService.CreateUser(user);
                 u.id = result.id;
 
-                var ras = new MELLETIX.Server.Models.melletix.UserRoleAssignment
+                var roleAssignment = new MELLETIX.Server.Models.melletix.UserRoleAssignment
                 {
                     created = DateTime.UtcNow,
                     modified = DateTime.UtcNow,
@@ -161,7 +161,7 @@ namespace MELLETIX.Client.Pages
                 };
                 if (appRolesValue != null)
                 {
-                    await melletixService.CreateUserRoleAssignment(ras);
+                    await melletixService.CreateUserRoleAssignment(roleAssignment);
                 }
 
                 DialogService.Close(result);

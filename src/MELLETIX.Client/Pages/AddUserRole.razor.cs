@@ -101,7 +101,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddAttribute(15, "SizeMD", (int?)12);
+            builder.AddAttribute(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)RenderContent);
             builder.CloseComponent();
         }
@@ -133,7 +133,7 @@ namespace MELLETIX.Client.Pages
             {
                 RenderLabelColumn(row, "Name", "name");
                 row.OpenComponent<RadzenColumn>(10);
-                row.AddAttribute(11, "SizeMD", (int?)9);
+                row.AddAttribute(11, "SizeMD", 9);
                 row.AddAttribute(12, "ChildContent", (RenderFragment)(column =>
                 {
                     column.OpenComponent<RadzenTextBox>(13);
@@ -158,7 +158,7 @@ namespace MELLETIX.Client.Pages
             {
                 RenderLabelColumn(row, "Notes", "notes");
                 row.OpenComponent<RadzenColumn>(10);
-                row.AddAttribute(11, "SizeMD", (int?)9);
+                row.AddAttribute(11, "SizeMD", 9);
                 row.AddAttribute(12, "ChildContent", (RenderFragment)(column =>
                 {
                     column.OpenComponent<RadzenTextArea>(13);
@@ -201,7 +201,7 @@ namespace MELLETIX.Client.Pages
         private static void RenderLabelColumn(RenderTreeBuilder builder, string text, string component)
         {
             builder.OpenComponent<RadzenColumn>(0);
-            builder.AddAttribute(1, "SizeMD", (int?)3);
+            builder.AddAttribute(1, "SizeMD", 3);
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenLabel>(3);

@@ -141,7 +141,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddAttribute(15, "SizeMD", (int?)12);
+            builder.AddAttribute(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(content =>
             {
                 content.OpenComponent<RadzenAlert>(17);
@@ -164,7 +164,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(33, "ChildContent", (RenderFragment)(userRow =>
                     {
                         userRow.OpenComponent<RadzenColumn>(34);
-                        userRow.AddAttribute(35, "SizeMD", (int?)3);
+                        userRow.AddAttribute(35, "SizeMD", 3);
                         userRow.AddAttribute(36, "ChildContent", (RenderFragment)(labelColumn =>
                         {
                             labelColumn.OpenComponent<RadzenLabel>(37);
@@ -176,7 +176,7 @@ namespace MELLETIX.Client.Pages
                         userRow.CloseComponent();
 
                         userRow.OpenComponent<RadzenColumn>(42);
-                        userRow.AddAttribute(43, "SizeMD", (int?)9);
+                        userRow.AddAttribute(43, "SizeMD", 9);
                         userRow.AddAttribute(44, "ChildContent", (RenderFragment)(inputColumn =>
                         {
                             inputColumn.OpenComponent<RadzenDropDown<int?>>(45);
@@ -203,7 +203,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(61, "ChildContent", (RenderFragment)(roleRow =>
                     {
                         roleRow.OpenComponent<RadzenColumn>(62);
-                        roleRow.AddAttribute(63, "SizeMD", (int?)3);
+                        roleRow.AddAttribute(63, "SizeMD", 3);
                         roleRow.AddAttribute(64, "ChildContent", (RenderFragment)(labelColumn =>
                         {
                             labelColumn.OpenComponent<RadzenLabel>(65);
@@ -215,7 +215,7 @@ namespace MELLETIX.Client.Pages
                         roleRow.CloseComponent();
 
                         roleRow.OpenComponent<RadzenColumn>(70);
-                        roleRow.AddAttribute(71, "SizeMD", (int?)9);
+                        roleRow.AddAttribute(71, "SizeMD", 9);
                         roleRow.AddAttribute(72, "ChildContent", (RenderFragment)(inputColumn =>
                         {
                             inputColumn.OpenComponent<RadzenDropDown<int?>>(73);

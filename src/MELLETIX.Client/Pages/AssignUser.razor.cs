@@ -23,7 +23,7 @@ namespace MELLETIX.Client.Pages
         [Parameter]
         [SupplyParameterFromQuery]
         public int userid { get; set; }
-        protected Server.Models.melletix.User u;
+        protected Server.Models.melletix.User user;
 
         protected IEnumerable<Server.Models.melletix.Course> courseList;
         protected IEnumerable<Server.Models.melletix.Course> selectedCourses;
@@ -74,9 +74,9 @@ namespace MELLETIX.Client.Pages
 
         protected override async Task OnInitializedAsync()
         {
-          u = await melletixService.GetUserById(expand:"CourseAssignments,CourseAssignments($expand=Course)", id:userid);
+          user = await melletixService.GetUserById(expand:"CourseAssignments,CourseAssignments($expand=Course)", id:userid);
 
-            var courseAssignmentsResult = await melletixService.GetCourseAssignments(filter:$"(tenant_id eq {currentUser.selectedTenantId}) and ( user_id eq {u.id} )", expand:"User,Course");
+            var courseAssignmentsResult = await melletixService.GetCourseAssignments(filter:$"(tenant_id eq {currentUser.selectedTenantId}) and ( user_id eq {user.id} )", expand:"User,Course");
             var results = courseAssignmentsResult.Value.AsODataEnumerable();
 
           courseAssignments = results.ToList();
@@ -104,9 +104,9 @@ namespace MELLETIX.Client.Pages
         protected async Task LoadCourses()
         {
             coursesLoading = true;
-            var courses = await melletixService.GetCourses(filter:$"tenant_id eq {currentUser.selectedTenantId}", expand:"Category,InstructionType,Provider,Status,Tenant");
-            var assignmentCourseIds = u.CourseAssignments.Select(x => x.Course); 
-            courseList = courses.Value.AsODataEnumerable().Except(assignmentCourseIds);
+            var coursesResult = await melletixService.GetCourses(filter:$"tenant_id eq {currentUser.selectedTenantId}", expand:"Category,InstructionType,Provider,Status,Tenant");
+            var assignedCourses = user.CourseAssignments.Select(x => x.Course); 
+            courseList = coursesResult.Value.AsODataEnumerable().Except(assignedCourses);
             courseListCount = courseList.Count();
             coursesLoading = false;
         }
@@ -153,8 +153,8 @@ namespace MELLETIX.Client.Pages
                 var assignment = new CourseAssignment {        
                         course_id = c.id,       
                         Course = c,
-                        User = u,
-                        user_id = u.id,
+                        User = user,
+                        user_id = user.id,
                         date_assigned = DateTime.Now,
                         created = DateTime.Now,
                         modified = DateTime.Now,
@@ -246,15 +246,15 @@ namespace MELLETIX.Client.Pages
             }
         }
 
-        protected async Task DateCompleteChange(DateTime? args, CourseAssignment item)
+        protected async Task DateCompleteChange(DateTime? dateCompleted, CourseAssignment item)
         {
-            if(args.HasValue)
+            if(dateCompleted.HasValue)
             {
                 item.modified = DateTime.Now;
                 item.modified_by = currentUser.email;
                 openCourseAssignments.Remove(item);
                 openCourseAssignmentsCount = openCourseAssignments.Count();
-                item.date_completed = args.Value;
+                item.date_completed = dateCompleted.Value;
                 closedCourseAssignments.Insert(0,item);
                 closedCourseAssignmentsCount = closedCourseAssignments.Count();
                 await openAssignmentGrid.Reload();

@@ -171,15 +171,15 @@ namespace MELLETIX.Client.Pages
                     stack.AddAttribute(8, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(9);
-                        row.AddComponentParameter(10, "Size", (int?)8);
+                        row.AddComponentParameter(10, "Size", 8);
                         row.AddAttribute(11, "ChildContent", (RenderFragment)(col => col.AddMarkupContent(12, "<div class=\"skeleton\"></div>")));
                         row.CloseComponent();
                         row.OpenComponent<RadzenColumn>(14);
-                        row.AddComponentParameter(15, "Size", (int?)2);
+                        row.AddComponentParameter(15, "Size", 2);
                         row.AddAttribute(16, "ChildContent", (RenderFragment)(col => col.AddMarkupContent(17, "<div class=\"skeleton\"></div>")));
                         row.CloseComponent();
                         row.OpenComponent<RadzenColumn>(19);
-                        row.AddComponentParameter(20, "Size", (int?)2);
+                        row.AddComponentParameter(20, "Size", 2);
                         row.AddAttribute(21, "ChildContent", (RenderFragment)(col => col.AddMarkupContent(22, "<div class=\"skeleton\"></div>")));
                         row.CloseComponent();
                     }));
@@ -190,7 +190,7 @@ namespace MELLETIX.Client.Pages
                     {
                         row.OpenComponent<RadzenColumn>(27);
                         row.AddComponentParameter(28, "Style", "height:100%");
-                        row.AddComponentParameter(29, "Size", (int?)12);
+                        row.AddComponentParameter(29, "Size", 12);
                         row.AddAttribute(30, "ChildContent", (RenderFragment)(col => col.AddMarkupContent(31, "<div class=\"skeleton\"></div>")));
                         row.CloseComponent();
                     }));
@@ -203,8 +203,8 @@ namespace MELLETIX.Client.Pages
                 stack.AddAttribute(34, "ChildContent", (RenderFragment)(row =>
                 {
                     row.OpenComponent<RadzenColumn>(35);
-                    row.AddComponentParameter(36, "Size", (int?)12);
-                    row.AddComponentParameter(37, "SizeMD", (int?)6);
+                    row.AddComponentParameter(36, "Size", 12);
+                    row.AddComponentParameter(37, "SizeMD", 6);
                     row.AddAttribute(38, "ChildContent", (RenderFragment)(col =>
                     {
                         col.OpenComponent<RadzenText>(39);
@@ -216,8 +216,8 @@ namespace MELLETIX.Client.Pages
                     }));
                     row.CloseComponent();
                     row.OpenComponent<RadzenColumn>(45);
-                    row.AddComponentParameter(46, "Size", (int?)12);
-                    row.AddComponentParameter(47, "SizeMD", (int?)6);
+                    row.AddComponentParameter(46, "Size", 12);
+                    row.AddComponentParameter(47, "SizeMD", 6);
                     row.AddAttribute(48, "ChildContent", (RenderFragment)(col =>
                     {
                         col.OpenComponent<RadzenStack>(49);
@@ -269,7 +269,7 @@ namespace MELLETIX.Client.Pages
                 stack.AddAttribute(83, "ChildContent", (RenderFragment)(row =>
                 {
                     row.OpenComponent<RadzenColumn>(84);
-                    row.AddComponentParameter(85, "SizeMD", (int?)12);
+                    row.AddComponentParameter(85, "SizeMD", 12);
                     row.AddAttribute(86, "ChildContent", (RenderFragment)(col =>
                     {
                         col.OpenComponent<RadzenDataGrid<MELLETIX.Server.Models.melletix.AutomationRule>>(87);
@@ -279,7 +279,7 @@ namespace MELLETIX.Client.Pages
                         col.AddComponentParameter(91, "AllowPaging", true);
                         col.AddComponentParameter(92, "AllowSorting", true);
                         col.AddComponentParameter(93, "ShowPagingSummary", true);
-                        col.AddComponentParameter(94, "PageSizeOptions", (IEnumerable<int>)new int[] { 5, 10, 20, 30 });
+                        col.AddComponentParameter(94, "PageSizeOptions", new int[] { 5, 10, 20, 30 });
                         col.AddComponentParameter(95, "Data", automationRules);
                         col.AddComponentParameter(96, "LoadData", EventCallback.Factory.Create<LoadDataArgs>(this, Grid0LoadData));
                         col.AddComponentParameter(97, "Count", count);

@@ -71,13 +71,13 @@ namespace MELLETIX.Client.Pages
         {
             try
             {
-                List<MELLETIX.Server.Models.melletix.Group> azgroupsresult;
+                List<MELLETIX.Server.Models.melletix.Group> azureGroups;
                 var result = await melletixService.GetGroups();
                 groups = result.Value.AsODataEnumerable();
                 if(code != null)
                 {
-                    var pkResponse2 = await http.PostAsJsonAsync($"MSGraph/GetGroups?redirect_uri={NavigationManager.BaseUri}azure-sync", code);
-                    azgroupsresult = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(await pkResponse2.Content.ReadAsStreamAsync());
+                    var groupsResponse = await http.PostAsJsonAsync($"MSGraph/GetGroups?redirect_uri={NavigationManager.BaseUri}azure-sync", code);
+                    azureGroups = JsonSerializer.Deserialize<List<MELLETIX.Server.Models.melletix.Group>>(await groupsResponse.Content.ReadAsStreamAsync());
                 }
             }
             catch (System.Exception)
@@ -108,7 +108,7 @@ namespace MELLETIX.Client.Pages
             builder.AddAttribute(5, "ChildContent", (RenderFragment)(row =>
             {
                 row.OpenComponent<RadzenColumn>(6);
-                row.AddAttribute(7, "Size", (int?)12);
+                row.AddAttribute(7, "Size", 12);
                 row.AddAttribute(8, "ChildContent", (RenderFragment)(column =>
                 {
                     column.OpenComponent<RadzenText>(9);

@@ -136,8 +136,8 @@ namespace MELLETIX.Client.Pages
             var confirmResult = await DialogService.Confirm("Remove this user from the group?", "Remove User");
             if (confirmResult == true)
             {
-                var userGroupId = group.UserGroupAssignments.Where(x => x.user_id == user.id).FirstOrDefault().id;
-                await melletixService.DeleteUserGroupAssignment(userGroupId);
+                var assignmentId = group.UserGroupAssignments.Where(x => x.user_id == user.id).FirstOrDefault().id;
+                await melletixService.DeleteUserGroupAssignment(assignmentId);
             }
             StateHasChanged();
             await grid0.Reload();
@@ -192,17 +192,17 @@ namespace MELLETIX.Client.Pages
             onEditDefaultCourse(newItem);
         }
 
-        protected async System.Threading.Tasks.Task onEditDefaultCourse(GroupDefaultAssignment args)
+        protected async System.Threading.Tasks.Task onEditDefaultCourse(GroupDefaultAssignment assignment)
         {
-            defaultGrid.EditRow(args);
+            defaultGrid.EditRow(assignment);
         }
 
-        protected async System.Threading.Tasks.Task onDeleteDefaultCourse(GroupDefaultAssignment args)
+        protected async System.Threading.Tasks.Task onDeleteDefaultCourse(GroupDefaultAssignment assignment)
         {
-            group.GroupDefaultAssignments.Remove(args);
-            if (args.id > 0)
+            group.GroupDefaultAssignments.Remove(assignment);
+            if (assignment.id > 0)
             {
-                removedDefaultAssignments.Add(args);
+                removedDefaultAssignments.Add(assignment);
             }
         }
     }

@@ -101,7 +101,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddComponentParameter(16, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenAlert>(17);
@@ -128,7 +128,7 @@ namespace MELLETIX.Client.Pages
                     form.AddComponentParameter(33, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(34);
-                        row.AddComponentParameter(35, "SizeMD", (int?)3);
+                        row.AddComponentParameter(35, "SizeMD", 3);
                         row.AddComponentParameter(36, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(37);
@@ -140,7 +140,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
                         row.AddMarkupContent(41, "\r\n                ");
                         row.OpenComponent<RadzenColumn>(42);
-                        row.AddComponentParameter(43, "SizeMD", (int?)9);
+                        row.AddComponentParameter(43, "SizeMD", 9);
                         row.AddComponentParameter(44, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextBox>(45);
@@ -161,7 +161,7 @@ namespace MELLETIX.Client.Pages
                     form.AddComponentParameter(54, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(55);
-                        row.AddComponentParameter(56, "SizeMD", (int?)3);
+                        row.AddComponentParameter(56, "SizeMD", 3);
                         row.AddComponentParameter(57, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(58);
@@ -173,7 +173,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
                         row.AddMarkupContent(62, "\r\n                ");
                         row.OpenComponent<RadzenColumn>(63);
-                        row.AddComponentParameter(64, "SizeMD", (int?)9);
+                        row.AddComponentParameter(64, "SizeMD", 9);
                         row.AddComponentParameter(65, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextArea>(66);

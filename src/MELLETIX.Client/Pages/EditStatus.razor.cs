@@ -102,7 +102,7 @@ namespace MELLETIX.Client.Pages
       }
 
       builder.OpenComponent<RadzenColumn>(14);
-      builder.AddComponentParameter(15, "SizeMD", (int?)12);
+      builder.AddComponentParameter(15, "SizeMD", 12);
       builder.AddAttribute(16, "ChildContent", (RenderFragment)(content =>
       {
         content.OpenComponent<RadzenAlert>(17);
@@ -128,7 +128,7 @@ namespace MELLETIX.Client.Pages
           form.AddAttribute(32, "ChildContent", (RenderFragment)(row =>
           {
             row.OpenComponent<RadzenColumn>(33);
-            row.AddComponentParameter(34, "SizeMD", (int?)3);
+            row.AddComponentParameter(34, "SizeMD", 3);
             row.AddAttribute(35, "ChildContent", (RenderFragment)(column =>
             {
               column.OpenComponent<RadzenLabel>(36);
@@ -140,7 +140,7 @@ namespace MELLETIX.Client.Pages
             row.CloseComponent();
 
             row.OpenComponent<RadzenColumn>(40);
-            row.AddComponentParameter(41, "SizeMD", (int?)9);
+            row.AddComponentParameter(41, "SizeMD", 9);
             row.AddAttribute(42, "ChildContent", (RenderFragment)(column =>
             {
               column.OpenComponent<RadzenTextBox>(43);
@@ -160,7 +160,7 @@ namespace MELLETIX.Client.Pages
           form.AddAttribute(51, "ChildContent", (RenderFragment)(row =>
           {
             row.OpenComponent<RadzenColumn>(52);
-            row.AddComponentParameter(53, "SizeMD", (int?)3);
+            row.AddComponentParameter(53, "SizeMD", 3);
             row.AddAttribute(54, "ChildContent", (RenderFragment)(column =>
             {
               column.OpenComponent<RadzenLabel>(55);
@@ -172,7 +172,7 @@ namespace MELLETIX.Client.Pages
             row.CloseComponent();
 
             row.OpenComponent<RadzenColumn>(59);
-            row.AddComponentParameter(60, "SizeMD", (int?)9);
+            row.AddComponentParameter(60, "SizeMD", 9);
             row.AddAttribute(61, "ChildContent", (RenderFragment)(column =>
             {
               column.OpenComponent<RadzenTextArea>(62);

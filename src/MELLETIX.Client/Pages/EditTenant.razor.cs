@@ -97,7 +97,7 @@ namespace MELLETIX.Client.Pages
             }
 
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenAlert>(17);
@@ -120,7 +120,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(33, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(34);
-                        row.AddComponentParameter(35, "SizeMD", (int?)3);
+                        row.AddComponentParameter(35, "SizeMD", 3);
                         row.AddAttribute(36, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(37);
@@ -132,7 +132,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(42);
-                        row.AddComponentParameter(43, "SizeMD", (int?)9);
+                        row.AddComponentParameter(43, "SizeMD", 9);
                         row.AddAttribute(44, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextBox>(45);
@@ -152,7 +152,7 @@ namespace MELLETIX.Client.Pages
                     form.AddAttribute(54, "ChildContent", (RenderFragment)(row =>
                     {
                         row.OpenComponent<RadzenColumn>(55);
-                        row.AddComponentParameter(56, "SizeMD", (int?)3);
+                        row.AddComponentParameter(56, "SizeMD", 3);
                         row.AddAttribute(57, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenLabel>(58);
@@ -164,7 +164,7 @@ namespace MELLETIX.Client.Pages
                         row.CloseComponent();
 
                         row.OpenComponent<RadzenColumn>(63);
-                        row.AddComponentParameter(64, "SizeMD", (int?)9);
+                        row.AddComponentParameter(64, "SizeMD", 9);
                         row.AddAttribute(65, "ChildContent", (RenderFragment)(cell =>
                         {
                             cell.OpenComponent<RadzenTextArea>(66);

@@ -1,5 +1,3 @@
-#pragma warning disable 1591
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -156,13 +154,13 @@ namespace MELLETIX.Client.Pages
       await grid0.Reload();
     }
 
-    protected async System.Threading.Tasks.Task GridDeleteButtonClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args, MELLETIX.Server.Models.melletix.Group _group)
+    protected async System.Threading.Tasks.Task GridDeleteButtonClick(Microsoft.AspNetCore.Components.Web.MouseEventArgs args, MELLETIX.Server.Models.melletix.Group group)
     {
       try
       {
         if (await DialogService.Confirm("Are you sure you want to delete this record?") == true)
         {
-          var deleteResult = await melletixService.DeleteGroup(id:_group.id);
+          var deleteResult = await melletixService.DeleteGroup(id:group.id);
           if (deleteResult != null)
           {
             await grid0.Reload();
@@ -360,7 +358,7 @@ namespace MELLETIX.Client.Pages
             column.AddAttribute(98, "AllowPaging", true);
             column.AddAttribute(99, "AllowSorting", true);
             column.AddAttribute(100, "ShowPagingSummary", true);
-            column.AddAttribute(101, "PageSizeOptions", (IEnumerable<int>)new int[] { 5, 10, 20, 30 });
+            column.AddAttribute(101, "PageSizeOptions", new int[] { 5, 10, 20, 30 });
             column.AddAttribute(102, "Data", groups);
             column.AddAttribute(103, "Count", count);
             column.AddAttribute(104, "LoadData", EventCallback.Factory.Create<LoadDataArgs>(this, Grid0LoadData));
@@ -382,7 +380,7 @@ namespace MELLETIX.Client.Pages
               columns.AddAttribute(117, "Sortable", false);
               columns.AddAttribute(118, "Width", "70px");
               columns.AddAttribute(119, "TextAlign", TextAlign.Center);
-              columns.AddAttribute(120, "Template", (RenderFragment<MELLETIX.Server.Models.melletix.Group>)(_group => cell =>
+              columns.AddAttribute(120, "Template", (RenderFragment<MELLETIX.Server.Models.melletix.Group>)(group => cell =>
               {
                 cell.OpenComponent<RadzenButton>(121);
                 cell.AddAttribute(122, "ButtonStyle", ButtonStyle.Danger);
@@ -390,7 +388,7 @@ namespace MELLETIX.Client.Pages
                 cell.AddAttribute(124, "Size", ButtonSize.Medium);
                 cell.AddAttribute(125, "Shade", Shade.Default);
                 cell.AddAttribute(126, "Variant", Variant.Flat);
-                cell.AddAttribute(127, "Click", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, args => GridDeleteButtonClick(args, _group)));
+                cell.AddAttribute(127, "Click", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, args => GridDeleteButtonClick(args, group)));
                 cell.AddEventStopPropagationAttribute(128, "onclick", true);
                 cell.CloseComponent();
               }));

@@ -82,26 +82,26 @@ namespace MELLETIX.Client.Pages
         protected async Task LoadUserData(LoadDataArgs args)
         {
             var user = await melletixService.GetUserById(expand: "UserGroupAssignments,CourseAssignments($expand=Course),CourseCompletions($expand=Course,FileLink)", id: currentUser.id);
-            var groups_list = await melletixService.GetGroups(string.Format("id in ({0})", string.Join(", ", user.UserGroupAssignments.Select(x => x.group_id))), expand: "GroupDefaultAssignments($expand=Course)");
+            var groupsResult = await melletixService.GetGroups(string.Format("id in ({0})", string.Join(", ", user.UserGroupAssignments.Select(x => x.group_id))), expand: "GroupDefaultAssignments($expand=Course)");
             courses_complete = user.CourseCompletions.Where(x => x.passed).GroupBy(x => x.course_id).Select(x => x.OrderByDescending(y => y.date_completed).First());
             courses_due = user.CourseAssignments.Select(x => x.Course).Where(x => !courses_complete.Select(y => y.course_id).Contains(x.id));
-            if(groups_list?.Value != null)
+            if(groupsResult?.Value != null)
             {
-                courses_due = courses_due.Union(groups_list.Value.SelectMany(x => x.GroupDefaultAssignments.Where(a => !courses_complete.Select(y => y.course_id).Contains(a.course_id)).Select(y => y.Course)));
+                courses_due = courses_due.Union(groupsResult.Value.SelectMany(x => x.GroupDefaultAssignments.Where(a => !courses_complete.Select(y => y.course_id).Contains(a.course_id)).Select(y => y.Course)));
             }
             courses_due = courses_due.DistinctBy(x => x.id);
             courses_certificates = courses_complete.Where(x => x.file_link_id != null);
-            var CourseCompletions = courses_complete.Where(x => x.Course.renewal_period_months != null && x.Course.renewal_period_months > 0);
-            courses_renewals = CourseCompletions.Where(x => x.date_completed.GetValueOrDefault().AddMonths(x.Course.renewal_period_months.GetValueOrDefault()) <= DateTime.UtcNow.AddDays(selectedRenewal + 1));
+            var renewableCompletions = courses_complete.Where(x => x.Course.renewal_period_months != null && x.Course.renewal_period_months > 0);
+            courses_renewals = renewableCompletions.Where(x => x.date_completed.GetValueOrDefault().AddMonths(x.Course.renewal_period_months.GetValueOrDefault()) <= DateTime.UtcNow.AddDays(selectedRenewal + 1));
 
             userData = user;
         }
         protected async Task RefreshRenewals()
         {
             var user = await melletixService.GetUserById(expand: "CourseCompletions($expand=Course)", id: currentUser.id);
-            var CourseCompletions = user.CourseCompletions.Where(x => x.passed).GroupBy(x => x.course_id).Select(x => x.OrderByDescending(y => y.date_completed).First())
+            var renewableCompletions = user.CourseCompletions.Where(x => x.passed).GroupBy(x => x.course_id).Select(x => x.OrderByDescending(y => y.date_completed).First())
                 .Where(x => x.Course.renewal_period_months != null && x.Course.renewal_period_months > 0);
-            courses_renewals = CourseCompletions.Where(x => x.date_completed.GetValueOrDefault().AddMonths(x.Course.renewal_period_months.GetValueOrDefault()) <= DateTime.UtcNow.AddDays(selectedRenewal + 1));
+            courses_renewals = renewableCompletions.Where(x => x.date_completed.GetValueOrDefault().AddMonths(x.Course.renewal_period_months.GetValueOrDefault()) <= DateTime.UtcNow.AddDays(selectedRenewal + 1));
 
             userData = user;
         }
@@ -171,7 +171,7 @@ namespace MELLETIX.Client.Pages
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(row =>
             {
                 row.OpenComponent<RadzenColumn>(8);
-                row.AddComponentParameter(9, "Size", (int?)12);
+                row.AddComponentParameter(9, "Size", 12);
                 row.AddAttribute(10, "ChildContent", (RenderFragment)BuildPageContent);
                 row.CloseComponent();
             }));
@@ -262,7 +262,7 @@ namespace MELLETIX.Client.Pages
             {
                 builder.AddComponentParameter(sequence + 1, "Style", style);
             }
-            builder.AddComponentParameter(sequence + 2, "Size", (int?)size);
+            builder.AddComponentParameter(sequence + 2, "Size", size);
             builder.AddAttribute(sequence + 3, "ChildContent", (RenderFragment)(column => column.AddMarkupContent(0, "<div class=\"skeleton\"></div>")));
             builder.CloseComponent();
         }
@@ -271,8 +271,8 @@ namespace MELLETIX.Client.Pages
         {
             builder.OpenComponent<RadzenColumn>(sequence);
             builder.AddComponentParameter(sequence + 1, "style", "padding:0.5rem;");
-            builder.AddComponentParameter(sequence + 2, "SizeXS", (int?)12);
-            builder.AddComponentParameter(sequence + 3, "SizeMD", (int?)6);
+            builder.AddComponentParameter(sequence + 2, "SizeXS", 12);
+            builder.AddComponentParameter(sequence + 3, "SizeMD", 6);
             builder.AddAttribute(sequence + 4, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenCard>(0);

@@ -61,13 +61,13 @@ namespace MELLETIX.Client.Pages
                     var resultUser = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,""{searchLiteral}"") or contains(User/last_name,""{searchLiteral}"") or contains(User/email,""{searchLiteral}""))", orderby: args.OrderBy ?? "", expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
                     users = resultUser.Value.AsODataEnumerable().Select(x => x.User);
 
-                var result = await melletixService.GetGroups(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"") or contains(name,""{searchLiteral}"") or contains(notes,""{searchLiteral}"")) and {( string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId}", orderby: args.OrderBy ?? "", expand: "UserGroupAssignments,UserGroupAssignments($expand=User)", top: args.Top - users.Count(), skip: Math.Max(0, (args.Skip ?? 0) - resultUser.Count), count:args.Top!=null && args.Skip!=null);
-                groups = result.Value.AsODataEnumerable();
+                var resultGroup = await melletixService.GetGroups(filter: $@"(tenant_id eq {currentUser.selectedTenantId}) and (contains(created_by,""{searchLiteral}"") or contains(modified_by,""{searchLiteral}"") or contains(name,""{searchLiteral}"") or contains(notes,""{searchLiteral}"")) and {( string.IsNullOrEmpty(args.Filter) ? "true" : args.Filter)} and tenant_id eq {currentUser.selectedTenantId}", orderby: args.OrderBy ?? "", expand: "UserGroupAssignments,UserGroupAssignments($expand=User)", top: args.Top - users.Count(), skip: Math.Max(0, (args.Skip ?? 0) - resultUser.Count), count:args.Top!=null && args.Skip!=null);
+                groups = resultGroup.Value.AsODataEnumerable();
 
                 usersgroups = new List<UserGroupWrapper>();
                 usersgroups.AddRange(users.Select(x => new UserGroupWrapper { user = x, type = "user" }));
                 usersgroups.AddRange(groups.Select(x => new UserGroupWrapper { group = x, type = "group" }));
-                count = resultUser.Count + result.Count;
+                count = resultUser.Count + resultGroup.Count;
 
             }
             catch (Exception)
@@ -81,17 +81,17 @@ namespace MELLETIX.Client.Pages
         protected int count;
 
         protected List<UserGroupWrapper> itemsSelected = new List<UserGroupWrapper>();
-        protected async Task rowSelected(UserGroupWrapper args)
+        protected async Task rowSelected(UserGroupWrapper row)
         {
 
-            itemsSelected.Add(args);
+            itemsSelected.Add(row);
 
 
         }
-        protected async Task rowDeselected(UserGroupWrapper args)
+        protected async Task rowDeselected(UserGroupWrapper row)
         {
 
-            itemsSelected.Remove(args);
+            itemsSelected.Remove(row);
 
         }
         protected string search = "";

@@ -77,8 +77,8 @@ namespace MELLETIX.Client.Pages
             dataLoaded = false;
             if (currentUser != null)
             {
-                var list_groups = await melletixService.GetGroups(filter: $"tenant_id eq {currentUser.selectedTenantId}");
-                groups = list_groups.Value.AsODataEnumerable();
+                var groupsResult = await melletixService.GetGroups(filter: $"tenant_id eq {currentUser.selectedTenantId}");
+                groups = groupsResult.Value.AsODataEnumerable();
 
                 if (grid0 != null)
                 {
@@ -162,9 +162,9 @@ namespace MELLETIX.Client.Pages
             });
         }
 
-        protected async Task OnContextMenuItemClick(string args, UserTenantAssignment assignment)
+        protected async Task OnContextMenuItemClick(string value, UserTenantAssignment assignment)
         {
-            switch (args)
+            switch (value)
             {
                 case "0":
                     await DialogService.OpenAsync<AddEditUser>("Modify User",

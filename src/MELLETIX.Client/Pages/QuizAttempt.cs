@@ -1,7 +1,5 @@
-#pragma warning disable 1591
 namespace MELLETIX.Client.Pages
 {
-    #line default
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -10,307 +8,218 @@ namespace MELLETIX.Client.Pages
     using Microsoft.AspNetCore.Components;
     using Microsoft.JSInterop;
     using Microsoft.Extensions.Logging;
-    #nullable restore
-    #line 1 "Pages/QuizAttempt.razor"
     using Microsoft.AspNetCore.Authorization;
-
-    #line default
-    #line hidden
-    #nullable disable
-    #nullable restore
-    #line 2 "Pages/QuizAttempt.razor"
-
-    #line default
-    #line hidden
-    #nullable disable
-    #nullable restore
-    #line 3 "Pages/QuizAttempt.razor"
     using MELLETIX.Server.Models;
-
-    #line default
-    #line hidden
-    #nullable disable
-    #nullable restore
-    #line 4 "Pages/QuizAttempt.razor"
     using MELLETIX.Server.Models.melletix;
-
-    #line default
-    #line hidden
-    #nullable disable
-    #nullable restore
-    #line 5 "Pages/QuizAttempt.razor"
     using Microsoft.AspNetCore.Components.Web;
-
-    #line default
-    #line hidden
-    #nullable disable
-    #nullable restore
-    #line 6 "Pages/QuizAttempt.razor"
     using System.Text.Json;
 
-    #line default
-    #line hidden
-    #nullable disable
     [Microsoft.AspNetCore.Authorization.AuthorizeAttribute]
     [Microsoft.AspNetCore.Components.RouteAttribute("/quiz-attempt")]
     public partial class QuizAttempt : ComponentBase
     {
-        #pragma warning disable 1998
-        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
+        protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder builder)
         {
-            __builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
-            __builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(2, "Quiz Attempt");
+            builder.OpenComponent<Microsoft.AspNetCore.Components.Web.PageTitle>(0);
+            builder.AddAttribute(1, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((title) => {
+                title.AddContent(2, "Quiz Attempt");
             }
             ));
-            __builder.CloseComponent();
-            #nullable restore
-            #line 17 "Pages/QuizAttempt.razor"
+            builder.CloseComponent();
  if (submittingData)
 {
 
-#line default
-#line hidden
-#nullable disable
-            __builder.OpenElement(3, "div");
-            __builder.AddAttribute(4, "style", "position:fixed; top:0; left:0; width:100%; height:100%; background-color:rgba(0,0,0,0.5); z-index:99; align-content:center; text-align:-webkit-center;");
-            __builder.OpenComponent<Radzen.Blazor.RadzenProgressBarCircular>(5);
-            __builder.AddComponentParameter(6, "Style", "font-size:0.9rem; display:inline-block; overflow:visible; vertical-align: bottom;");
-            __builder.AddComponentParameter(7, "Size", Radzen.ProgressBarCircularSize.Large);
-            __builder.AddComponentParameter(8, "ProgressBarStyle", Radzen.ProgressBarStyle.Primary);
-            __builder.AddComponentParameter(9, "Value", 100.0);
-            __builder.AddComponentParameter(10, "ShowValue", true);
-            __builder.AddComponentParameter(11, "Mode", Radzen.ProgressBarMode.Indeterminate);
-            __builder.AddAttribute(12, "Template", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.AddContent(13, "Saving...");
+            builder.OpenElement(3, "div");
+            builder.AddAttribute(4, "style", "position:fixed; top:0; left:0; width:100%; height:100%; background-color:rgba(0,0,0,0.5); z-index:99; align-content:center; text-align:-webkit-center;");
+            builder.OpenComponent<Radzen.Blazor.RadzenProgressBarCircular>(5);
+            builder.AddComponentParameter(6, "Style", "font-size:0.9rem; display:inline-block; overflow:visible; vertical-align: bottom;");
+            builder.AddComponentParameter(7, "Size", Radzen.ProgressBarCircularSize.Large);
+            builder.AddComponentParameter(8, "ProgressBarStyle", Radzen.ProgressBarStyle.Primary);
+            builder.AddComponentParameter(9, "Value", 100.0);
+            builder.AddComponentParameter(10, "ShowValue", true);
+            builder.AddComponentParameter(11, "Mode", Radzen.ProgressBarMode.Indeterminate);
+            builder.AddAttribute(12, "Template", (Microsoft.AspNetCore.Components.RenderFragment)((template) => {
+                template.AddContent(13, "Saving...");
             }
             ));
-            __builder.CloseComponent();
-            __builder.CloseElement();
-#nullable restore
-#line 22 "Pages/QuizAttempt.razor"
+            builder.CloseComponent();
+            builder.CloseElement();
 }
 
-#line default
-#line hidden
-#nullable disable
-            __builder.OpenComponent<Radzen.Blazor.RadzenStack>(14);
-            __builder.AddAttribute(15, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder2) => {
-                __builder2.OpenComponent<Radzen.Blazor.RadzenTemplateForm<MELLETIX.Server.Models.melletix.QuizAttempt>>(16);
-                __builder2.AddComponentParameter(17, "Data", quizAttempt);
-                __builder2.AddComponentParameter(18, "Visible", quizAttempt != null);
-                __builder2.AddComponentParameter(19, "Submit", EventCallback.Factory.Create<MELLETIX.Server.Models.melletix.QuizAttempt>(this, FormSubmit));
-                __builder2.AddAttribute(20, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Forms.EditContext>)((context) => (__builder3) => {
-                    #nullable restore
-#line 26 "Pages/QuizAttempt.razor"
+            builder.OpenComponent<Radzen.Blazor.RadzenStack>(14);
+            builder.AddAttribute(15, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((stack) => {
+                stack.OpenComponent<Radzen.Blazor.RadzenTemplateForm<MELLETIX.Server.Models.melletix.QuizAttempt>>(16);
+                stack.AddComponentParameter(17, "Data", quizAttempt);
+                stack.AddComponentParameter(18, "Visible", quizAttempt != null);
+                stack.AddComponentParameter(19, "Submit", EventCallback.Factory.Create<MELLETIX.Server.Models.melletix.QuizAttempt>(this, FormSubmit));
+                stack.AddAttribute(20, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment<Microsoft.AspNetCore.Components.Forms.EditContext>)((context) => (form) => {
                      if (!dataLoaded)
                     {
 
-#line default
-#line hidden
-#nullable disable
-                    __builder3.OpenComponent<Radzen.Blazor.RadzenRow>(21);
-                    __builder3.AddComponentParameter(22, "Style", "height:60px;");
-                    __builder3.AddAttribute(23, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenColumn>(24);
-                        __builder4.AddComponentParameter(25, "Size", (int?)8);
-                        __builder4.AddAttribute(26, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                            __builder5.AddMarkupContent(27, "<div class=\"skeleton\"></div>");
+                    form.OpenComponent<Radzen.Blazor.RadzenRow>(21);
+                    form.AddComponentParameter(22, "Style", "height:60px;");
+                    form.AddAttribute(23, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((row) => {
+                        row.OpenComponent<Radzen.Blazor.RadzenColumn>(24);
+                        row.AddComponentParameter(25, "Size", 8);
+                        row.AddAttribute(26, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((column) => {
+                            column.AddMarkupContent(27, "<div class=\"skeleton\"></div>");
                         }
                         ));
-                        __builder4.CloseComponent();
-                        __builder4.AddMarkupContent(28, "\r\n                ");
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenColumn>(29);
-                        __builder4.AddComponentParameter(30, "Size", (int?)2);
-                        __builder4.AddAttribute(31, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                            __builder5.AddMarkupContent(32, "<div class=\"skeleton\"></div>");
+                        row.CloseComponent();
+                        row.AddMarkupContent(28, "\r\n                ");
+                        row.OpenComponent<Radzen.Blazor.RadzenColumn>(29);
+                        row.AddComponentParameter(30, "Size", 2);
+                        row.AddAttribute(31, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((column) => {
+                            column.AddMarkupContent(32, "<div class=\"skeleton\"></div>");
                         }
                         ));
-                        __builder4.CloseComponent();
-                        __builder4.AddMarkupContent(33, "\r\n                ");
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenColumn>(34);
-                        __builder4.AddComponentParameter(35, "Size", (int?)2);
-                        __builder4.AddAttribute(36, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                            __builder5.AddMarkupContent(37, "<div class=\"skeleton\"></div>");
+                        row.CloseComponent();
+                        row.AddMarkupContent(33, "\r\n                ");
+                        row.OpenComponent<Radzen.Blazor.RadzenColumn>(34);
+                        row.AddComponentParameter(35, "Size", 2);
+                        row.AddAttribute(36, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((column) => {
+                            column.AddMarkupContent(37, "<div class=\"skeleton\"></div>");
                         }
                         ));
-                        __builder4.CloseComponent();
+                        row.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
-                    __builder3.AddMarkupContent(38, "\r\n            ");
-                    __builder3.OpenComponent<Radzen.Blazor.RadzenRow>(39);
-                    __builder3.AddComponentParameter(40, "Style", "height:500px;");
-                    __builder3.AddAttribute(41, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenColumn>(42);
-                        __builder4.AddComponentParameter(43, "Style", "height:100%");
-                        __builder4.AddComponentParameter(44, "Size", (int?)12);
-                        __builder4.AddAttribute(45, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                            __builder5.AddMarkupContent(46, "<div class=\"skeleton\"></div>");
+                    form.CloseComponent();
+                    form.AddMarkupContent(38, "\r\n            ");
+                    form.OpenComponent<Radzen.Blazor.RadzenRow>(39);
+                    form.AddComponentParameter(40, "Style", "height:500px;");
+                    form.AddAttribute(41, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((row) => {
+                        row.OpenComponent<Radzen.Blazor.RadzenColumn>(42);
+                        row.AddComponentParameter(43, "Style", "height:100%");
+                        row.AddComponentParameter(44, "Size", 12);
+                        row.AddAttribute(45, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((column) => {
+                            column.AddMarkupContent(46, "<div class=\"skeleton\"></div>");
                         }
                         ));
-                        __builder4.CloseComponent();
+                        row.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
-#nullable restore
-#line 37 "Pages/QuizAttempt.razor"
+                    form.CloseComponent();
                     }
                     else
                     {
 
-#line default
-#line hidden
-#nullable disable
-                    __builder3.OpenComponent<Radzen.Blazor.RadzenRow>(47);
-                    __builder3.AddComponentParameter(48, "Style", "margin-bottom:1rem;");
-                    __builder3.AddAttribute(49, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenColumn>(50);
-                        __builder4.AddComponentParameter(51, "Size", (int?)12);
-                        __builder4.AddAttribute(52, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                            __builder5.OpenComponent<Radzen.Blazor.RadzenText>(53);
-                            __builder5.AddComponentParameter(54, "Text", quiz.name ?? "");
-                            __builder5.CloseComponent();
+                    form.OpenComponent<Radzen.Blazor.RadzenRow>(47);
+                    form.AddComponentParameter(48, "Style", "margin-bottom:1rem;");
+                    form.AddAttribute(49, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((row) => {
+                        row.OpenComponent<Radzen.Blazor.RadzenColumn>(50);
+                        row.AddComponentParameter(51, "Size", 12);
+                        row.AddAttribute(52, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((column) => {
+                            column.OpenComponent<Radzen.Blazor.RadzenText>(53);
+                            column.AddComponentParameter(54, "Text", quiz.name ?? "");
+                            column.CloseComponent();
                         }
                         ));
-                        __builder4.CloseComponent();
+                        row.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
-#nullable restore
-#line 47 "Pages/QuizAttempt.razor"
+                    form.CloseComponent();
                      foreach (var question in quiz.QuizQuestions.Where(x => x.active))
                     {
 
-#line default
-#line hidden
-#nullable disable
-                    __builder3.OpenComponent<Radzen.Blazor.RadzenRow>(55);
-                    __builder3.AddComponentParameter(56, "Style", "margin-bottom:2rem;");
-                    __builder3.AddAttribute(57, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenColumn>(58);
-                        __builder4.AddComponentParameter(59, "Size", (int?)12);
-                        __builder4.AddAttribute(60, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder5) => {
-                            __builder5.OpenComponent<Radzen.Blazor.RadzenRow>(61);
-                            __builder5.AddComponentParameter(62, "Style", "margin-bottom:0.25rem;");
-                            __builder5.AddAttribute(63, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder6) => {
-                                __builder6.OpenComponent<Radzen.Blazor.RadzenColumn>(64);
-                                __builder6.AddComponentParameter(65, "Size", (int?)12);
-                                __builder6.AddAttribute(66, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder7) => {
-                                    __builder7.OpenComponent<Radzen.Blazor.RadzenText>(67);
-                                    __builder7.AddComponentParameter(68, "Text", (string)($"Question {question.index + 1}:"));
-                                    __builder7.CloseComponent();
-                                    __builder7.AddMarkupContent(69, "\r\n                                ");
-                                    __builder7.OpenComponent<Radzen.Blazor.RadzenText>(70);
-                                    __builder7.AddComponentParameter(71, "Text", question.text ?? "");
-                                    __builder7.CloseComponent();
+                    form.OpenComponent<Radzen.Blazor.RadzenRow>(55);
+                    form.AddComponentParameter(56, "Style", "margin-bottom:2rem;");
+                    form.AddAttribute(57, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((row) => {
+                        row.OpenComponent<Radzen.Blazor.RadzenColumn>(58);
+                        row.AddComponentParameter(59, "Size", 12);
+                        row.AddAttribute(60, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((column) => {
+                            column.OpenComponent<Radzen.Blazor.RadzenRow>(61);
+                            column.AddComponentParameter(62, "Style", "margin-bottom:0.25rem;");
+                            column.AddAttribute(63, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((headerRow) => {
+                                headerRow.OpenComponent<Radzen.Blazor.RadzenColumn>(64);
+                                headerRow.AddComponentParameter(65, "Size", 12);
+                                headerRow.AddAttribute(66, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((headerColumn) => {
+                                    headerColumn.OpenComponent<Radzen.Blazor.RadzenText>(67);
+                                    headerColumn.AddComponentParameter(68, "Text", $"Question {question.index + 1}:");
+                                    headerColumn.CloseComponent();
+                                    headerColumn.AddMarkupContent(69, "\r\n                                ");
+                                    headerColumn.OpenComponent<Radzen.Blazor.RadzenText>(70);
+                                    headerColumn.AddComponentParameter(71, "Text", question.text ?? "");
+                                    headerColumn.CloseComponent();
                                 }
                                 ));
-                                __builder6.CloseComponent();
+                                headerRow.CloseComponent();
                             }
                             ));
-                            __builder5.CloseComponent();
-#nullable restore
-#line 52 "Pages/QuizAttempt.razor"
+                            column.CloseComponent();
                                  switch (question.question_type)
                                 {
                                     case QuizQuestion.QuestionType.Text:
                                         
 
-#line default
-#line hidden
-#nullable disable
-                    __builder5.OpenComponent<Radzen.Blazor.RadzenTextBox>(72);
-                    __builder5.AddComponentParameter(73, "Style", "width:100%");
-                    __builder5.AddComponentParameter(74, "Value", quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).First().response_value);
-                    __builder5.AddComponentParameter(75, "ValueChanged", EventCallback.Factory.Create<string>(this, __value => quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).First().response_value = __value));
-                    __builder5.AddComponentParameter(76, "ValueExpression", (System.Linq.Expressions.Expression<System.Func<System.String>>)(() => quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).First().response_value));
-                    __builder5.CloseComponent();
-#nullable restore
-#line 59 "Pages/QuizAttempt.razor"
+                    column.OpenComponent<Radzen.Blazor.RadzenTextBox>(72);
+                    column.AddComponentParameter(73, "Style", "width:100%");
+                    column.AddComponentParameter(74, "Value", quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).First().response_value);
+                    column.AddComponentParameter(75, "ValueChanged", EventCallback.Factory.Create<string>(this, value => quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).First().response_value = value));
+                    column.AddComponentParameter(76, "ValueExpression", (System.Linq.Expressions.Expression<System.Func<System.String>>)(() => quizAttempt.QuizAttemptResponses.Where(x => x.quiz_question_id == question.id).First().response_value));
+                    column.CloseComponent();
                                         break;
                                     case QuizQuestion.QuestionType.Choice:
                                         if (question.multi_select == true)
                                         {
 
-#line default
-#line hidden
-#nullable disable
-                    __builder5.OpenComponent<Radzen.Blazor.RadzenCheckBoxList<MELLETIX.Server.Models.melletix.QuizQuestionOption>>(77);
-                    __builder5.AddComponentParameter(78, "Change", EventCallback.Factory.Create<System.Collections.Generic.IEnumerable<MELLETIX.Server.Models.melletix.QuizQuestionOption>>(this, args => ChoiceChangeMulti(args, question)));
-                    __builder5.AddComponentParameter(79, "TextProperty", "value");
-                    __builder5.AddComponentParameter(80, "Data", question.QuizQuestionOptions);
-                    __builder5.CloseComponent();
-#nullable restore
-#line 63 "Pages/QuizAttempt.razor"
+                    column.OpenComponent<Radzen.Blazor.RadzenCheckBoxList<MELLETIX.Server.Models.melletix.QuizQuestionOption>>(77);
+                    column.AddComponentParameter(78, "Change", EventCallback.Factory.Create<System.Collections.Generic.IEnumerable<MELLETIX.Server.Models.melletix.QuizQuestionOption>>(this, args => ChoiceChangeMulti(args, question)));
+                    column.AddComponentParameter(79, "TextProperty", "value");
+                    column.AddComponentParameter(80, "Data", question.QuizQuestionOptions);
+                    column.CloseComponent();
                                         }
                                         else
                                         {
 
-#line default
-#line hidden
-#nullable disable
-                    __builder5.OpenComponent<Radzen.Blazor.RadzenRadioButtonList<MELLETIX.Server.Models.melletix.QuizQuestionOption>>(81);
-                    __builder5.AddComponentParameter(82, "Change", EventCallback.Factory.Create<MELLETIX.Server.Models.melletix.QuizQuestionOption>(this, args => ChoiceChangeSingle(args, question)));
-                    __builder5.AddComponentParameter(83, "TextProperty", "value");
-                    __builder5.AddComponentParameter(84, "Data", question.QuizQuestionOptions);
-                    __builder5.CloseComponent();
-#nullable restore
-#line 72 "Pages/QuizAttempt.razor"
+                    column.OpenComponent<Radzen.Blazor.RadzenRadioButtonList<MELLETIX.Server.Models.melletix.QuizQuestionOption>>(81);
+                    column.AddComponentParameter(82, "Change", EventCallback.Factory.Create<MELLETIX.Server.Models.melletix.QuizQuestionOption>(this, args => ChoiceChangeSingle(args, question)));
+                    column.AddComponentParameter(83, "TextProperty", "value");
+                    column.AddComponentParameter(84, "Data", question.QuizQuestionOptions);
+                    column.CloseComponent();
                                         }
                                         break;
                                 }
 
-#line default
-#line hidden
-#nullable disable
                         }
                         ));
-                        __builder4.CloseComponent();
+                        row.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
-#nullable restore
-#line 77 "Pages/QuizAttempt.razor"
+                    form.CloseComponent();
                     }
                     }
 
-#line default
-#line hidden
-#nullable disable
-                    __builder3.OpenComponent<Radzen.Blazor.RadzenStack>(85);
-                    __builder3.AddComponentParameter(86, "Orientation", Radzen.Orientation.Horizontal);
-                    __builder3.AddComponentParameter(87, "AlignItems", Radzen.AlignItems.Center);
-                    __builder3.AddComponentParameter(88, "JustifyContent", Radzen.JustifyContent.End);
-                    __builder3.AddComponentParameter(89, "Gap", "0.5rem");
-                    __builder3.AddAttribute(90, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((__builder4) => {
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenButton>(91);
-                        __builder4.AddComponentParameter(92, "ButtonStyle", Radzen.ButtonStyle.Primary);
-                        __builder4.AddComponentParameter(93, "ButtonType", Radzen.ButtonType.Submit);
-                        __builder4.AddComponentParameter(94, "Icon", "save");
-                        __builder4.AddComponentParameter(95, "Text", "Save");
-                        __builder4.AddComponentParameter(96, "Variant", Radzen.Variant.Flat);
-                        __builder4.CloseComponent();
-                        __builder4.AddMarkupContent(97, "\r\n            ");
-                        __builder4.OpenComponent<Radzen.Blazor.RadzenButton>(98);
-                        __builder4.AddComponentParameter(99, "ButtonStyle", Radzen.ButtonStyle.Light);
-                        __builder4.AddComponentParameter(100, "Text", "Cancel");
-                        __builder4.AddComponentParameter(101, "Variant", Radzen.Variant.Flat);
-                        __builder4.AddComponentParameter(102, "Click", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CancelButtonClick));
-                        __builder4.CloseComponent();
+                    form.OpenComponent<Radzen.Blazor.RadzenStack>(85);
+                    form.AddComponentParameter(86, "Orientation", Radzen.Orientation.Horizontal);
+                    form.AddComponentParameter(87, "AlignItems", Radzen.AlignItems.Center);
+                    form.AddComponentParameter(88, "JustifyContent", Radzen.JustifyContent.End);
+                    form.AddComponentParameter(89, "Gap", "0.5rem");
+                    form.AddAttribute(90, "ChildContent", (Microsoft.AspNetCore.Components.RenderFragment)((buttons) => {
+                        buttons.OpenComponent<Radzen.Blazor.RadzenButton>(91);
+                        buttons.AddComponentParameter(92, "ButtonStyle", Radzen.ButtonStyle.Primary);
+                        buttons.AddComponentParameter(93, "ButtonType", Radzen.ButtonType.Submit);
+                        buttons.AddComponentParameter(94, "Icon", "save");
+                        buttons.AddComponentParameter(95, "Text", "Save");
+                        buttons.AddComponentParameter(96, "Variant", Radzen.Variant.Flat);
+                        buttons.CloseComponent();
+                        buttons.AddMarkupContent(97, "\r\n            ");
+                        buttons.OpenComponent<Radzen.Blazor.RadzenButton>(98);
+                        buttons.AddComponentParameter(99, "ButtonStyle", Radzen.ButtonStyle.Light);
+                        buttons.AddComponentParameter(100, "Text", "Cancel");
+                        buttons.AddComponentParameter(101, "Variant", Radzen.Variant.Flat);
+                        buttons.AddComponentParameter(102, "Click", EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, CancelButtonClick));
+                        buttons.CloseComponent();
                     }
                     ));
-                    __builder3.CloseComponent();
+                    form.CloseComponent();
                 }
                 ));
-                __builder2.CloseComponent();
+                stack.CloseComponent();
             }
             ));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
-        #pragma warning restore 1998
-#nullable restore
-#line 104 "Pages/QuizAttempt.razor"
        
     [CascadingParameter]
     public User currentUser { get; set; }
@@ -356,17 +265,17 @@ namespace MELLETIX.Client.Pages
                 dataLoaded = false;
                 quiz = await melletixService.GetQuizById($"Tenant,Course,QuizQuestions,QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers)", quizid);
 
-                var quizAnswers = new List<QuizAttemptResponse>();
-                foreach (var answer in quiz.QuizQuestions)
+                var responses = new List<QuizAttemptResponse>();
+                foreach (var question in quiz.QuizQuestions)
                 {
-                    var newQuizAnswer = new QuizAttemptResponse
+                    var response = new QuizAttemptResponse
                     {
-                        quiz_question_id = answer.id,
+                        quiz_question_id = question.id,
                         correct = false
                     };
-                    quizAnswers.Add(newQuizAnswer);
+                    responses.Add(response);
                 }
-                quizAttempt.QuizAttemptResponses = quizAnswers;
+                quizAttempt.QuizAttemptResponses = responses;
 
                 dataLoaded = true;
             }
@@ -440,9 +349,5 @@ namespace MELLETIX.Client.Pages
         quizAttempt.QuizAttemptResponses.Add(new QuizAttemptResponse { quiz_question_id = question.id, response_value = args.value });
     }
 
-#line default
-#line hidden
-#nullable disable
     }
 }
-#pragma warning restore 1591

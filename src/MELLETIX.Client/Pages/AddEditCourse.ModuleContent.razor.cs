@@ -16,24 +16,19 @@ namespace MELLETIX.Client.Pages
     [Authorize]
     public partial class AddEditCourse : ComponentBase
     {
-        #region Files
-
-
-        #endregion
-
         #region Module Content
 
         // media selection and upload columns of a module
         private void BuildModuleMediaRow(RenderTreeBuilder builder, CourseModule module, RenderFragment<object> fileTypeTemplate)
         {
             builder.OpenComponent<RadzenColumn>(0);
-            builder.AddAttribute(1, "SizeMD", (int?)6);
+            builder.AddAttribute(1, "SizeMD", 6);
             builder.AddAttribute(2, "Style", "align-content:center;");
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(rowBuilder => {
                 rowBuilder.OpenComponent<RadzenRow>(0);
                 rowBuilder.AddAttribute(1, "ChildContent", (RenderFragment)(colBuilder => {
                     colBuilder.OpenComponent<RadzenColumn>(0);
-                    colBuilder.AddAttribute(1, "SizeMD", (int?)2);
+                    colBuilder.AddAttribute(1, "SizeMD", 2);
                     colBuilder.AddAttribute(2, "Style", "align-content:center;");
                     colBuilder.AddAttribute(3, "ChildContent", (RenderFragment)(labelBuilder => {
                         labelBuilder.OpenComponent<RadzenLabel>(0);
@@ -42,14 +37,14 @@ namespace MELLETIX.Client.Pages
                     }));
                     colBuilder.CloseComponent();
                     colBuilder.OpenComponent<RadzenColumn>(4);
-                    colBuilder.AddAttribute(5, "SizeMD", (int?)10);
+                    colBuilder.AddAttribute(5, "SizeMD", 10);
                     colBuilder.AddAttribute(6, "Style", "align-content:center");
                     colBuilder.AddAttribute(7, "ChildContent", (RenderFragment)(gridBuilder => {
                         gridBuilder.OpenComponent<RadzenDropDownDataGrid<FileLink>>(0);
                         gridBuilder.AddAttribute(1, "Disabled", uploadingFile);
                         gridBuilder.AddAttribute(2, "TextProperty", "filename_display");
-                        gridBuilder.AddAttribute(3, "Data", (System.Collections.IEnumerable)fileLinksForFileLinkId);
-                        gridBuilder.AddAttribute(4, "Value", (object)module.FileLink);
+                        gridBuilder.AddAttribute(3, "Data", fileLinksForFileLinkId);
+                        gridBuilder.AddAttribute(4, "Value", module.FileLink);
                         gridBuilder.AddAttribute(5, "Change", EventCallback.Factory.Create<object>(this, (object args) => moduleFileSelected((FileLink)args, module)));
                         gridBuilder.AddAttribute(6, "AllowVirtualization", true);
                         gridBuilder.AddAttribute(7, "AllowFiltering", true);
@@ -77,7 +72,7 @@ namespace MELLETIX.Client.Pages
             builder.CloseComponent();
 
             builder.OpenComponent<RadzenColumn>(4);
-            builder.AddAttribute(5, "SizeMD", (int?)6);
+            builder.AddAttribute(5, "SizeMD", 6);
             builder.AddAttribute(6, "Style", "align-content:center;");
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(uploadBuilder => {
                 uploadBuilder.OpenComponent<RadzenUpload>(0);
@@ -106,28 +101,28 @@ namespace MELLETIX.Client.Pages
         private void BuildModuleQuizRow(RenderTreeBuilder builder, CourseModule module, RenderFragment quizLabel, Func<MouseEventArgs, Task> newQuizClick, Func<MouseEventArgs, Task> editQuizClick)
         {
             builder.OpenComponent<RadzenColumn>(0);
-            builder.AddAttribute(1, "SizeMD", (int?)6);
+            builder.AddAttribute(1, "SizeMD", 6);
             builder.AddAttribute(2, "Style", "align-content:center;");
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(rowBuilder => {
                 rowBuilder.OpenComponent<RadzenRow>(0);
                 rowBuilder.AddAttribute(1, "ChildContent", (RenderFragment)(colBuilder => {
                     colBuilder.OpenComponent<RadzenColumn>(0);
-                    colBuilder.AddAttribute(1, "SizeMD", (int?)2);
+                    colBuilder.AddAttribute(1, "SizeMD", 2);
                     colBuilder.AddAttribute(2, "Style", "align-content:center;");
                     colBuilder.AddAttribute(3, "ChildContent", quizLabel);
                     colBuilder.CloseComponent();
                     colBuilder.OpenComponent<RadzenColumn>(4);
-                    colBuilder.AddAttribute(5, "SizeMD", (int?)10);
+                    colBuilder.AddAttribute(5, "SizeMD", 10);
                     colBuilder.AddAttribute(6, "Style", "align-content:center; width:100%;");
                     colBuilder.AddAttribute(7, "ChildContent", (RenderFragment)(gridBuilder => {
                         gridBuilder.OpenComponent<RadzenDropDownDataGrid<Quiz>>(0);
                         gridBuilder.AddAttribute(1, "TextProperty", "name");
-                        gridBuilder.AddAttribute(2, "Data", (System.Collections.IEnumerable)quizzesForQuizId);
+                        gridBuilder.AddAttribute(2, "Data", quizzesForQuizId);
                         gridBuilder.AddAttribute(3, "Change", EventCallback.Factory.Create<object>(this, (object args) => { module.quiz_id = ((Quiz)args).id; }));
                         gridBuilder.AddAttribute(4, "AllowVirtualization", true);
                         gridBuilder.AddAttribute(5, "AllowFiltering", true);
                         gridBuilder.AddAttribute(6, "Style", "width:100%;");
-                        gridBuilder.AddAttribute(7, "Value", (object)module.Quiz);
+                        gridBuilder.AddAttribute(7, "Value", module.Quiz);
                         gridBuilder.AddAttribute(8, "ValueChanged", EventCallback.Factory.Create<Quiz>(this, (Quiz value) => { module.Quiz = value; }));
                         gridBuilder.AddAttribute(9, "ValueExpression", (System.Linq.Expressions.Expression<Func<Quiz>>)(() => module.Quiz));
                         gridBuilder.CloseComponent();
@@ -139,7 +134,7 @@ namespace MELLETIX.Client.Pages
             builder.CloseComponent();
 
             builder.OpenComponent<RadzenColumn>(4);
-            builder.AddAttribute(5, "SizeMD", (int?)6);
+            builder.AddAttribute(5, "SizeMD", 6);
             builder.AddAttribute(6, "Style", "align-content:center;");
             builder.AddAttribute(7, "ChildContent", (RenderFragment)(buttonBuilder => {
                 buttonBuilder.OpenComponent<RadzenButton>(0);

@@ -21,13 +21,13 @@ namespace MELLETIX.Client.Pages
         protected string nextText = "Save & Add Content";
         protected string errormessage = "ERROR";
 
-        protected void BuildModuleEditor(RenderTreeBuilder __builder, CourseModule module)
+        protected void BuildModuleEditor(RenderTreeBuilder builder, CourseModule module)
         {
-            __builder.OpenComponent<RadzenRow>(502);
-            __builder.AddAttribute(503, "ChildContent", (RenderFragment)(rowBuilder =>
+            builder.OpenComponent<RadzenRow>(502);
+            builder.AddAttribute(503, "ChildContent", (RenderFragment)(rowBuilder =>
             {
                 rowBuilder.OpenComponent<RadzenColumn>(504);
-                rowBuilder.AddAttribute(505, "Size", (int?)12);
+                rowBuilder.AddAttribute(505, "Size", 12);
                 rowBuilder.AddAttribute(506, "ChildContent", (RenderFragment)(columnBuilder =>
                 {
                     columnBuilder.OpenComponent<RadzenText>(507);
@@ -37,48 +37,48 @@ namespace MELLETIX.Client.Pages
                 }));
                 rowBuilder.CloseComponent();
             }));
-            __builder.CloseComponent();
-            __builder.OpenComponent<RadzenStack>(511);
-            __builder.AddAttribute(512, "Orientation", Orientation.Vertical);
-            __builder.AddAttribute(513, "ChildContent", (RenderFragment)(stackBuilder => BuildModuleBody(stackBuilder, module)));
-            __builder.CloseComponent();
+            builder.CloseComponent();
+            builder.OpenComponent<RadzenStack>(511);
+            builder.AddAttribute(512, "Orientation", Orientation.Vertical);
+            builder.AddAttribute(513, "ChildContent", (RenderFragment)(stackBuilder => BuildModuleBody(stackBuilder, module)));
+            builder.CloseComponent();
         }
 
-        private void BuildModuleBody(RenderTreeBuilder __builder, CourseModule module)
+        private void BuildModuleBody(RenderTreeBuilder builder, CourseModule module)
         {
-            __builder.OpenComponent<RadzenStack>(514);
-            __builder.AddAttribute(515, "Orientation", Orientation.Horizontal);
-            __builder.AddAttribute(516, "ChildContent", (RenderFragment)(headerBuilder => BuildModuleHeader(headerBuilder, module)));
-            __builder.CloseComponent();
+            builder.OpenComponent<RadzenStack>(514);
+            builder.AddAttribute(515, "Orientation", Orientation.Horizontal);
+            builder.AddAttribute(516, "ChildContent", (RenderFragment)(headerBuilder => BuildModuleHeader(headerBuilder, module)));
+            builder.CloseComponent();
 
             switch (module.course_module_type)
             {
                 case CourseModule.ModuleType.Basic:
-                    __builder.OpenComponent<RadzenRow>(556);
-                    __builder.AddAttribute(557, "ChildContent", (RenderFragment)(rowBuilder =>
+                    builder.OpenComponent<RadzenRow>(556);
+                    builder.AddAttribute(557, "ChildContent", (RenderFragment)(rowBuilder =>
                     {
                         rowBuilder.OpenComponent<RadzenColumn>(558);
-                        rowBuilder.AddAttribute(559, "Size", (int?)12);
+                        rowBuilder.AddAttribute(559, "Size", 12);
                         rowBuilder.AddAttribute(560, "ChildContent", (RenderFragment)(previewBuilder => BuildModuleContentPreview(previewBuilder, module)));
                         rowBuilder.CloseComponent();
                     }));
-                    __builder.CloseComponent();
-                    __builder.OpenComponent<RadzenRow>(578);
-                    __builder.AddAttribute(579, "ChildContent", (RenderFragment)(uploadBuilder => BuildModuleMediaRow(uploadBuilder, module, f => b => b.AddContent(0, ((FileLink)f).type))));
-                    __builder.CloseComponent();
+                    builder.CloseComponent();
+                    builder.OpenComponent<RadzenRow>(578);
+                    builder.AddAttribute(579, "ChildContent", (RenderFragment)(uploadBuilder => BuildModuleMediaRow(uploadBuilder, module, fileLink => template => template.AddContent(0, ((FileLink)fileLink).type))));
+                    builder.CloseComponent();
                     break;
                 case CourseModule.ModuleType.Quiz:
-                    __builder.OpenComponent<RadzenRow>(639);
-                    __builder.AddAttribute(640, "ChildContent", (RenderFragment)(quizBuilder => BuildModuleQuizRow(quizBuilder, module, b => b.AddContent(0, "Quiz:"), a => UploadNewQuiz(a, module), a => EditQuiz(a, module))));
-                    __builder.CloseComponent();
+                    builder.OpenComponent<RadzenRow>(639);
+                    builder.AddAttribute(640, "ChildContent", (RenderFragment)(quizBuilder => BuildModuleQuizRow(quizBuilder, module, label => label.AddContent(0, "Quiz:"), args => UploadNewQuiz(args, module), args => EditQuiz(args, module))));
+                    builder.CloseComponent();
                     break;
             }
         }
 
-        private void BuildModuleHeader(RenderTreeBuilder __builder, CourseModule module)
+        private void BuildModuleHeader(RenderTreeBuilder builder, CourseModule module)
         {
-            __builder.OpenComponent<RadzenStack>(517);
-            __builder.AddAttribute(518, "ChildContent", (RenderFragment)(titleBuilder =>
+            builder.OpenComponent<RadzenStack>(517);
+            builder.AddAttribute(518, "ChildContent", (RenderFragment)(titleBuilder =>
             {
                 titleBuilder.OpenComponent<RadzenTextBox>(519);
                 titleBuilder.AddAttribute(520, "Placeholder", "Title");
@@ -99,20 +99,20 @@ namespace MELLETIX.Client.Pages
                 }));
                 titleBuilder.CloseComponent();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
 
-            __builder.OpenComponent<RadzenTextArea>(534);
-            __builder.AddAttribute(535, "Placeholder", "Subtitle");
-            __builder.AddAttribute(536, "Style", "width:100%;");
-            __builder.AddAttribute(537, "Rows", 3);
-            __builder.AddAttribute(538, "Value", module.subtitle);
-            __builder.AddAttribute(539, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { module.subtitle = value; }));
-            __builder.AddAttribute(540, "ValueExpression", (Expression<Func<string>>)(() => module.subtitle));
-            __builder.CloseComponent();
+            builder.OpenComponent<RadzenTextArea>(534);
+            builder.AddAttribute(535, "Placeholder", "Subtitle");
+            builder.AddAttribute(536, "Style", "width:100%;");
+            builder.AddAttribute(537, "Rows", 3);
+            builder.AddAttribute(538, "Value", module.subtitle);
+            builder.AddAttribute(539, "ValueChanged", EventCallback.Factory.Create<string>(this, value => { module.subtitle = value; }));
+            builder.AddAttribute(540, "ValueExpression", (Expression<Func<string>>)(() => module.subtitle));
+            builder.CloseComponent();
 
-            __builder.OpenComponent<RadzenStack>(542);
-            __builder.AddAttribute(543, "Orientation", Orientation.Vertical);
-            __builder.AddAttribute(544, "ChildContent", (RenderFragment)(buttonBuilder =>
+            builder.OpenComponent<RadzenStack>(542);
+            builder.AddAttribute(543, "Orientation", Orientation.Vertical);
+            builder.AddAttribute(544, "ChildContent", (RenderFragment)(buttonBuilder =>
             {
                 buttonBuilder.OpenComponent<RadzenButton>(545);
                 buttonBuilder.AddAttribute(546, "Icon", "arrow_drop_up");
@@ -127,10 +127,10 @@ namespace MELLETIX.Client.Pages
                 buttonBuilder.AddAttribute(555, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, args => MoveModuleDown(args, module)));
                 buttonBuilder.CloseComponent();
             }));
-            __builder.CloseComponent();
+            builder.CloseComponent();
         }
 
-        private void BuildModuleContentPreview(RenderTreeBuilder __builder, CourseModule module)
+        private void BuildModuleContentPreview(RenderTreeBuilder builder, CourseModule module)
         {
             if (module.content_link != null && module.content_link != string.Empty)
             {
@@ -138,29 +138,29 @@ namespace MELLETIX.Client.Pages
                 switch (mediaType)
                 {
                     case "image":
-                        __builder.OpenElement(561, "img");
-                        __builder.AddAttribute(562, "title", module.FileLink.filename_display);
-                        __builder.AddAttribute(563, "style", "height:25vh; margin-top:1rem;");
-                        __builder.AddAttribute(564, "src", module.content_link);
-                        __builder.CloseElement();
+                        builder.OpenElement(561, "img");
+                        builder.AddAttribute(562, "title", module.FileLink.filename_display);
+                        builder.AddAttribute(563, "style", "height:25vh; margin-top:1rem;");
+                        builder.AddAttribute(564, "src", module.content_link);
+                        builder.CloseElement();
                         return;
                     case "video":
-                        __builder.OpenElement(565, "video");
-                        __builder.AddAttribute(566, "controls");
-                        __builder.AddAttribute(567, "title", module.FileLink.filename_display);
-                        __builder.AddAttribute(568, "style", "height:25vh; margin-top:1rem;");
-                        __builder.AddAttribute(569, "src", module.content_link);
-                        __builder.CloseElement();
+                        builder.OpenElement(565, "video");
+                        builder.AddAttribute(566, "controls");
+                        builder.AddAttribute(567, "title", module.FileLink.filename_display);
+                        builder.AddAttribute(568, "style", "height:25vh; margin-top:1rem;");
+                        builder.AddAttribute(569, "src", module.content_link);
+                        builder.CloseElement();
                         return;
                 }
-                __builder.OpenComponent<RadzenButton>(570);
-                __builder.AddAttribute(571, "Text", "Download File");
-                __builder.CloseComponent();
-                __builder.OpenElement(573, "iframe");
-                __builder.AddAttribute(574, "title", module.FileLink.filename_display);
-                __builder.AddAttribute(575, "style", "height:25vh; margin-top:1rem; object-fit:contain; object-position:50% 50%;");
-                __builder.AddAttribute(576, "src", module.content_link);
-                __builder.CloseElement();
+                builder.OpenComponent<RadzenButton>(570);
+                builder.AddAttribute(571, "Text", "Download File");
+                builder.CloseComponent();
+                builder.OpenElement(573, "iframe");
+                builder.AddAttribute(574, "title", module.FileLink.filename_display);
+                builder.AddAttribute(575, "style", "height:25vh; margin-top:1rem; object-fit:contain; object-position:50% 50%;");
+                builder.AddAttribute(576, "src", module.content_link);
+                builder.CloseElement();
             }
         }
     }

@@ -481,14 +481,13 @@ namespace MELLETIX.Client.Pages
 
         }
 
-        protected async Task moduleFileSelected(Server.Models.melletix.FileLink args, CourseModule item)
+        protected async Task moduleFileSelected(Server.Models.melletix.FileLink fileLink, CourseModule module)
         {
-            item.file_link_id = args.id;
-            item.FileLink = args;
+            module.file_link_id = fileLink.id;
+            module.FileLink = fileLink;
 
             //Azure stuff
-            var content_link = await melletixService.GetBlobLinkCourseData(args.filename_internal);
-            item.content_link = content_link;
+            module.content_link = await melletixService.GetBlobLinkCourseData(fileLink.filename_internal);
         }
 
         protected async Task OnStepChange(int index)

@@ -109,8 +109,8 @@ namespace MELLETIX.Client.Pages
                 }
                 if (courseid > 0)
                 {
-                    var courseTemp = await melletixService.GetCourseById(null, courseid);
-                    selectedCourses.Add(courseTemp);
+                    var course = await melletixService.GetCourseById(null, courseid);
+                    selectedCourses.Add(course);
                     courseAssignment.course_id = courseid;
                 }
 
@@ -236,8 +236,7 @@ namespace MELLETIX.Client.Pages
 
         protected async Task OnDateCompletedChange(DateTime? args)
         {
-            var assignment = courseAssignment;
-            var course = await melletixService.GetCourseById(null, assignment.course_id??0);
+            var course = await melletixService.GetCourseById(null, courseAssignment.course_id??0);
             if(args != null && course.permanent == false)
             {
                 var completeDate = (DateTime)args!;

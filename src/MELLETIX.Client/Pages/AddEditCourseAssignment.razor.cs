@@ -88,7 +88,6 @@ namespace MELLETIX.Client.Pages
 
                 await usersForuserIdLoadData(new LoadDataArgs());
                 await groupsLoadData(new LoadDataArgs());
-                usergroups.ToList();
             }
         }
 
@@ -233,7 +232,7 @@ namespace MELLETIX.Client.Pages
                 builder.CloseElement();
             }
             builder.OpenComponent<RadzenColumn>(14);
-            builder.AddComponentParameter(15, "SizeMD", (int?)12);
+            builder.AddComponentParameter(15, "SizeMD", 12);
             builder.AddAttribute(16, "ChildContent", (RenderFragment)(column =>
             {
                 column.OpenComponent<RadzenAlert>(17);

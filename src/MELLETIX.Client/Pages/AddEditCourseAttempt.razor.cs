@@ -53,11 +53,11 @@ namespace MELLETIX.Client.Pages
                 protected CourseCompletion courseCompletion;
         protected Course course;
 
-        protected DateTime initalized = DateTime.UtcNow;
+        protected DateTime openedAt = DateTime.UtcNow;
 
         protected override async Task OnInitializedAsync()
         {
-            initalized = DateTime.UtcNow;
+            openedAt = DateTime.UtcNow;
 
             if(coursecompletionid != null && coursecompletionid > 0)
             {
@@ -124,8 +124,7 @@ namespace MELLETIX.Client.Pages
 
             foreach(CourseModule module in courseCompletion.Course.CourseModules.Where(x => x.file_link_id != null))
             {
-                string link = await melletixService.GetBlobLinkCourseData(module.FileLink.filename_internal);
-                module.content_link = link;
+                module.content_link = await melletixService.GetBlobLinkCourseData(module.FileLink.filename_internal);
             }
 
         }
@@ -137,7 +136,7 @@ namespace MELLETIX.Client.Pages
                 submittingData = true;
                 try
                 {
-                    TimeSpan timeSpent = DateTime.UtcNow - initalized;
+                    TimeSpan timeSpent = DateTime.UtcNow - openedAt;
                     courseCompletion.time_spent = (courseCompletion.time_spent ?? 0) + (decimal)timeSpent.TotalMinutes;
 
                     // submit course completion
@@ -301,9 +300,9 @@ namespace MELLETIX.Client.Pages
                 quizAttempt.QuizAttemptResponses.Remove(remove);
             }
 
-            foreach (var option in args.Select(x => new QuizAttemptResponse() { quiz_question_id = question.id, response_value = x.value, QuizQuestion = question }))
+            foreach (var response in args.Select(x => new QuizAttemptResponse() { quiz_question_id = question.id, response_value = x.value, QuizQuestion = question }))
             {
-                quizAttempt.QuizAttemptResponses.Add(option);
+                quizAttempt.QuizAttemptResponses.Add(response);
             }
         }
 

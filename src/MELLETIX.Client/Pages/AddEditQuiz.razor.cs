@@ -39,7 +39,7 @@ namespace MELLETIX.Client.Pages
 
         protected bool errorVisible;
         protected Quiz quiz;
-        protected Quiz quiz_Copy;
+        protected Quiz originalQuiz;
         protected List<QuizQuestion> questions;
 
         [Inject]
@@ -76,7 +76,7 @@ namespace MELLETIX.Client.Pages
             {
                 quiz = await melletixService.GetQuizById(expand: "Tenant,Course,QuizQuestions($expand=FileLink),QuizQuestions($filter=active eq true;$expand=QuizQuestionOptions,QuizQuestionAnswers)", id: quizid.Value);
                 questions = quiz.QuizQuestions.ToList();
-                quiz_Copy = quiz.Copy();
+                originalQuiz = quiz.Copy();
                 if(quiz.QuizQuestions != null && quiz.QuizQuestions.Count() > 0)
                 {
                     passingPoints = ((decimal)quiz.QuizQuestions.Sum(x => x.point_value)) * (quiz.passing_score / pointScale);
@@ -175,10 +175,9 @@ namespace MELLETIX.Client.Pages
                 }
             }
         }
-        private async Task<string> LoadSasLink(FileLink args)
+        private async Task<string> LoadSasLink(FileLink fileLink)
         {
-            var response = await this.melletixService.GetBlobLinkCourseData(args.filename_internal);
-            return response;
+            return await this.melletixService.GetBlobLinkCourseData(fileLink.filename_internal);
         }
 
         protected async Task SubmitCreate()
@@ -248,7 +247,7 @@ namespace MELLETIX.Client.Pages
 
                 if (question.id > 0)
                 {
-                    var originalQuestion = quiz_Copy.QuizQuestions.Where(x => x.id == question.id).First();
+                    var originalQuestion = originalQuiz.QuizQuestions.Where(x => x.id == question.id).First();
                     await melletixService.UpdateQuizQuestion(id: question.id, question);
                     foreach (var option in question.QuizQuestionOptions)
                     {

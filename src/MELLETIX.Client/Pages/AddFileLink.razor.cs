@@ -107,7 +107,7 @@ public class AddFileLink : ComponentBase
         }
 
         builder.OpenComponent<RadzenColumn>(14);
-        builder.AddComponentParameter(15, "SizeMD", (int?)12);
+        builder.AddComponentParameter(15, "SizeMD", 12);
         builder.AddAttribute(16, "ChildContent", (RenderFragment)(column =>
         {
             column.OpenComponent<RadzenAlert>(17);
@@ -130,7 +130,7 @@ public class AddFileLink : ComponentBase
                 form.AddAttribute(33, "ChildContent", (RenderFragment)(row =>
                 {
                     row.OpenComponent<RadzenColumn>(34);
-                    row.AddComponentParameter(35, "Size", (int?)12);
+                    row.AddComponentParameter(35, "Size", 12);
                     row.AddAttribute(36, "ChildContent", (RenderFragment)(uploadColumn =>
                     {
                         uploadColumn.OpenComponent<RadzenUpload>(37);

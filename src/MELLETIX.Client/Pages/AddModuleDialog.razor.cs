@@ -86,7 +86,7 @@ namespace MELLETIX.Client.Pages
 
                 formBuilder.OpenComponent<RadzenDropDown<CourseModule.ModuleType>>(18);
                 formBuilder.AddComponentParameter(19, "Name", "Type");
-                formBuilder.AddComponentParameter(20, "Data", (System.Collections.IEnumerable)Enum.GetValues<CourseModule.ModuleType>());
+                formBuilder.AddComponentParameter(20, "Data", Enum.GetValues<CourseModule.ModuleType>());
                 formBuilder.AddComponentParameter(21, "Value", module.course_module_type);
                 formBuilder.AddComponentParameter(22, "ValueChanged", EventCallback.Factory.Create<CourseModule.ModuleType>(this, value => module.course_module_type = value));
                 formBuilder.AddComponentParameter(23, "ValueExpression", (System.Linq.Expressions.Expression<Func<CourseModule.ModuleType>>)(() => module.course_module_type));

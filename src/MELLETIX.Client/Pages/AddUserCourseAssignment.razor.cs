@@ -30,7 +30,7 @@ namespace MELLETIX.Client.Pages
 
     protected IEnumerable<MELLETIX.Server.Models.melletix.User> usersForuserId;
 
-    protected List<Course> tempCourseList;
+    protected List<Course> selectedCourses;
 
 
     protected int usersForuserIdCount;
@@ -73,11 +73,11 @@ namespace MELLETIX.Client.Pages
       courseAssignment.user_id = userid;
       // the query string supplies no user when the page is left
       SelectedUser = userid > 0 ? await melletixService.GetUserById(id: userid) : null;
-      var resultValue = await melletixService.GetCourses(filter: $"tenant_id eq {currentUser.selectedTenantId}");
-      this.coursesForcourseId = resultValue.Value.AsODataEnumerable();
-      this.coursesForcourseIdCount = resultValue.Count;
+      var result = await melletixService.GetCourses(filter: $"tenant_id eq {currentUser.selectedTenantId}");
+      this.coursesForcourseId = result.Value.AsODataEnumerable();
+      this.coursesForcourseIdCount = result.Count;
 
-      tempUserList = new List<User>()
+      selectedUsers = new List<User>()
       {
           SelectedUser
       };
@@ -88,8 +88,8 @@ namespace MELLETIX.Client.Pages
     {
       try
       {
-        var filter = melletixService.ODataLiteral(args.Filter);
-        var result = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,'{filter}') or contains(User/last_name,'{filter}') or contains(User/email,'{filter}'))", 
+        var searchLiteral = melletixService.ODataLiteral(args.Filter);
+        var result = await melletixService.GetUserTenantAssignments(filter: $@"tenant_id eq {currentUser.selectedTenantId} and (contains(User/first_name,'{searchLiteral}') or contains(User/last_name,'{searchLiteral}') or contains(User/email,'{searchLiteral}'))", 
           orderby: $"{args.OrderBy}", 
           expand: $@"Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))", 
                 top: args.Top, skip: args.Skip, count: args.Top != null && args.Skip != null);
@@ -109,13 +109,13 @@ namespace MELLETIX.Client.Pages
       submittingData = true;
       try
       {
-        var DueDate = courseAssignment.due_date;
-        foreach (var user in tempUserList.Where(x => x != null))
-        foreach (var course in tempCourseList)
+        var dueDate = courseAssignment.due_date;
+        foreach (var user in selectedUsers.Where(x => x != null))
+        foreach (var course in selectedCourses)
         {
           CourseAssignment courseAssignment = new CourseAssignment();
           courseAssignment.course_id = course.id;
-          courseAssignment.due_date = DueDate;
+          courseAssignment.due_date = dueDate;
           courseAssignment.user_id = user.id;
           courseAssignment.created = DateTime.UtcNow;
           courseAssignment.modified = DateTime.UtcNow;
@@ -148,7 +148,7 @@ namespace MELLETIX.Client.Pages
     }
 
     protected bool isComplete = false;
-    protected List<User> tempUserList;
+    protected List<User> selectedUsers;
     protected async Task OnDateCompletedChange(DateTime? args)
     {
 
@@ -224,16 +224,16 @@ namespace MELLETIX.Client.Pages
         input.AddAttribute(11, "AllowFiltering", true);
         input.AddAttribute(12, "FilterCaseSensitivity", FilterCaseSensitivity.CaseInsensitive);
         input.AddAttribute(13, "TextProperty", "full_name");
-        input.AddAttribute(14, "Value", tempUserList);
-        input.AddAttribute(15, "ValueChanged", EventCallback.Factory.Create<List<User>>(this, value => tempUserList = value));
-        input.AddAttribute(16, "ValueExpression", (Expression<Func<List<User>>>)(() => tempUserList));
+        input.AddAttribute(14, "Value", selectedUsers);
+        input.AddAttribute(15, "ValueChanged", EventCallback.Factory.Create<List<User>>(this, value => selectedUsers = value));
+        input.AddAttribute(16, "ValueExpression", (Expression<Func<List<User>>>)(() => selectedUsers));
         input.CloseComponent();
       });
 
       AddFieldRow(builder, 1, "Course", "Course", input =>
       {
         input.OpenComponent<RadzenDropDown<List<Course>>>(0);
-        input.AddAttribute(1, "Data", (System.Collections.IEnumerable)coursesForcourseId);
+        input.AddAttribute(1, "Data", coursesForcourseId);
         input.AddAttribute(2, "TextProperty", "name");
         input.AddAttribute(3, "AllowClear", true);
         input.AddAttribute(4, "Multiple", true);
@@ -243,9 +243,9 @@ namespace MELLETIX.Client.Pages
         input.AddAttribute(8, "Placeholder", "Choose Course");
         input.AddAttribute(9, "style", "display: block; width: 100%");
         input.AddAttribute(10, "Name", "course_id");
-        input.AddAttribute(11, "Value", tempCourseList);
-        input.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<List<Course>>(this, value => tempCourseList = value));
-        input.AddAttribute(13, "ValueExpression", (Expression<Func<List<Course>>>)(() => tempCourseList));
+        input.AddAttribute(11, "Value", selectedCourses);
+        input.AddAttribute(12, "ValueChanged", EventCallback.Factory.Create<List<Course>>(this, value => selectedCourses = value));
+        input.AddAttribute(13, "ValueExpression", (Expression<Func<List<Course>>>)(() => selectedCourses));
         input.CloseComponent();
       });
 

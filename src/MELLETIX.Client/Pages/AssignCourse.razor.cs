@@ -167,7 +167,7 @@ namespace MELLETIX.Client.Pages
                         due_date = assignment.due_date,
                         comments_assign = assignment.comments_assign, tenant_id = currentUser.selectedTenantId
                     };
-                    var newResult = await melletixService.CreateCourseAssignment(newAssignment);
+                    await melletixService.CreateCourseAssignment(newAssignment);
                 }
 
                 DialogService.Close();

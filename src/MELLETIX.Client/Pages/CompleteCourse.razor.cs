@@ -95,18 +95,18 @@ namespace MELLETIX.Client.Pages
             {
                 // find the extra guid that the user want to delete
                 Guid? useruidToDel = courseAssignments.Select(x => x.User.uid).Except(((IEnumerable<UserCustom>)args).Select(x => new Guid(x.uid))).FirstOrDefault();
-                var canA = courseAssignments.Find(x => x.User.uid == useruidToDel);
-                courseAssignments.Remove(canA);
+                var removedAssignment = courseAssignments.Find(x => x.User.uid == useruidToDel);
+                courseAssignments.Remove(removedAssignment);
             }
             else
             {
 
-                var wholeUserList = await melletixService.GetUserTenantAssignments(filter: $"tenant_id eq {currentUser.selectedTenantId}",
+                var tenantAssignments = await melletixService.GetUserTenantAssignments(filter: $"tenant_id eq {currentUser.selectedTenantId}",
                                                                expand: "Tenant,User($expand=UserJobRole,BusinessUnit,UserGroupAssignments,UserGroupAssignments($expand=Group))");
-                var userListAll = wholeUserList.Value.AsODataEnumerable().Select(x => x.User);
+                var tenantUsers = tenantAssignments.Value.AsODataEnumerable().Select(x => x.User);
                 var addedUser = ((IEnumerable<UserCustom>)args).LastOrDefault();
 
-                User user = userListAll.Where(x => x.uid == new Guid(addedUser.uid)).FirstOrDefault();
+                User user = tenantUsers.Where(x => x.uid == new Guid(addedUser.uid)).FirstOrDefault();
                 if (user == null)
                 {
                     int spaceIndex = addedUser.name.IndexOf(' ');
@@ -127,18 +127,18 @@ namespace MELLETIX.Client.Pages
                 }
 
                 // getting the data of courseassignments of the user in course, if there is return that row to set that row editmode
-                var courseassignmentresult = await melletixService.GetCourseAssignments(filter: $"(tenant_id eq {currentUser.selectedTenantId}) and (course_id eq {course.id} and user_id eq {user.id} and date_completed eq null)",
+                var openAssignmentsResult = await melletixService.GetCourseAssignments(filter: $"(tenant_id eq {currentUser.selectedTenantId}) and (course_id eq {course.id} and user_id eq {user.id} and date_completed eq null)",
                                                                                    expand: "User,Course");
-                var courseassignment = courseassignmentresult.Value.AsODataEnumerable();
-                if (courseassignment != null && courseassignment.Count() > 0)
+                var openAssignments = openAssignmentsResult.Value.AsODataEnumerable();
+                if (openAssignments != null && openAssignments.Count() > 0)
                 {
-                    courseAssignments.InsertRange(0, courseassignment);
-                    await grid0.EditRows(courseassignment);
+                    courseAssignments.InsertRange(0, openAssignments);
+                    await grid0.EditRows(openAssignments);
                 }
                 //if couse assignment no result, create new courseAssignment,set it to edit mode, and insert to course assignment's data
                 else
                 {
-                    CourseAssignment newCourseAssignemnt = new CourseAssignment
+                    CourseAssignment newCourseAssignment = new CourseAssignment
                     {
                         course_id = course.id,
                         Course = course,
@@ -151,8 +151,8 @@ namespace MELLETIX.Client.Pages
                         modified_by = currentUser.email,
                         tenant_id = currentUser.selectedTenantId,
                     };
-                    courseAssignments.Insert(0, newCourseAssignemnt);
-                    await grid0.EditRow(newCourseAssignemnt);
+                    courseAssignments.Insert(0, newCourseAssignment);
+                    await grid0.EditRow(newCourseAssignment);
                 }
             }
             await grid0.Reload();
@@ -201,24 +201,24 @@ namespace MELLETIX.Client.Pages
             {
                 foreach (var courseAssignment in courseAssignments.ToList())
                 {
-                    CourseAssignment courseassignment = new CourseAssignment();
-                    courseassignment.course_id = courseAssignment.course_id;
-                    courseassignment.user_id = courseAssignment.user_id;
-                    courseassignment.date_assigned = courseAssignment.date_assigned;
-                    courseassignment.created = courseAssignment.created;
-                    courseassignment.modified = courseAssignment.modified;
-                    courseassignment.created_by = courseAssignment.created_by;
-                    courseassignment.modified_by = courseAssignment.modified_by;
-                    courseassignment.due_date = courseAssignment.due_date;
-                    courseassignment.comments_assign = courseAssignment.comments_assign;
-                    courseassignment.tenant_id = currentUser.selectedTenantId;
+                    CourseAssignment newAssignment = new CourseAssignment();
+                    newAssignment.course_id = courseAssignment.course_id;
+                    newAssignment.user_id = courseAssignment.user_id;
+                    newAssignment.date_assigned = courseAssignment.date_assigned;
+                    newAssignment.created = courseAssignment.created;
+                    newAssignment.modified = courseAssignment.modified;
+                    newAssignment.created_by = courseAssignment.created_by;
+                    newAssignment.modified_by = courseAssignment.modified_by;
+                    newAssignment.due_date = courseAssignment.due_date;
+                    newAssignment.comments_assign = courseAssignment.comments_assign;
+                    newAssignment.tenant_id = currentUser.selectedTenantId;
                     if (courseAssignment.id > 0)
                     {
                         await melletixService.UpdateCourseAssignment(courseAssignment.id, courseAssignment);
                     }
                     else
                     {
-                        await melletixService.CreateCourseAssignment(courseassignment);
+                        await melletixService.CreateCourseAssignment(newAssignment);
                     }
                 }
                 DialogService.Close();

@@ -244,9 +244,9 @@ namespace MELLETIX.Client.Pages
         {
             if (args != null && !data.Course.permanent)
             {
-                var completion = (DateTime)args;
+                var completedDate = (DateTime)args;
 
-                data.renewal_date = completion.AddMonths(data.Course.renewal_period_months.GetValueOrDefault());
+                data.renewal_date = completedDate.AddMonths(data.Course.renewal_period_months.GetValueOrDefault());
             }
         }
 

@@ -109,9 +109,9 @@ namespace MELLETIX.Client.Pages
                 NotificationService.Notify(new NotificationMessage { Severity = NotificationSeverity.Error, Summary = $"Error", Detail = $"Unable to load CourseCompletions" });
             }
         }
-        protected async Task EditRow(MELLETIX.Server.Models.melletix.CourseCompletion args)
+        protected async Task EditRow(MELLETIX.Server.Models.melletix.CourseCompletion courseCompletion)
         {
-            await DialogService.OpenAsync<AddEditCourseAttempt>("Course Attempt", new Dictionary<string, object> { { "coursecompletionid", args.id }, { "readMode", true } }, new DialogOptions() { Width = globals.dialogueWidth });
+            await DialogService.OpenAsync<AddEditCourseAttempt>("Course Attempt", new Dictionary<string, object> { { "coursecompletionid", courseCompletion.id }, { "readMode", true } }, new DialogOptions() { Width = globals.dialogueWidth });
             await attemptGrid.Reload();
             await completionGrid.Reload();
         }
@@ -217,7 +217,7 @@ namespace MELLETIX.Client.Pages
             {
                 builder.AddComponentParameter(1, "Style", style);
             }
-            builder.AddComponentParameter(2, "Size", (int?)size);
+            builder.AddComponentParameter(2, "Size", size);
             builder.AddAttribute(3, "ChildContent", (RenderFragment)(column => column.AddMarkupContent(4, "<div class=\"skeleton\"></div>")));
             builder.CloseComponent();
         }
@@ -229,8 +229,8 @@ namespace MELLETIX.Client.Pages
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(row =>
             {
                 row.OpenComponent<RadzenColumn>(3);
-                row.AddComponentParameter(4, "Size", (int?)12);
-                row.AddComponentParameter(5, "SizeMD", (int?)6);
+                row.AddComponentParameter(4, "Size", 12);
+                row.AddComponentParameter(5, "SizeMD", 6);
                 row.AddAttribute(6, "ChildContent", (RenderFragment)(column =>
                 {
                     column.OpenComponent<RadzenText>(7);
@@ -243,8 +243,8 @@ namespace MELLETIX.Client.Pages
                 row.CloseComponent();
 
                 row.OpenComponent<RadzenColumn>(12);
-                row.AddComponentParameter(13, "Size", (int?)12);
-                row.AddComponentParameter(14, "SizeMD", (int?)6);
+                row.AddComponentParameter(13, "Size", 12);
+                row.AddComponentParameter(14, "SizeMD", 6);
                 row.AddAttribute(15, "ChildContent", (RenderFragment)(column =>
                 {
                     column.OpenComponent<RadzenStack>(16);
@@ -282,7 +282,7 @@ namespace MELLETIX.Client.Pages
                 tab.AddAttribute(4, "ChildContent", (RenderFragment)(row =>
                 {
                     row.OpenComponent<RadzenColumn>(5);
-                    row.AddComponentParameter(6, "SizeMD", (int?)12);
+                    row.AddComponentParameter(6, "SizeMD", 12);
                     row.AddAttribute(7, "ChildContent", (RenderFragment)(column =>
                     {
                         column.OpenComponent<RadzenDataGrid<CourseCompletion>>(8);
@@ -292,7 +292,7 @@ namespace MELLETIX.Client.Pages
                         column.AddComponentParameter(12, "AllowPaging", true);
                         column.AddComponentParameter(13, "AllowSorting", true);
                         column.AddComponentParameter(14, "ShowPagingSummary", true);
-                        column.AddComponentParameter(15, "PageSizeOptions", (IEnumerable<int>)new int[] { 5, 10, 20, 30 });
+                        column.AddComponentParameter(15, "PageSizeOptions", new int[] { 5, 10, 20, 30 });
                         column.AddComponentParameter(16, "Data", data);
                         column.AddComponentParameter(17, "LoadData", EventCallback.Factory.Create<LoadDataArgs>(this, loadData));
                         column.AddComponentParameter(18, "Count", count);

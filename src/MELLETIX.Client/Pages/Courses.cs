@@ -107,7 +107,7 @@ public partial class Courses
             }
         }
 
-        protected async System.Threading.Tasks.Task AddButtonClickv2(MouseEventArgs args)
+        protected async System.Threading.Tasks.Task AddButtonClick(MouseEventArgs args)
         {
             NavigationManager.NavigateTo("AddEditCoursePage");
         }

@@ -166,12 +166,11 @@ namespace MELLETIX.Client.Pages
         }
         protected async Task OnDateCompletedChange(DateTime? args)
         {
-            var course = courseAssignment;
-            Course new_course = await melletixService.GetCourseById(id: courseAssignment.course_id.GetValueOrDefault());
-            if (args != null && new_course.permanent == false)
+            Course course = await melletixService.GetCourseById(id: courseAssignment.course_id.GetValueOrDefault());
+            if (args != null && course.permanent == false)
             {
                 var selectedDate = args.Value;
-                courseAssignment.renewal_date = selectedDate.AddMonths(new_course.renewal_period_months.GetValueOrDefault());
+                courseAssignment.renewal_date = selectedDate.AddMonths(course.renewal_period_months.GetValueOrDefault());
             }
         }
         private async Task UploadAttachments(Radzen.FileInfo file)
@@ -223,13 +222,7 @@ namespace MELLETIX.Client.Pages
         }
         protected async Task<string> getSasLink(string guid)
         {
-            string sasLink = await melletixService.GetBlobLinkCourseAssignmentData(guid);
-            if (sasLink == null)
-            {
-                return null;
-            }
-
-            return sasLink;
+            return await melletixService.GetBlobLinkCourseAssignmentData(guid);
         }
 
         protected async Task OpenFile(FileLink file)

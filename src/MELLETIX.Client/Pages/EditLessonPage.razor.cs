@@ -227,7 +227,7 @@ public class EditLessonPage : ComponentBase
             formBuilder.AddMarkupContent(47, "\r\n        ");
 
             formBuilder.OpenComponent<RadzenDataGrid<CourseModule>>(48);
-            formBuilder.AddComponentParameter(49, "Data", (IEnumerable<CourseModule>)lesson.Modules);
+            formBuilder.AddComponentParameter(49, "Data", lesson.Modules);
             formBuilder.AddComponentParameter(50, "EmptyText", "This lesson has no modules");
             formBuilder.AddAttribute(51, "Columns", (RenderFragment)(columnsBuilder =>
             {

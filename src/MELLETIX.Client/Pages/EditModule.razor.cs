@@ -64,8 +64,7 @@ public partial class EditModule
             await fileLinksForFileLinkIdLoadData(new LoadDataArgs());
             if (module != null && module.FileLink != null)
             {
-               string blobUrl = await LmsService.GetBlobLinkCourseData(module.FileLink.filename_internal);
-                module.content_link = blobUrl;
+                module.content_link = await LmsService.GetBlobLinkCourseData(module.FileLink.filename_internal);
             }
         }
         catch (Exception e)
@@ -74,12 +73,11 @@ public partial class EditModule
             Logger.LogError(e.ToString());
         }
     }
-    private async Task ModuleFileSelected(FileLink args, CourseModule item)
+    private async Task ModuleFileSelected(FileLink fileLink, CourseModule module)
     {
-        item.file_link_id = args.id; 
-        item.FileLink = args;
-        string blobUrl = await LmsService.GetBlobLinkCourseData(args.filename_internal);
-        item.content_link = blobUrl;
+        module.file_link_id = fileLink.id; 
+        module.FileLink = fileLink;
+        module.content_link = await LmsService.GetBlobLinkCourseData(fileLink.filename_internal);
     }
     private async Task UploadChange(UploadChangeEventArgs args, CourseModule module)
     {
@@ -95,18 +93,11 @@ public partial class EditModule
                 await blobClient.UploadAsync(fileToUpload);
                 await fileLinksForFileLinkIdLoadData(new LoadDataArgs());
                 FileLink link = fileLinksForFileLinkId.FirstOrDefault(x => x.id == result.FileLink.id);
-                await moduleFileSelected(link, module);
+                await ModuleFileSelected(link, module);
                 uploadingFile = false;
                 moduleUploadingIndex = -1;
             }
         }
-    }
-    private async Task moduleFileSelected(FileLink args, CourseModule item)
-    {
-        item.file_link_id = args.id;
-        item.FileLink = args;
-        string blobUrl = await LmsService.GetBlobLinkCourseData(args.filename_internal);
-        item.content_link = blobUrl;
     }
     RadzenUpload _uploadComp;
     IEnumerable<FileLink> fileLinksForFileLinkId;

@@ -67,10 +67,10 @@ namespace MELLETIX.Client.Pages
             if (result != null)
             {
                 filelink = result;
-                var opt = await GetBlobLink(result);
-                if (opt != null)
+                var blobLink = await GetBlobLink(result);
+                if (blobLink != null)
                 {
-                    saslink = opt;                    
+                    saslink = blobLink;                    
                 } 
             }
 

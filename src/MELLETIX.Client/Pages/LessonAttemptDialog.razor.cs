@@ -138,9 +138,7 @@ namespace MELLETIX.Client.Pages
             }
             if (module.FileLink != null && string.IsNullOrEmpty(module.content_link))
             {
-                string contentLink = await LmsService.GetBlobLinkCourseData(module.FileLink.filename_internal);
-
-                module.content_link = contentLink;
+                module.content_link = await LmsService.GetBlobLinkCourseData(module.FileLink.filename_internal);
             }
             if (module.Quiz != null)
             {
@@ -148,9 +146,7 @@ namespace MELLETIX.Client.Pages
                 {
                     if (question.FileLink != null)
                     {
-                        string contentLink = await LmsService.GetBlobLinkCourseData(question.FileLink.filename_internal);
-
-                        question.content_link = contentLink;
+                        question.content_link = await LmsService.GetBlobLinkCourseData(question.FileLink.filename_internal);
                     }
                 }
             }
@@ -344,7 +340,7 @@ namespace MELLETIX.Client.Pages
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(rowBuilder =>
             {
                 rowBuilder.OpenComponent<RadzenColumn>(3);
-                rowBuilder.AddComponentParameter(4, "Size", (int?)12);
+                rowBuilder.AddComponentParameter(4, "Size", 12);
                 rowBuilder.AddAttribute(5, "ChildContent", (RenderFragment)(columnBuilder =>
                 {
                     columnBuilder.OpenComponent<RadzenText>(6);
@@ -402,7 +398,7 @@ namespace MELLETIX.Client.Pages
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(rowBuilder =>
             {
                 rowBuilder.OpenComponent<RadzenColumn>(3);
-                rowBuilder.AddComponentParameter(4, "Size", (int?)12);
+                rowBuilder.AddComponentParameter(4, "Size", 12);
                 rowBuilder.AddAttribute(5, "ChildContent", (RenderFragment)(columnBuilder =>
                 {
                     columnBuilder.OpenComponent<RadzenText>(6);
@@ -433,7 +429,7 @@ namespace MELLETIX.Client.Pages
         void RenderQuestion(RenderTreeBuilder builder, QuizQuestion question)
         {
             builder.OpenComponent<RadzenColumn>(0);
-            builder.AddComponentParameter(1, "Size", (int?)12);
+            builder.AddComponentParameter(1, "Size", 12);
             builder.AddAttribute(2, "ChildContent", (RenderFragment)(columnBuilder =>
             {
                 columnBuilder.OpenComponent<RadzenRow>(3);
@@ -441,7 +437,7 @@ namespace MELLETIX.Client.Pages
                 columnBuilder.AddAttribute(5, "ChildContent", (RenderFragment)(rowBuilder =>
                 {
                     rowBuilder.OpenComponent<RadzenColumn>(6);
-                    rowBuilder.AddComponentParameter(7, "Size", (int?)12);
+                    rowBuilder.AddComponentParameter(7, "Size", 12);
                     rowBuilder.AddAttribute(8, "ChildContent", (RenderFragment)(innerBuilder =>
                     {
                         innerBuilder.OpenComponent<RadzenText>(9);
@@ -479,10 +475,10 @@ namespace MELLETIX.Client.Pages
                             columnBuilder.OpenComponent<RadzenCheckBoxList<QuizQuestionOption>>(25);
                             columnBuilder.AddComponentParameter(26, "Style", "user-select: none");
                             columnBuilder.AddComponentParameter(27, "Disabled", readMode);
-                            columnBuilder.AddComponentParameter(28, "Value", (IEnumerable<QuizQuestionOption>)GetMultiChoice(question));
+                            columnBuilder.AddComponentParameter(28, "Value", GetMultiChoice(question));
                             columnBuilder.AddComponentParameter(29, "Change", EventCallback.Factory.Create<IEnumerable<QuizQuestionOption>>(this, args => ChoiceChangeMulti(args, question)));
                             columnBuilder.AddComponentParameter(30, "TextProperty", "value");
-                            columnBuilder.AddComponentParameter(31, "Data", (System.Collections.IEnumerable)question.QuizQuestionOptions);
+                            columnBuilder.AddComponentParameter(31, "Data", question.QuizQuestionOptions);
                             columnBuilder.CloseComponent();
                         }
                         else
@@ -493,7 +489,7 @@ namespace MELLETIX.Client.Pages
                             columnBuilder.AddComponentParameter(35, "Value", GetSingleChoice(question));
                             columnBuilder.AddComponentParameter(36, "Change", EventCallback.Factory.Create<QuizQuestionOption>(this, args => ChoiceChangeSingle(args, question)));
                             columnBuilder.AddComponentParameter(37, "TextProperty", "value");
-                            columnBuilder.AddComponentParameter(38, "Data", (System.Collections.IEnumerable)question.QuizQuestionOptions);
+                            columnBuilder.AddComponentParameter(38, "Data", question.QuizQuestionOptions);
                             columnBuilder.CloseComponent();
                         }
                         break;

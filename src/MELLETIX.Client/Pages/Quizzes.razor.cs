@@ -155,7 +155,7 @@ namespace MELLETIX.Client.Pages
 
         protected async Task openQuizAttempt(MELLETIX.Server.Models.melletix.Quiz item)
         {
-            await DialogService.OpenAsync<QuizAttempt>("quiz-attempt", new Dictionary<string, object> { { "quizid", item.id } }, new DialogOptions { Width = globals.dialogueWidth }); ;
+            await DialogService.OpenAsync<QuizAttempt>("quiz-attempt", new Dictionary<string, object> { { "quizid", item.id } }, new DialogOptions { Width = globals.dialogueWidth });
         }
 
         protected async System.Threading.Tasks.Task ExportClick(RadzenSplitButtonItem args)
@@ -212,7 +212,7 @@ namespace MELLETIX.Client.Pages
                     await GridRestoreButtonClick(quiz);
                     break;
                     case "4":
-                    await DialogService.OpenAsync<QuizResponses>("Quiz Responses", new Dictionary<string, object> { { "quizid", quiz.id } }, new DialogOptions { Width = globals.dialogueWidth }); ;
+                    await DialogService.OpenAsync<QuizResponses>("Quiz Responses", new Dictionary<string, object> { { "quizid", quiz.id } }, new DialogOptions { Width = globals.dialogueWidth });
                     break;
             }
 
@@ -246,7 +246,7 @@ namespace MELLETIX.Client.Pages
                         await GridRestoreButtonClick(quiz);
                         break;
                     case "4":
-                     await DialogService.OpenAsync<QuizResponses>("Quiz Responses", new Dictionary<string, object> { { "quizid", quiz.id } }, new DialogOptions { Width = globals.dialogueWidth }); ;
+                     await DialogService.OpenAsync<QuizResponses>("Quiz Responses", new Dictionary<string, object> { { "quizid", quiz.id } }, new DialogOptions { Width = globals.dialogueWidth });
                     
                         break;                }
             }

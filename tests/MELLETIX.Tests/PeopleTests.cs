@@ -86,24 +86,22 @@ public class PeopleTests : IClassFixture<MelletixFactory>, IClassFixture<FlowSta
         Type(page, 1, 3, "dana@example.com");
         Pick(Cell(page, 1, 7), "Instructor");
         page.WaitForAssertion(() => Assert.Contains("Instructor", Cell(page, 1, 7).QuerySelector(".rz-dropdown-label").TextContent));
-        foreach (var row in new[] { 0, 1 })
-        {
-            Cell(page, row, 9).QuerySelector(".rz-switch").Click();
-        }
+        Cell(page, 1, 9).QuerySelector(".rz-switch").Click();
         page.FindAll("button").Single(b => b.TextContent.Contains("Save")).Click();
 
-        page.WaitForAssertion(() => Assert.Equal(2, factory.Saved(db => db.InviteCodes.Count(i => i.tenant_id == admin.selectedTenantId))));
+        page.WaitForAssertion(() => Assert.Equal(1, factory.Saved(db => db.InviteCodes.Count(i => i.tenant_id == admin.selectedTenantId))));
         var carl = factory.Saved(db => db.Users.Include(u => u.UserTenantAssignments).Include(u => u.UserGroupAssignments).Single(u => u.email == "carl@example.com"));
         Assert.Equal((unit.id, jobRole.id, crew.id), (carl.business_unit_id, carl.job_role_id, carl.UserGroupAssignments.Single().group_id));
-        // the row's assignment keeps the active, accepted state it starts with when its tenant role is picked
+        // a row saved without an invite keeps the active, accepted state it starts with; an invited row waits for its code
         Assert.Equal((admin.selectedTenantId, "User", true, true), (carl.UserTenantAssignments.Single().tenant_id ?? 0, carl.UserTenantAssignments.Single().tenant_role.ToString(), carl.UserTenantAssignments.Single().active, carl.UserTenantAssignments.Single().user_accepted));
+        Assert.False(factory.Saved(db => db.UserTenantAssignments.Single(a => a.User.email == "dana@example.com").user_accepted));
         var codes = factory.Saved(db => db.InviteCodes.Include(i => i.User).Where(i => i.tenant_id == admin.selectedTenantId).ToList());
         var invites = (await flows.Bodies("invite-user")).Select(body => JsonDocument.Parse(body).RootElement).ToList();
         foreach (var code in codes)
         {
             Assert.Contains(invites, body => $"{body.GetProperty("id")}" == code.invite_code && body.GetProperty("email").GetString() == code.User.email && body.GetProperty("name").GetString() == "Adder \"Works\" Co");
         }
-        Assert.Equal(new[] { "carl@example.com", "dana@example.com" }, codes.Select(c => c.User.email).OrderBy(e => e));
+        Assert.Equal(new[] { "dana@example.com" }, codes.Select(c => c.User.email));
     }
 
     [Fact]

@@ -146,6 +146,7 @@ namespace MELLETIX.Client.Pages
                     try
                     {
                         user.UserTenantAssignments.First().tenant_id = currentUser?.selectedTenantId ?? 0;
+                        user.UserTenantAssignments.First().user_accepted = !emailInvites.Contains(user.email);
                         await melletixService.UpsertUser(user);
 
                         if (emailInvites.Contains(user.email))
